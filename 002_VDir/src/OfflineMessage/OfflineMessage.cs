@@ -1,0 +1,22 @@
+using System.Web;
+using System.Web.SessionState;
+using WB.Library.Web;
+using WB.Library.Functionality;
+using WB.Library.Localize;
+using WB.Library.Security;
+using WB.Library.Network;
+using WB.Library.Database;
+
+using IMServer.DB;
+namespace VDir.OfflineMessage
+{
+	/// <summary>
+	/// Summary description for OfflineMessage.
+	/// </summary>
+	public class OfflineMessage : WebApplication
+	{
+		public OfflineMessage()
+		{
+		}
+	}
+}

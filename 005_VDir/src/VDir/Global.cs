@@ -1,0 +1,20 @@
+using WB.Library.Web;
+using WB.PlugIn;
+using WB.Utility;
+
+namespace VDir{
+    public class Global : WebApplicationGlobal
+    {
+        public Global() { 
+        }
+
+        public override void SessionStarted() {
+        }
+
+        public override void WebPluginConfig() {
+        }
+
+        public override void SessionEnded() {
+        }
+    }
+}

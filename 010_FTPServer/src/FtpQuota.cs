@@ -1,0 +1,385 @@
+using System;
+using System.Windows.Forms;
+
+using OBDATEC;
+using FtpServer.Library;
+using WB.Utility;
+using WB.Library.Control;
+using WB.Library;
+using System.Drawing;
+using FTPServer.Quota;
+using FtpServer;
+
+
+namespace FTPServer
+{
+	/// <summary>
+	/// Plug-in that tracks each signed-on user's used bytes against a quota and vetoes upload
+	/// packets once the used bytes exceed it.
+	/// </summary>
+	public class FtpQuota : WBPluginBase
+	{
+		/// <summary>
+		/// One session per user name, created at sign-on and dropped at sign-off; the upload and
+		/// delete handlers index it by user name.
+		/// </summary>
+		private System.Collections.Generic.Dictionary < string, CQuotaSession > sizes = new System.Collections.Generic.Dictionary < string, CQuotaSession > ( );
+		private string		LimKey;	
+		private IFtpEvents	_ftpEvents;
+
+		public FtpQuota()
+		{
+			Info.Name			= "FTP Server Quota Controller";
+
+			Info.Version		= "1.0.0";
+			Info.Description	= "FTP Server Quota Controller";
+			Info.Company		= "Belvelor";
+			Info.Copyright		= "(c) October, 30-2003";
+			Info.Developer		= "Plugin Developer, developer@vendor.example";
+			
+			// Declares the FTP server module as a dependency of this plug-in.
+			AddDependency("ftpserver.dll");
+		}
+
+		public override MethodState OnInitialize()
+		{
+			// Null when the registered object is not an IFtpEvents; HandleEvents and ReleaseEvents
+			// then do nothing.
+			_ftpEvents = OBDATEC.Management.Module.GetRegisteredEvent("FTP Server",Session) as IFtpEvents;
+
+			return MethodState.SUCCESS;
+		}
+
+        /// <summary>
+        /// Called from OnStart; ReleaseEvents undoes it in OnStop. Any exception while subscribing
+        /// is swallowed.
+        /// </summary>
+        private void HandleEvents()
+        {
+            if(_ftpEvents != null)
+            {
+                try
+                {
+                    _ftpEvents.Uploading 	+= new UploadingEventHandler(obj_Uploading);
+                    _ftpEvents.Uploaded	 	+= new UploadedEventHandler(obj_Uploaded);
+                    _ftpEvents.SignedOn 	+= new SignedOnEventHandler(obj_SignedOn);
+                    _ftpEvents.SignedOff 	+= new SignedOffEventHandler(obj_SignedOff);
+                    _ftpEvents.FileDeleted  += new DeletedEventHandler(obj_FileDeleted);
+                }
+                catch
+                {
+                }
+            }
+        }
+
+		public override MethodState OnAbout()
+		{
+			WBFormPluginAbout	formAbout = new WBFormPluginAbout(Info);
+
+			formAbout.ShowDialog();
+
+			return MethodState.SUCCESS;
+		}
+		
+		public override MethodState OnStart()
+		{
+			HandleEvents();
+
+			LimKey = "Quota";
+
+			return MethodState.SUCCESS;
+		}
+
+		public override MethodState OnStop()
+		{
+			ReleaseEvents();
+
+			return MethodState.SUCCESS;
+		}
+
+		/// <summary>
+		/// Unsubscribing with fresh delegates works because delegates compare equal when they share
+		/// target and method.
+		/// </summary>
+		private void ReleaseEvents(){
+			if(_ftpEvents != null)
+			{
+				try{
+					_ftpEvents.Uploading 	-= new UploadingEventHandler(obj_Uploading);
+					_ftpEvents.Uploaded 	-= new UploadedEventHandler(obj_Uploaded);
+					_ftpEvents.SignedOn 	-= new SignedOnEventHandler(obj_SignedOn);
+					_ftpEvents.SignedOff 	-= new SignedOffEventHandler(obj_SignedOff);
+					_ftpEvents.FileDeleted  -= new DeletedEventHandler(obj_FileDeleted);
+				}
+				catch
+				{
+				}
+			}
+		}
+
+		private void obj_CommandStarted(object sender, CommandStartedEventArgs cmd)
+		{
+		}
+
+		/// <summary>
+		/// Compares with '&gt;', so usage exactly at the quota still lets packets through. The
+		/// first packet after sign-on or after a finished upload is only checked, not counted;
+		/// later packets add their size before the next check.
+		/// </summary>
+		private void obj_Uploading(object sender, UploadingEventArgs e)
+		{
+			if (!sizes[e.User].IsLimited)
+			{
+				return;
+			}
+            if (sizes[e.User].First)
+            {
+                if (sizes[e.User].Size > sizes[e.User].Quota)
+                {
+                    e.Continue = false;
+                }
+                sizes[e.User].First = false;
+                return;
+            }
+			if (sizes[e.User].Size > sizes[e.User].Quota)
+			{
+				e.Continue = false;
+				return;
+			}
+			sizes[e.User].Size += e.PacketSize;
+		}
+
+		/// <summary>
+		/// Clears the first-packet flag so the next upload starts with a check-only packet, then
+		/// adds the saved bytes to the stored directory size.
+		/// </summary>
+		private void obj_Uploaded(object sender, UploadedEventArgs e)
+		{
+			if (!sizes[e.User].IsLimited)
+			{
+				return;
+			}
+			if (sizes.ContainsKey(e.User))
+			{
+				sizes[e.User].First = true;
+			}
+
+			if (e.SavedSize != 0)
+			{
+				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,true);
+				
+				int							size		= _acManag.GetSize(e.VDir);
+
+				// GetSize returns -1 when the directory size cannot be read; the failure is
+				// audited and nothing is written.
+				if (size != -1)
+				{
+					// Convert.ToInt32 throws OverflowException when the sum exceeds 2147483647.
+					_acManag.UpdateDirectoryAlias(e.VDir,Convert.ToInt32(e.SavedSize + size));
+				}
+				else
+				{
+					OBDATEC.Audit.WriteError(this, 1, "ftpserver.quota.dll", "FTP Quota Manager: ERROR in updating VDir size.", string.Format ( "User:{0} Domain:{1} Vdir:{2} +Size:{3} (bytes)", e.User, e.Domain, e.VDir, e.SavedSize ));
+				}
+			}
+		}
+
+		private void obj_VirtualDirectoryCreated(object sender, VirtualDirectoryCreatedEventArgs cmd)
+		{}
+
+		private void obj_VirtualDirectoryDeleted(object sender, VirtualDirectoryDeletedEventArgs cmd)
+		{}
+
+		public override MethodState OnInstall(string domain)
+		{
+			string					pReg				= DomainUtility.GetDomainPath(domain);
+
+            // Copies the embedded database out of the assembly into the domain folder; OnUninstall
+            // deletes the same file.
+            HelperUtility.GetResource(System.Reflection.Assembly.GetExecutingAssembly(), "FTPServer.Quota.ftp.quota.mdb", pReg + "\\ftp.quota.mdb");
+
+			return MethodState.SUCCESS;
+		}
+
+		public override MethodState OnUninstall(string domain)
+		{
+			string					pReg				= DomainUtility.GetDomainPath(domain);
+
+			HelperUtility.FileDelete(pReg+@"\ftp.quota.mdb");
+
+			return MethodState.SUCCESS;
+		}
+
+		public override MethodState OnSetting()
+		{
+			frmList lstf = new frmList(Session.Domain);
+			lstf.ShowDialog();
+			lstf.Dispose();
+
+			return MethodState.SUCCESS;
+		}
+
+		/// <summary>
+		/// Any failure reading the account counts as no master key, so the user goes on to the
+		/// quota key check.
+		/// </summary>
+		private bool HasMasterKey(string user, string domain)
+		{
+			try
+			{
+				Accounting		acct			= new Accounting(domain);
+
+				return acct.HasMasterKey(user);
+			}
+			catch
+			{
+			}
+			
+			return false;
+		}
+
+		/// <summary>
+		/// Builds the session only on the first sign-on of a user name; repeat sign-ons keep the
+		/// existing counters.
+		/// </summary>
+		private void obj_SignedOn(object sender, SignedOnEventArgs e)
+		{
+			if (!sizes.ContainsKey(e.User))
+			{
+				//create a user session
+				var handler	= new CQuotaSession();
+
+                lock (handler)
+				{
+                    handler.First = true;
+
+
+					//get the user key
+					if (HasMasterKey(e.User, e.Domain))
+					{
+						// Master-key holders are never limited and get no quota or size lookup.
+						handler.IsLimited = false;	
+					}
+					else
+					{
+						handler.IsLimited	= OBDATEC.Management.User.HasKey (e.User, e.Domain, this.LimKey, CheckUserKey.CHK_ANYKEY );
+					}
+
+					if (!sizes.ContainsKey(e.User))
+					{
+						sizes.Add(e.User,handler);
+					}
+
+					if (handler.IsLimited)
+					{
+						//Get the quota value
+						CQuotaManager			qManag	= new CQuotaManager(Session.Domain);
+						
+						try
+						{
+							if (qManag.xstUserID(e.User))
+							{
+								// The stored value is scaled by 1024, e.g. 500 becomes 512000.
+								handler.Quota	= qManag.GetUserSize(e.User) * 1024;
+							}
+							else
+							{
+								var _lstKeys		= new System.Collections.ArrayList();
+								var _acct			= new Accounting(e.Domain);
+								var _strList		= _acct.GetUserAllKeys(e.User);
+
+								if (_strList != null)
+								{
+									_lstKeys.AddRange(_strList);
+								}
+
+								for(int i = 0; i < _lstKeys.Count; i++)
+								{
+									// Turns each key into a DataTable.Select term with single
+									// quotes doubled, e.g. A and O'B give [key]='A' OR
+									// [key]='O''B'.
+									_lstKeys[i]		= "[key]='" + Convert.ToString(_lstKeys[i]).Replace("'", "''") + "'";
+								}
+
+								if (_lstKeys.Count > 0)
+								{
+									_strList			= new string[_lstKeys.Count];
+									
+									_lstKeys.CopyTo(0,_strList,0,_lstKeys.Count);
+								}
+
+								// With no keys the filter is an empty string, and Select with an
+								// empty filter returns every row.
+								string _condition	= String.Join(" OR ", _strList);
+								
+								System.Data.DataTable _tblKeys		= qManag.KeysQuota;
+								System.Data.DataRow[] _arKeys		= _tblKeys.Select(_condition);
+
+								handler.Quota 		= 0;
+
+								for(int i = 0; i < _arKeys.Length; i++)
+								{
+									// Column 2 of each matching row is summed, so a user holding
+									// several keys gets the total of their quotas.
+									handler.Quota   += long.Parse(_arKeys[i][2].ToString());
+								}
+								
+								handler.Quota 		*= 1024;
+							}
+
+							//Get the server space
+							FtpAccessManager	_acManag	= new FtpAccessManager(e.Domain,e.User,true);
+
+							try
+							{
+								// Used bytes start from the server's current total for the user; a
+								// failed read starts them at 0.
+								handler.Size		= _acManag.GetSize();
+							}
+							catch
+							{
+								handler.Size		= 0;
+							}
+						}
+						finally
+						{
+							qManag.Dispose();
+							qManag = null;
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Dropping the session means the next sign-on reloads quota and used size from storage.
+		/// </summary>
+		private void obj_SignedOff(object sender, SignedOffEventArgs cmd)
+		{
+			if (sizes.ContainsKey(cmd.User))
+			{
+				sizes.Remove(cmd.User);
+			}
+		}
+
+		private void obj_FileDeleted(object sender, DeletedEventArgs e)
+		{
+			if (!sizes[e.User].IsLimited)
+			{
+				return;
+			}
+			if (sizes.ContainsKey(e.User) && e.Size != 0)
+			{
+				// The new running total, not the deleted file size, is written as the directory
+				// size; Convert.ToInt32 throws above 2147483647.
+				sizes[e.User].Size -= e.Size;
+				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,true);
+
+				if(!_acManag.UpdateDirectoryAlias(e.VDir,Convert.ToInt32(sizes[e.User].Size)))
+				{
+					OBDATEC.Audit.WriteError(this, 2, "ftpserver.quota.dll", "FTP Quota Manager: ERROR in updating size during deletation.", string.Format ( "User:{0} Domain:{1} Vdir:{2} +FileSize:{3} (bytes)", e.User, e.Domain, e.VDir, e.Size ));
+				}
+			}
+		}
+	}
+}

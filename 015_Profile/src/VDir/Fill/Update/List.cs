@@ -1,0 +1,347 @@
+using System;
+using System.Collections.Generic;
+using OBDATEC.Library.Web;
+using Profile.DAL;
+using Profile.DAL.Data;
+using Profile.DAL.Manager;
+
+namespace VDir.Fill.Update
+{
+    public class List : WebApplication
+    {
+        WebParam _par;
+        int _id;
+
+        public override void ProcessBegin()
+        {
+            // verify it is a member of the system
+            if (!WebResponse.Authenticate())
+            {
+                return;
+            }
+
+            PrepareParam();
+
+            // verify the id
+            if (!_par.IsValid("id"))
+            {
+                Profile.ProfileError.RedirectErrorTo(this, "", "ERR1");
+            }
+            else
+                _id = _par.GetInt("id");
+
+            // verify if the user has access to that category
+            if (!Profile.Common.HasAccessToCategory(UserID, Domain, _id))
+            {
+                WebResponse.SendError403();
+            }
+
+            // get all params to update
+            QuestionAnswer[] all = GetAnswers();
+
+            // verify errors
+            string[] errors = getListOfErrors(all);
+
+            if (errors.Length > 0)
+            {
+                WebResponse.Redirect("/" + WebRequest.VDir + "/fill?" + _par.Query + "&error=<ul> " + string.Concat(errors) + "</ul>");
+                return;
+            }
+            ProfileAnswerManager man = new ProfileAnswerManager(Domain);
+            man.RegisterAnswer(all);
+
+            // to category
+            WebResponse.Redirect("/" + WebRequest.VDir);
+        }
+
+        private void PrepareParam()
+        {
+            WebMultiPartFormManager man = new WebMultiPartFormManager(WebRequest, true);
+            WebMultiPartFormPart[] parts = man.Parts.ToArray();
+            _par = new WebParam(parts);
+        }
+
+        private string[] getListOfErrors(QuestionAnswer[] all)
+        {
+            List<string> result = new List<string>();
+            ProfileQuestionManager qm = new ProfileQuestionManager(Domain);
+
+            // loop over answers to verify if all obligatory was filled
+            for (int i = 0; i < all.Length; i++)
+            {
+                QuestionAnswer qa = all[i];
+                if (qa.Type == QAType.DateTime)
+                {
+                    GetErrorsOnDateTime(result, qm, qa);
+                }
+                else
+                    if (qa.Type == QAType.List)
+                    {
+                        GetErrorsOnList(result, qm, qa);
+                    }
+                    else
+                        if (qa.Type == QAType.Number)
+                        {
+                            GetErrorsOnNumber(result, qm, qa);
+                        }
+                        else
+                            if (qa.Type == QAType.Object)
+                            {
+                                GetErrorsOnObject(result, qm, qa);
+                            }
+                            else
+                                if (qa.Type == QAType.Text)
+                                {
+                                    GetErrorsOnText(result, qm, qa);
+                                }
+                                else
+                                    if (qa.Type == QAType.YesNo)
+                                    {
+                                        YesNo(result, qm, qa);
+                                    }
+            }
+            return result.ToArray();
+        }
+
+        private string getErrorDescription(string title, string msg, string question)
+        {
+            return string.Format("<li>{0} on '{2}': {1}</li>", title, msg, question);
+        }
+
+        private string getErrorDescription(string title, string msg)
+        {
+            return string.Format("<li>{0}: {1}</li>", title, msg);
+        }
+
+        private void YesNo(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
+        {
+            QuestionYesNo qyn = qm.GetYesNo(qa.QuestionID);
+            if (qyn.Obligatory)
+            {
+                if (qa.Answer.Length == 0)
+                {
+                    lst.Add("<li>Required: " + qyn.Question + "</li>");
+                }
+            }
+        }
+
+        private void GetErrorsOnText(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
+        {
+            QuestionText qyn = qm.GetText(qa.QuestionID);
+            if (qyn.Obligatory)
+            {
+                if (qa.Answer.Length == 0)
+                {
+                    lst.Add(getErrorDescription("Required", qyn.Question));
+                    return;
+                }
+                if (qyn.Obligatory && qa.Answer.Length > qyn.MaxLength || qa.Answer.Length < qyn.MinLength)
+                {
+                    lst.Add(getErrorDescription("Not a valid length"
+                                                , string.Format("Min:{0} Max:{1}", qyn.MinLength, qyn.MaxLength)
+                                                , qyn.Question));
+                    return;
+                }
+            }
+            else
+            {
+                if (qa.Answer.Length != 0)
+                {
+
+                    if (qyn.Obligatory && qa.Answer.Length > qyn.MaxLength || qa.Answer.Length < qyn.MinLength)
+                    {
+                        lst.Add(getErrorDescription("Not a valid length"
+                                                    , string.Format("Min:{0} Max:{1}", qyn.MinLength, qyn.MaxLength)
+                                                    , qyn.Question));
+                    }
+                }
+            }
+        }
+
+        private void GetErrorsOnObject(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
+        {
+            QuestionObject qo = qm.GetObject(qa.QuestionID);
+            if (qo.Obligatory)
+            {
+                if (qa.Answer.Length == 0)
+                {
+                    lst.Add("<li>Required: " + qo.Question + "</li>");
+                    return;
+                }
+                byte[] objData = _par.GetObject("question_object_" + qa.QuestionID);
+
+                if (objData == null)
+                    lst.Add("<li>Required: " + qo.Question + "</li>");
+            }
+        }
+
+        private void GetErrorsOnNumber(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
+        {
+            QuestionNumber qo = qm.GetNumber(qa.QuestionID);
+            if (qo.Obligatory)
+            {
+                if (qa.Answer.Length == 0)
+                {
+                    lst.Add(getErrorDescription("Required", qo.Question));
+                    return;
+                }
+
+                if (!OBDATEC.Utility.HelperUtility.IsNumber(qa.Answer))
+                {
+                    lst.Add(getErrorDescription("Invalid type:", "Number only", qo.Question));
+                    return;
+                }
+                if (int.Parse(qa.Answer) > qo.Maximum || int.Parse(qa.Answer) < qo.Minimum)
+                {
+                    lst.Add(getErrorDescription("Invalid range"
+                                                , string.Format("Min:{0} Max:{1}", qo.Minimum, qo.Maximum)
+                                                , qo.Question));
+                    return;
+                }
+            }
+            else
+            {
+                if (qa.Answer.Length != 0)
+                {
+                    if (!OBDATEC.Utility.HelperUtility.IsNumber(qa.Answer))
+                    {
+                        lst.Add(getErrorDescription("Invalid type:", "Number only", qo.Question));
+                        return;
+                    }
+                    if (int.Parse(qa.Answer) > qo.Maximum || int.Parse(qa.Answer) < qo.Minimum)
+                    {
+                        lst.Add(getErrorDescription("Invalid range"
+                                                    , string.Format("Min:{0} Max:{1}", qo.Minimum, qo.Maximum)
+                                                    , qo.Question));
+                    }
+                }
+            }
+        }
+
+        private void GetErrorsOnList(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
+        {
+            QuestionList qo = qm.GetList(qa.QuestionID);
+
+            if (qa.ItemID == -1 &&
+                qa.Answer == "")
+            {
+                string[] names = _par.GetParamNames();
+                bool hasValue = false;
+                for (int i = 0; i < names.Length; i++)
+                {
+                    if (names[i].StartsWith("question_listitem_" + qo.ID + "."))
+                    {
+                        hasValue = true;
+                        break;
+                    }
+                }
+
+                if (qo.Obligatory && !hasValue)
+                {
+                    lst.Add("<li>Required: " + qo.Question + "</li>");
+                    return;
+                }
+            }
+            else
+            {
+                qo = qm.GetList(qa.QuestionID);
+                if (qo.Obligatory)
+                {
+                    if (qa.Answer.Length == 0)
+                    {
+                        lst.Add("<li>Required: " + qo.Question + "</li>");
+                    }
+                }
+            }
+        }
+
+        private void GetErrorsOnDateTime(List<string> result, ProfileQuestionManager qm, QuestionAnswer all)
+        {
+            QuestionDateTime dt = qm.GetDateTime(all.QuestionID);
+            if (dt.Obligatory)
+            {
+                if (all.Answer.Length == 0)
+                {
+                    result.Add(getErrorDescription("Required", dt.Question));
+                    return;
+                }
+                string[] parts = all.Answer.Split('/');
+                if (parts.Length != 3 ||
+                    !OBDATEC.Utility.HelperUtility.IsNumber(parts[0]) ||
+                    !OBDATEC.Utility.HelperUtility.IsNumber(parts[1]) ||
+                    !OBDATEC.Utility.HelperUtility.IsNumber(parts[2]))
+                {
+                    result.Add(getErrorDescription("Required", dt.Question, "mm/dd/yyyy"));
+                    return;
+                }
+                try
+                {
+                    DateTime date = new DateTime(int.Parse(parts[2]), int.Parse(parts[0]), int.Parse(parts[1]));
+                    if (date < dt.Minimum || date > dt.Maximum)
+                        result.Add(getErrorDescription("Not a valid length"
+                                    , string.Format("Min:{0} Max:{1}", dt.Minimum, dt.Maximum)
+                                    , dt.Question));
+                }
+                catch
+                {
+                    result.Add(getErrorDescription("Invalid date", dt.Question));
+                }
+            }
+            else
+            {
+                if (all.Answer.Length != 0)
+                {
+                    string[] parts = all.Answer.Split('/');
+                    if (parts.Length != 3 ||
+                        !OBDATEC.Utility.HelperUtility.IsNumber(parts[0]) ||
+                        !OBDATEC.Utility.HelperUtility.IsNumber(parts[1]) ||
+                        !OBDATEC.Utility.HelperUtility.IsNumber(parts[2]))
+                    {
+                        result.Add(getErrorDescription("Required", dt.Question, "mm/dd/yyyy"));
+                        return;
+                    }
+                    try
+                    {
+                        DateTime date = new DateTime(int.Parse(parts[2]), int.Parse(parts[0]), int.Parse(parts[1]));
+                        if (date < dt.Minimum || date > dt.Maximum)
+                            result.Add(getErrorDescription("Not a valid length"
+                                        , string.Format("Min:{0} Max:{1}", dt.Minimum, dt.Maximum)
+                                        , dt.Question));
+                    }
+                    catch
+                    {
+                        result.Add(getErrorDescription("Invalid date", dt.Question));
+                    }
+                }
+            }
+        }
+
+        private QuestionAnswer[] GetAnswers()
+        {
+            List<QuestionAnswer> all = new List<QuestionAnswer>();
+            string[] names = _par.GetParamNames();
+            string[] values = _par.GetParamValues();
+
+            for (int i = 0; i < _par.Count; i++)
+            {
+                if (names[i].StartsWith("question_"))
+                {
+                    QuestionAnswer qa = new QuestionAnswer(UserID, names[i], values[i]);
+
+                    if (qa.Type == QAType.Object)
+                    {
+                        qa.Data = _par.GetObject(names[i]);
+                        if (qa.Data == null)
+                        {
+                            continue;
+                        }
+                    }
+
+                    all.Add(qa);
+                }
+            }
+
+            return all.ToArray();
+        }
+    }
+}

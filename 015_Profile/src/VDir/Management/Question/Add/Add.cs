@@ -1,0 +1,43 @@
+using WB.Library;
+using WB.Library.Web;
+
+using WB.Library.DataBase;
+using WB.Library.DataBase.Helper;
+
+using Profile;
+using Profile.DAL.Manager;
+using Profile.DAL.Data;
+
+namespace VDir.Management.Question.Add
+{
+    /// <summary>
+    /// Summary description for Add
+    /// </summary>
+    public class Add : WebApplication
+    {
+        private TextVariables var = null;
+        private PageTemplate dnf = null;
+        private WebParam par = null;
+
+        public Add() { }
+
+        public override void ProcessBegin()
+        {
+            if (!WebResponse.Authenticate())
+                return;
+
+            if (!new Accounting(Domain).HasMasterKey(UserID))
+                WebResponse.SendError403();
+
+            par = new WebParam(WebRequest);
+            if(!par.IsValid("type"))
+                ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR1");
+            var = new TextVariables();
+            var.AutoEncodeDecode = true;
+            dnf = new PageTemplate("profile\\admin\\question\\add\\" + par["type"] + ".htm", var, this);
+            ProfileError.SetError(dnf, par);
+            var["PROFILE_QUESTION_TYPE"] = par["type"];
+            WebResponse.Write(dnf.ResolvePage());
+        }
+    }
+}

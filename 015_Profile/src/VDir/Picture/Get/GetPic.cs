@@ -1,0 +1,67 @@
+namespace VDir.Picture.Get {
+  using System;
+  using System.IO;
+  using System.Security.Cryptography;
+  using OBDATEC.Library;
+  using OBDATEC.Library.Web;
+  using OBDATEC.Library.Web.Controls;
+  using OBDATEC.Library.Web.Data;
+  using OBDATEC.Library.Web.Messages;
+  using OBDATEC.Library.Web.Validation;
+  using OBDATEC.Library.Resources;
+  using OBDATEC.Library.DataBase;
+  using Profile.DAL.Manager;
+  using Profile.DAL.Data;
+  using Profile.DAL;
+
+  public class GetPic: WebApplication {
+    
+    private WebParam _par;
+
+    public override void ProcessBegin() {
+      _par = new WebParam(WebRequest);
+      if (_par.IsValid("id") && _par.IsValidNumber("w") && _par.IsValidNumber("h")) {
+        int w = _par.GetInt("w");
+        int h = _par.GetInt("h");
+        byte[] data = getImage(_par["id"],w,h);
+        if (data != null) {
+          byte[] temp = data;
+    			WebResponse.setStatus("200 OK");
+    			WebResponse.addHeader(WebRequest.Version, "image/jpeg", temp.Length.ToString());
+    			WebResponse.addHeader();
+    			/* Write the file */ 
+    			WebResponse.Write(temp);    
+        }
+      }
+    }
+    
+    private byte[] getImage(string id, int w, int h) {
+      byte[] data = null;
+      string filename = OBDATEC.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + _par["id"];
+      if (File.Exists(filename)) {
+        if (w != 0 && h != 0) {
+          MemoryStream ms = null;
+          try {
+            ms = new MemoryStream();
+            var Bitmap = new System.Drawing.Bitmap(filename);
+            var resizedBitmap = Bitmap.GetThumbnailImage(w, h, null, IntPtr.Zero);
+            resizedBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+            data = ms.ToArray();
+          } catch {
+          }
+          finally {
+            if (ms != null) {
+              ms.Close();
+            }
+          }
+        }
+        else {
+          data = File.ReadAllBytes(filename);           
+        }
+      }
+      return data;
+    }
+
+    public GetPic() : base() {}
+  }
+}

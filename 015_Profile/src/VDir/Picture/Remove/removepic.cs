@@ -1,0 +1,42 @@
+namespace VDir.Picture.Remove {
+  using System;
+  using System.IO;
+  using OBDATEC.Library;
+  using OBDATEC.Library.Web;
+  using OBDATEC.Library.Web.Controls;
+  using OBDATEC.Library.Web.Data;
+  using OBDATEC.Library.Web.Messages;
+  using OBDATEC.Library.Web.Validation;
+  using OBDATEC.Library.Resources;
+  using OBDATEC.Library.DataBase;
+  using Profile.DAL.Manager;
+  using Profile.DAL.Data;
+  using Profile.DAL;
+
+  public class RemovePic: WebApplication {
+    
+    private WebParam _par;
+    
+    public override void ProcessBegin() {
+      if (!WebResponse.Authenticate()) {
+        return;
+      }
+    
+      _par = new WebParam(WebRequest);
+      if (_par.IsValid("id") && _par.IsValid("qid")) {
+        string filename = OBDATEC.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + _par["id"];
+        if (File.Exists(filename)) {
+          OBDATEC.Utility.HelperUtility.FileDelete(filename);
+          ProfileAnswerManager am = new ProfileAnswerManager(Domain);
+          int id = am.IndexOf(UserID,_par.GetInt("qid"),QAType.Object);
+          if (id != -1) {
+            am.Remove(id);   
+          }
+        }
+      }
+      WebResponse.Redirect("/" + WebRequest.VDir);
+    }
+
+    public RemovePic() : base() {}
+  }
+}

@@ -1,0 +1,32 @@
+using WB.Library.Web;
+using WB.Library;
+
+namespace VDir.Logoff
+{
+	/// <summary>
+	/// Summary description for logoff.
+	/// </summary>
+	public class Logoff :WebApplication
+	{
+		const string CookieName = "WebLiteAuth";
+		public Logoff()
+		{
+		}
+		PageTemplate dnf;
+		public override  void ProcessBegin()
+		{
+			if(WebRequest.AuthenticationType == "Cookie" 
+				|| (WebRequest.IsAuthenticated && WebRequest.IsAuthenticatedOK))
+			{
+				WebResponse.setStatus("200 OK");
+				WebResponse.setCookie(CookieName, "", "/");
+				dnf = new PageTemplate("session\\logoff.htm", new TextVariables(), this );
+				WebResponse.Write(dnf.ResolvePage());
+			}
+			else
+			{
+				WebResponse.Close();
+			}
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using WB.Library;
+using WB.Accounting;
+using WB.Accounting.Data;
+using WB.Library.QueuedWork;
+using WB.Library.Web;
+
+namespace VDir
+{
+    class ConsoleAdmin : WebAdministration
+    {
+        /// <summary>
+        /// Loads the domain's "signup.wbmsg" settings file so the admin console can edit it.
+        /// </summary>
+        public override void Config(string domain)
+        {
+            OBDATEC.Utility.HelperUtility.LoadWbCnf(domain,"signup.wbmsg",true);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SmtpServer
+{
+	/// <summary>
+	/// Handlers refuse the recipient's mailbox size by setting e.Allow to false.
+	/// </summary>
+	public delegate void ValidateMailBoxSizeEventHandler( object sender, ValidateMailBoxSizeEventArgs e );
+}
