@@ -1,8 +1,8 @@
 using System;
 using System.Text;
 using System.Collections;
-using OBDATEC.Library.Exporter;
-using OBDATEC.Library;
+using WB.Library.Exporter;
+using WB.Library;
 
 namespace OBDATEC.Console.Library
 {
