@@ -229,7 +229,7 @@ namespace OBDATEC
 
 		public override MethodState OnUninstall(string domain)
 		{
-			string DomainPath = global::OBDATEC.Library.DomainUtility.GetDomainPath (domain);
+			string DomainPath = global::WB.Library.DomainUtility.GetDomainPath (domain);
 			try
 			{
 				// Deletes the whole Mailbox tree, stored user mail included. Failures such as a
@@ -237,13 +237,13 @@ namespace OBDATEC
 				Directory.Delete (DomainPath+"\\Mailbox",true);
 			}
 			catch{}			
-			new OBDATEC.Library.MessageFile (domain,"SmtpServer.wbmsg").Clear ();
-			return MethodState.Succeed;
+			new global::WB.Library.MessageFile (domain,"SmtpServer.wbmsg").Clear ();
+			return MethodState.Success;
 		}
 
 		public override MethodState OnInstall(string domain)
 		{
-			string DomainPath = global::OBDATEC.Library.DomainUtility.GetDomainPath (domain);
+			string DomainPath = global::WB.Library.DomainUtility.GetDomainPath (domain);
 			// CreateDirectory does nothing for folders that already exist, so installing again
 			// keeps existing mail.
 			Directory.CreateDirectory (DomainPath+"\\Mailbox");
@@ -252,22 +252,22 @@ namespace OBDATEC
 			Directory.CreateDirectory (DomainPath+"\\Mailbox\\Users");
 			
 			base.InstallConfig ("SmtpServer.wbmsg", base.GetResource (Assembly.GetExecutingAssembly(), "SmtpServer.SmtpServer.wbmsg"), domain);			
-			return MethodState.Succeed;
+			return MethodState.Success;
 		}
 
 		public override MethodState OnAbout()
 		{
-			new OBDATEC.Library.Control.WBFormPluginAbout (base.Info).ShowDialog();
-			return MethodState.Succeed;
+			new global::WB.Library.Control.WBFormPluginAbout (base.Info).ShowDialog();
+			return MethodState.Success;
 		}
 
 		public override MethodState OnStop()
 		{
 			bool state = base.WB.Management.Module.StopServer (base.Session.ID);
 			if (state == true)
-				return  MethodState.Succeed;
+				return  MethodState.Success;
 			else
-				return  MethodState.ErrorOccured;
+				return  MethodState.Failure;
 		}
 
 		public override MethodState OnInitialize()
@@ -280,7 +280,7 @@ namespace OBDATEC
 			base.WB.Management.Module.RegisterPluginEvent (this);
 			
 
-			return MethodState.Succeed;
+			return MethodState.Success;
 		}
 
 
@@ -296,10 +296,10 @@ namespace OBDATEC
 				base.WB.ClientConnected  += new ClientConnectedEventHandler (WB_ClientConnected);
 				base.WB.ChannelReseted   += new ChannelResetedEventHandler (WB_ChannelReseted);
 				base.AddPort (port);				
-				return MethodState.Succeed;
+				return MethodState.Success;
 			}
 			else
-				return  MethodState.ErrorOccured;		
+				return  MethodState.Failure;		
 		}
 
 		public override MethodState OnStart()
@@ -312,10 +312,10 @@ namespace OBDATEC
 				// Options are read only after a successful start, and each later connection gets
 				// this same instance; a connection made before OnStart would get null options.
 				smtpOption = LoadOptions ();				
-				return  MethodState.Succeed;
+				return  MethodState.Success;
 			}
 			else
-				return  MethodState.ErrorOccured;		
+				return  MethodState.Failure;		
 		}
 		private void WB_ChannelReseted(ServerChannel sender)
 		{
@@ -341,21 +341,21 @@ namespace OBDATEC
 			SmtpOptions tmpOption = new SmtpOptions ();
 			// Reads the config of the session's domain; the same name is used by install and
 			// uninstall.
-			OBDATEC.Library.MessageFile   f = new OBDATEC.Library.MessageFile (base.Session.Domain ,"smtpserver.wbmsg");
+			global::WB.Library.MessageFile   f = new global::WB.Library.MessageFile (base.Session.Domain ,"smtpserver.wbmsg");
 			// The integer reads are cast to int, so a stored value outside the int range would not
 			// fit.
-			tmpOption.port = (int) f.GetInteger (global::OBDATEC.Library.OptionType.Service , "port");			
-			tmpOption.SessionTimeout = (int) f.GetInteger (global::OBDATEC.Library.OptionType.Service , "sesout");			
-			tmpOption.CommandTimeout = (int) f.GetInteger (global::OBDATEC.Library.OptionType.Service , "cmdout");			
-			tmpOption.AuthenticationNeed = f.GetBoolean (global::OBDATEC.Library.OptionType.Service , "auth");			
-			tmpOption.FullLog = f.GetBoolean (global::OBDATEC.Library.OptionType.Service , "full log");			
-			tmpOption.PostUserID = f.GetString (global::OBDATEC.Library.OptionType.Service , "postuser");			
-			tmpOption.PostPassword = f.GetString (global::OBDATEC.Library.OptionType.Service , "postpass");			
-			tmpOption.MaxMessageSize = (int) f.GetInteger (global::OBDATEC.Library.OptionType.Service , "maxmsgsize");									
-			tmpOption.MaxRcpt = (int)f.GetInteger (global::OBDATEC.Library.OptionType.Service , "maxrcpt");									
-			tmpOption.MaxBadCommand = (int)f.GetInteger (global::OBDATEC.Library.OptionType.Service , "maxbadcmd");
+			tmpOption.port = (int) f.GetInteger (global::WB.Library.OptionType.Service , "port");			
+			tmpOption.SessionTimeout = (int) f.GetInteger (global::WB.Library.OptionType.Service , "sesout");			
+			tmpOption.CommandTimeout = (int) f.GetInteger (global::WB.Library.OptionType.Service , "cmdout");			
+			tmpOption.AuthenticationNeed = f.GetBoolean (global::WB.Library.OptionType.Service , "auth");			
+			tmpOption.FullLog = f.GetBoolean (global::WB.Library.OptionType.Service , "full log");			
+			tmpOption.PostUserID = f.GetString (global::WB.Library.OptionType.Service , "postuser");			
+			tmpOption.PostPassword = f.GetString (global::WB.Library.OptionType.Service , "postpass");			
+			tmpOption.MaxMessageSize = (int) f.GetInteger (global::WB.Library.OptionType.Service , "maxmsgsize");									
+			tmpOption.MaxRcpt = (int)f.GetInteger (global::WB.Library.OptionType.Service , "maxrcpt");									
+			tmpOption.MaxBadCommand = (int)f.GetInteger (global::WB.Library.OptionType.Service , "maxbadcmd");
 			// Unlike the Service options, this one is read from the Special section.
-			tmpOption.ValidateIncomingIP= f.GetBoolean (global::OBDATEC.Library.OptionType.Special , "valid incoming ip");			
+			tmpOption.ValidateIncomingIP= f.GetBoolean (global::WB.Library.OptionType.Special , "valid incoming ip");			
 			return tmpOption;
 		}
 

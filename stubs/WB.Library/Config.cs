@@ -27,7 +27,11 @@ namespace WB.Library
 
 		public MessageFile(string domain, string file)
 		{
-			path = DomainUtility.GetDomainPath(domain) + "\\" + file;
+			string folder = DomainUtility.GetDomainPath(domain);
+			path = folder + "\\" + file;
+			// The host's file names are case-insensitive: the code names one file in several spellings.
+			if (!File.Exists(path) && Directory.Exists(folder))
+				path = Directory.GetFiles(folder).FirstOrDefault(f => string.Equals(Path.GetFileName(f), file, StringComparison.OrdinalIgnoreCase)) ?? path;
 		}
 
 		public bool IsConfigFileExist() { return File.Exists(path); }
