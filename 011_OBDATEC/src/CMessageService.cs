@@ -52,7 +52,7 @@ public class CMessageService : WBPluginBase, IMessageService
     WB.Audit.WriteInformation(this, 1, "messageservice.dll", "Message Service", "SessionID: " + Session.ID);
     WB.Management.Domain.DomainLoaded += new EventHandler(WB_DomainLoaded);
     _smtpEvents = WB.Management.Module.GetRegisteredEvent("SMTP Server", Session) as SmtpServer.ISmtpEvents;
-    return MethodState.Ok;
+    return MethodState.Success;
   }
 
   private void HandleEvents()
@@ -98,7 +98,7 @@ public class CMessageService : WBPluginBase, IMessageService
   {
     #region Check Host Rejection
     ServerChannel serverChannel = sender as ServerChannel;
-    WB.Library.MessageFile smtpServerConfig = new WB.Library.MessageFile(e.Domain, "smtpserver.wbmsg");
+    global::WB.Library.MessageFile smtpServerConfig = new global::WB.Library.MessageFile(e.Domain, "smtpserver.wbmsg");
     string[] rejectionList = smtpServerConfig.GetList(OptionType.Base, "reject from host");
 
     switch (e.Command)
@@ -107,7 +107,7 @@ public class CMessageService : WBPluginBase, IMessageService
       case "EHLO":
         #region IP
         string[] hostIPs = global::WB.Utility.IpRangeChecker.Filter(rejectionList, global::WB.Utility.IpRangeChecker.IPType.IP);
-        WB.Utility.IpRangeChecker icrejection = new WB.Utility.IpRangeChecker();
+        global::WB.Utility.IpRangeChecker icrejection = new global::WB.Utility.IpRangeChecker();
         icrejection.Add(hostIPs);
         if (icrejection.IsInList(serverChannel.ClientIP))
         {
@@ -124,7 +124,7 @@ public class CMessageService : WBPluginBase, IMessageService
           string[] hosts = global::WB.Utility.IpRangeChecker.Filter(rejectionList, global::WB.Utility.IpRangeChecker.IPType.HOST);
           for (int j = 0; j < hosts.Length && !e.Cancel; j++)
           {
-            WB.Utility.StringValidator sw = new WB.Utility.StringValidator(e.Args, hosts[j]);
+            global::WB.Utility.StringValidator sw = new global::WB.Utility.StringValidator(e.Args, hosts[j]);
             e.Cancel = sw.Validated;
           }
           #endregion
@@ -153,18 +153,18 @@ public class CMessageService : WBPluginBase, IMessageService
         }
       }
 
-      WB.Library.Accounting acc = new WB.Library.Accounting(domain);
-      WB.Library.MessageFile msgFile = new MessageFile(domain, "SmtpServer.wbmsg");
+      global::WB.Library.Accounting acc = new global::WB.Library.Accounting(domain);
+      global::WB.Library.MessageFile msgFile = new MessageFile(domain, "SmtpServer.wbmsg");
 
       string userFolders = global::WB.Library.MessageSystem.GetMailFolder(recipient, domain);
 
       if (!File.Exists(userFolders + "\\" + "Msgs.mdb"))
       {
-        WB.Library.MessageSystem msgSystem = new WB.Library.MessageSystem(recipient, domain);
+        global::WB.Library.MessageSystem msgSystem = new global::WB.Library.MessageSystem(recipient, domain);
         msgSystem.MakeSure();
       }
 
-      WB.Library.MessageSystem msgSystem2 = new WB.Library.MessageSystem(recipient, domain);
+      global::WB.Library.MessageSystem msgSystem2 = new global::WB.Library.MessageSystem(recipient, domain);
       long size = msgSystem2.MailManager.GetMailsSize();
       mailBoxSize = msgSystem2.QuotaManager.GetMailboxSize();
       e.Allow = ((mailBoxSize * 1024) > size);
@@ -178,22 +178,22 @@ public class CMessageService : WBPluginBase, IMessageService
 
   private void obj_MailSavedForLocal(object sender, System.EventArgs e)
   {
-    WB.Library.Mime.MimeParser mp = sender as WB.Library.Mime.MimeParser;
+    global::WB.Library.Mime.MimeParser mp = sender as global::WB.Library.Mime.MimeParser;
     WB.Audit.WriteInformation(this, 2, "messageservice.dll", "Mail saved for local user [From:" + mp.From + "]",
       "To:" + GetStrings(mp.To) + " Cc:" + GetStrings(mp.Cc) + " BCc:" + GetStrings(mp.BCc));
   }
 
   private void obj_MailSavedForRelay(object sender, System.EventArgs e)
   {
-    WB.Library.Mime.MimeParser mp = sender as WB.Library.Mime.MimeParser;
+    global::WB.Library.Mime.MimeParser mp = sender as global::WB.Library.Mime.MimeParser;
     WB.Audit.WriteInformation(this, 3, "messageservice.dll", "Mail saved for Relay [From:" + mp.From + "]", "To:" + GetStrings(mp.To) +
       " Cc:" + GetStrings(mp.Cc) + " BCc:" + GetStrings(mp.BCc));
   }
 
   private void obj_ValidateIncomingIP(object sender, SmtpServer.ValidateIncomingIPEventArgs e)
   {
-    WB.Utility.IpRangeChecker invalidIPs = new WB.Utility.IpRangeChecker();
-    WB.Library.MessageFile smtpConfig = new WB.Library.MessageFile(e.Domain, "SmtpServer.wbmsg");
+    global::WB.Utility.IpRangeChecker invalidIPs = new global::WB.Utility.IpRangeChecker();
+    global::WB.Library.MessageFile smtpConfig = new global::WB.Library.MessageFile(e.Domain, "SmtpServer.wbmsg");
     string[] rejectionList = smtpConfig.GetList(OptionType.Base, "invalid ips");
 
     invalidIPs.Add(rejectionList);
@@ -210,11 +210,11 @@ public class CMessageService : WBPluginBase, IMessageService
       if (WB.Management.User.AuthUser(1, e.Sender.Split('@')[0], "", e.Sender.Split('@')[1]))
       {
         #region Manage Send Rights
-        WB.Library.MessageFile smtpSv = new MessageFile(e.Domain, "smtpserver.wbmsg");
+        global::WB.Library.MessageFile smtpSv = new MessageFile(e.Domain, "smtpserver.wbmsg");
         string rightsFile = smtpSv.GetString(OptionType.Base, "smtp access send").Trim().ToUpper();
         if (rightsFile != "")
         {
-          WB.Library.Accounting _acc = new WB.Library.Accounting(e.Domain);
+          global::WB.Library.Accounting _acc = new global::WB.Library.Accounting(e.Domain);
           e.Allow = _acc.HasKey(rightsFile, e.Sender.Split('@')[0]);
           return;
         }
@@ -228,6 +228,7 @@ public class CMessageService : WBPluginBase, IMessageService
       else
       {
         e.Allow = false;
+        return;
       }
       #endregion
     }
@@ -245,8 +246,8 @@ public class CMessageService : WBPluginBase, IMessageService
       #region Get domain
       XmlMessageFile mainConfig = new XmlMessageFile("WBMain.wbmsg");
       DnsEx.DnsServers = new String[] { 
-        mainConfig.GetString(OptionType.Misc, "dns"), 
-        mainConfig.GetString(OptionType.Misc, "dns2") 
+        mainConfig.GetString(OptionType.Server, "dns"), 
+        mainConfig.GetString(OptionType.Server, "dns2") 
       };
       DnsEx dns = new DnsEx();
       DnsServerResponse dnsSR = dns.Query(e.Sender.Split('@')[1], QTYPE.MX);
@@ -266,11 +267,11 @@ public class CMessageService : WBPluginBase, IMessageService
       if (WB.Management.User.AuthUser(1, e.RCPT.Split('@')[0], "", e.RCPT.Split('@')[1]))
       {
         #region Manage Receive Rights
-        WB.Library.MessageFile smtp = new MessageFile(e.Domain, "smtpserver.wbmsg");
+        global::WB.Library.MessageFile smtp = new MessageFile(e.Domain, "smtpserver.wbmsg");
         string rightsFile = smtp.GetString(OptionType.Base, "smtp access rcv").Trim().ToUpper();
         if (rightsFile != "")
         {
-          WB.Library.Accounting _acc = new WB.Library.Accounting(e.Domain);
+          global::WB.Library.Accounting _acc = new global::WB.Library.Accounting(e.Domain);
           e.Allow = _acc.HasKey(rightsFile, e.RCPT.Split('@')[0]);
         }
         else
@@ -280,7 +281,7 @@ public class CMessageService : WBPluginBase, IMessageService
         #endregion
         if (e.Allow)
         {
-          WB.Library.MessageSystem msgSystem = new WB.Library.MessageSystem(e.RCPT, e.Domain, false);
+          global::WB.Library.MessageSystem msgSystem = new global::WB.Library.MessageSystem(e.RCPT, e.Domain, false);
           msgSystem.MakeSure();
         }
         else
@@ -309,7 +310,7 @@ public class CMessageService : WBPluginBase, IMessageService
     {
       foreach (string blockedRcpt in blockedRcptTo)
       {
-        WB.Utility.StringValidator sw = new StringValidator(GetEmail(e.Sender), blockedRcpt);
+        global::WB.Utility.StringValidator sw = new StringValidator(GetEmail(e.Sender), blockedRcpt);
         e.Allow = !sw.Validated;
         if (!e.Allow)
           break;
@@ -344,7 +345,7 @@ public class CMessageService : WBPluginBase, IMessageService
 
   private bool ValidateReceiver(string recipientEmail, string domain, bool validate)
   {
-    WB.Library.MessageSystem ms = new WB.Library.MessageSystem(recipientEmail, domain);
+    global::WB.Library.MessageSystem ms = new global::WB.Library.MessageSystem(recipientEmail, domain);
 
     if (!ms.UserFoldersExist)
     {
@@ -384,14 +385,14 @@ public class CMessageService : WBPluginBase, IMessageService
   {
     frmAdmin admin = new frmAdmin(Session.Domain);
     admin.Show();
-    return MethodState.Ok;
+    return MethodState.Success;
   }
   #endregion
   #region OnAbout
   public override MethodState OnAbout()
   {
     (new WBFormPluginAbout(Info)).ShowDialog();
-    return MethodState.Ok;
+    return MethodState.Success;
   }
   #endregion
   #region OnStart
@@ -408,9 +409,9 @@ public class CMessageService : WBPluginBase, IMessageService
       smtpOutID = new Thread(smtpoutStart);
       smtpOutID.IsBackground = true;
       smtpOutID.Start();
-      return MethodState.Ok;
+      return MethodState.Success;
     }
-    catch { return MethodState.Error; }
+    catch { return MethodState.Failure; }
   }
   #endregion
   #region OnStop
@@ -426,9 +427,9 @@ public class CMessageService : WBPluginBase, IMessageService
         WB.Management.Module.UnregisterPluginEvent(this);
       }
       smtpOutID.Abort();
-      return MethodState.Ok;
+      return MethodState.Success;
     }
-    catch { return MethodState.Error; }
+    catch { return MethodState.Failure; }
   }
   #endregion
   #region Methods
@@ -445,14 +446,14 @@ public class CMessageService : WBPluginBase, IMessageService
   }
   private void EmptyTrashFolder(object sender, System.EventArgs e)
   {
-    WB.Library.Accounting accounting = new WB.Library.Accounting(Session.Domain);
+    global::WB.Library.Accounting accounting = new global::WB.Library.Accounting(Session.Domain);
     string[] userList = accounting.GetUserList();
 
     if (userList != null)
     {
       for (int i = userList.GetLowerBound(0); i <= userList.GetUpperBound(0); i++)
       {
-        WB.Library.MessageSystem msgSystem = new WB.Library.MessageSystem(userList[i], Session.Domain);
+        global::WB.Library.MessageSystem msgSystem = new global::WB.Library.MessageSystem(userList[i], Session.Domain);
         int deletedMailCount =
           msgSystem.MailManager.DeletePermanently("Trash", DateTime.Today.AddDays(-1 * _emptyTrashOlderThan));
 
@@ -497,10 +498,10 @@ public class CMessageService : WBPluginBase, IMessageService
             }
             #endregion
             #region Send Rights valid
-            WB.Library.Mime.EAddress sender = new WB.Library.Mime.EAddress(eml.MimeFile.From);
+            global::WB.Library.Mime.EAddress sender = new global::WB.Library.Mime.EAddress(eml.MimeFile.From);
             if (!WB.Management.User.HasAccess(this, sender.Mailbox, sender.Domain))
             {
-              WB.Library.MessageSystem msgSystem = new WB.Library.MessageSystem(eml.MimeFile.From, Session.Domain);
+              global::WB.Library.MessageSystem msgSystem = new global::WB.Library.MessageSystem(eml.MimeFile.From, Session.Domain);
               if (!msgSystem.MailManager.PutMessageInMailBox(
                 "MessageDelivery@" + Session.Domain,
                 "Undelivered Message / Access denied.",
@@ -534,6 +535,8 @@ public class CMessageService : WBPluginBase, IMessageService
               {
                 #region Start Relay
                 string[] failedTos = getAffectedFromFailed(eml);
+                if (failedTos == null || failedTos.Length == 0)
+                  failedTos = Array.FindAll(eml.MimeFile.GetAllReceivers(), r => new global::WB.Library.Mime.EAddress(r).Domain.ToLower() != Session.Domain.ToLower());
                 if (failedTos == null || failedTos.Length == 0)
                 {
                   MoveToNoRecipientsFolder(eml);
@@ -575,7 +578,7 @@ public class CMessageService : WBPluginBase, IMessageService
       #endregion
 
       #region Move File
-      string noRecipientsFolder = WB.Library.DomainUtility.GetDomainPath(this.Session.Domain) + @"\MAILBOX\NoRecepients";
+      string noRecipientsFolder = global::WB.Library.DomainUtility.GetDomainPath(this.Session.Domain) + @"\Mailbox\NoRecepients";
       if (!Directory.Exists(noRecipientsFolder))
       {
         Directory.CreateDirectory(noRecipientsFolder);
@@ -583,7 +586,7 @@ public class CMessageService : WBPluginBase, IMessageService
 
       try
       {
-        File.Move(@"MailBox\smtpout\" + eml.File, @"MailBox\NoRecepients\" + eml.File);
+        File.Move(eml.File, noRecipientsFolder + "\\" + eml.FileInfo.Name);
         this.WB.Audit.WriteError(this, 7, "messageservice.dll", "MessageService: File moved to NoRecipients folder", "File: " + eml.File);
       }
       catch
@@ -612,7 +615,7 @@ public class CMessageService : WBPluginBase, IMessageService
 
   private void clearCurrentList()
   {
-    WB.Library.MessageRelay.DAL.Manager.CurrentMailManager cmm = new CurrentMailManager(Session.Domain);
+    global::WB.Library.MessageRelay.DAL.Manager.CurrentMailManager cmm = new CurrentMailManager(Session.Domain);
     if (!cmm.Clear())
     {
       WB.Audit.WriteError(this, 9, "messageservice.dll",
@@ -621,9 +624,9 @@ public class CMessageService : WBPluginBase, IMessageService
   }
   private void removeFromCurrent(RelayMail mail)
   {
-    WB.Library.MessageRelay.DAL.Data.CurrentData cd = 
+    global::WB.Library.MessageRelay.DAL.Data.CurrentData cd = 
       new CurrentData(mail.Mail.FileInfo, mail.DateTime, mail.Mail.MimeFile.From, String.Join("; ", mail.Mail.MimeFile.GetAllReceivers()));
-    WB.Library.MessageRelay.DAL.Manager.CurrentMailManager cmm = new CurrentMailManager(Session.Domain);
+    global::WB.Library.MessageRelay.DAL.Manager.CurrentMailManager cmm = new CurrentMailManager(Session.Domain);
     if (!cmm.Remove(cd.ID))
     {
       WB.Audit.WriteError(this, 10, "messageservice.dll",
@@ -634,7 +637,7 @@ public class CMessageService : WBPluginBase, IMessageService
   {
     string fileNameWithoutExtension = mail.FileInfo.Name.Replace(@".msg", "");
     Guid fileId = new Guid(fileNameWithoutExtension);
-    WB.Library.MessageRelay.DAL.Manager.FailedMailManager fmm = new FailedMailManager(Session.Domain);
+    global::WB.Library.MessageRelay.DAL.Manager.FailedMailManager fmm = new FailedMailManager(Session.Domain);
     if (!fmm.Delete(fileId))
     {
       WB.Audit.WriteError(this, 11, "messageservice.dll",
@@ -645,21 +648,21 @@ public class CMessageService : WBPluginBase, IMessageService
   {
     string fileNameWithoutExtension = mail.FileInfo.Name.Replace(@".msg", "");
     Guid fileId = new Guid(fileNameWithoutExtension);
-    WB.Library.MessageRelay.DAL.Manager.FailedMailManager fmm = new FailedMailManager(Session.Domain);
+    global::WB.Library.MessageRelay.DAL.Manager.FailedMailManager fmm = new FailedMailManager(Session.Domain);
     return fmm.Exist(fileId);
   }
   private string[] getAffectedFromFailed(WaitedMail mail)
   {
     string fileNameWithoutExtension = mail.FileInfo.Name.Replace(@".msg", "");
     Guid fileId = new Guid(fileNameWithoutExtension);
-    WB.Library.MessageRelay.DAL.Manager.FailedMailManager fmm = new FailedMailManager(Session.Domain);
+    global::WB.Library.MessageRelay.DAL.Manager.FailedMailManager fmm = new FailedMailManager(Session.Domain);
     return fmm.GetAffectedEmails(fileId);
   }
   private void addToCurrent(RelayMail mail)
   {
-    WB.Library.MessageRelay.DAL.Data.CurrentData cd =
+    global::WB.Library.MessageRelay.DAL.Data.CurrentData cd =
       new CurrentData(mail.Mail.FileInfo, mail.DateTime, mail.Mail.MimeFile.From, String.Join("; ", mail.Mail.MimeFile.GetAllReceivers()));
-    WB.Library.MessageRelay.DAL.Manager.CurrentMailManager cmm = new CurrentMailManager(Session.Domain);
+    global::WB.Library.MessageRelay.DAL.Manager.CurrentMailManager cmm = new CurrentMailManager(Session.Domain);
     if (!cmm.Add(cd))
     {
       WB.Audit.WriteError(this, 12, "messageservice.dll",
@@ -722,7 +725,7 @@ public class CMessageService : WBPluginBase, IMessageService
   }
   private void addToFailedList(RelayMail rm)
   {
-    WB.Library.MessageRelay.DAL.Manager.FailedMailManager fmm = new FailedMailManager(Session.Domain);
+    global::WB.Library.MessageRelay.DAL.Manager.FailedMailManager fmm = new FailedMailManager(Session.Domain);
     List<String> affectedEmails = new List<String>();
     if (rm.Errors != null)
     {
@@ -731,7 +734,7 @@ public class CMessageService : WBPluginBase, IMessageService
         affectedEmails.AddRange(rm.Errors[i].AffectedEmails);
       }
     }
-    WB.Library.MessageRelay.DAL.Data.FailedData fd =
+    global::WB.Library.MessageRelay.DAL.Data.FailedData fd =
       new FailedData(rm.Mail.FileInfo, Session.Domain, rm.DateTime, rm.Mail.MimeFile.From, affectedEmails.ToArray());
     if (!fmm.Add(fd))
     {
@@ -742,7 +745,7 @@ public class CMessageService : WBPluginBase, IMessageService
   #region Misc
   private string GetEmail(string str)
   {
-    WB.Library.Mime.EAddress ea = new WB.Library.Mime.EAddress(str);
+    global::WB.Library.Mime.EAddress ea = new global::WB.Library.Mime.EAddress(str);
     return ea.Email;
   }
   private string GetStrings(string[] strs)
@@ -759,7 +762,7 @@ public class CMessageService : WBPluginBase, IMessageService
       DomainCollection dcol = WB.Management.Domain.AllDomains as DomainCollection;
       ArrayList alFiles = new ArrayList();
       string domainPath = DomainUtility.GetDomainPath(Session.Domain);
-      string smtpo = domainPath + @"\mailbox\smtpout";
+      string smtpo = domainPath + @"\Mailbox\SmtpOut";
       return Directory.GetFiles(smtpo, "*.msg");
     }
     catch

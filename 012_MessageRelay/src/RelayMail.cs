@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Threading;
-using OBDATEC.Library.Net;
-using OBDATEC.Library;
-using OBDATEC.Library.Mime;
+using WB.Library.Net;
+using WB.Library;
+using WB.Library.Mime;
 
 
 namespace MessageRelay
@@ -19,19 +19,19 @@ namespace MessageRelay
     {
         private System.Object _domain;
         private WaitedMail _mail;
-        private OBDATEC.WBPluginBase _plugin;
+        private WB.Library.Service.WBPluginBase _plugin;
         private DateTime _startTime;
         private SMTP_Error[] _errors;
         private Dictionary<string, RelayMail> _relayMailDic;
         private Thread th;
         private MemoryStream _ms;
         private SMTP_Client _sc;
-        private OBDATEC.IWBServer _wb;
+        private WB.Library.IWBServer _wb;
 
         public event EventHandler SentSuccessful;
         public event EventHandler SentError;
         
-        public RelayMail(WaitedMail msg, System.String dom, OBDATEC.IWBServer wb, OBDATEC.WBPluginBase plugin, 
+        public RelayMail(WaitedMail msg, System.String dom, WB.Library.IWBServer wb, WB.Library.Service.WBPluginBase plugin, 
             Dictionary<string, RelayMail> relayMailDic)
         {
             _wb = wb;
@@ -187,7 +187,7 @@ namespace MessageRelay
         private void MoveFileToProperFolder(bool hadError)
         {
             string domainPath = DomainUtility.GetDomainPath((string)_domain);
-            string retryFolder = domainPath + @"\mailbox\Retry";
+            string retryFolder = domainPath + @"\Mailbox\Retry";
             if (hadError)
             {
                 if (!Directory.Exists(retryFolder))
@@ -239,7 +239,7 @@ namespace MessageRelay
                     continue;
                 _wb.Audit.WriteError(_plugin, 4, "messageservice.library.dll", "Undelivered email from " + fi.Name + " - " + errs[i].ErrorText, string.Join(";", errs[i].AffectedEmails));
 
-                MessageSystem ms = new MessageSystem(arr[0], (string)_domain);
+                MessageSystem ms = new MessageSystem(arr[0], arr[1]);
                 StringBuilder sb = new StringBuilder();
                 sb.Append("The following message could not be delivered:");
                 sb.Append("\r\n");

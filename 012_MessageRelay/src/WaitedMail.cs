@@ -12,12 +12,10 @@ namespace MessageRelay
 		public bool IsInitializedOK;
 		public WaitedMail(string file)
 		{
-			// The path is lower-cased before use, so File and FileInfo always hold the lower-cased
-			// form.
-			File = file.ToLower();
+			File = file;
 			FileInfo = new System.IO.FileInfo(File);
 		}
-		public bool Initialize(OBDATEC.IWBServer wb)
+		public bool Initialize(WB.Library.IWBServer wb)
 		{
 			// Set before any work, so it is true even when loading fails.
 			IsInitialized = true;
@@ -26,7 +24,7 @@ namespace MessageRelay
 				byte[] byteData;
 				if (FileInfo.Exists)
 				{
-					byteData = OBDATEC.Utility.HelperUtility.ReadFile(File);
+					byteData = WB.Utility.HelperUtility.ReadFile(File);
 					// A null read leaves IsInitializedOK unchanged and writes no audit entry.
 					if (byteData != null)
 					{

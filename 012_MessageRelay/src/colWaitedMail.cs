@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
-using OBDATEC.Library.Mime;
+using WB.Library.Mime;
 using System.IO;
-using OBDATEC.Library;
+using WB.Library;
 
 namespace MessageRelay
 {

@@ -1,6 +1,6 @@
 using System;
 using POP3.Library;
-using OBDATEC;
+using WB.Library;
 using WB.Library.Service;
 using WB.Library.Control;
 using System.Windows.Forms;

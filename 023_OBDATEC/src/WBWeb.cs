@@ -8,11 +8,9 @@ namespace OBDATEC
 	using WB.Library;
 	using WB.Library.Service;
 	using WB.Library.Web;
-	using WB.PlugIn;
 	using WB.Library.Control;
 	using WB.Utility;
 	using System.Reflection;
-	using WB.Library.Session.Local;
 	using System.Collections.Generic;
 
 	public class WBWeb: WBPluginBase, IWebServerEvents, IWebServerEventsRaiser
@@ -46,7 +44,7 @@ namespace OBDATEC
 		  	
 			new WBFormPluginAbout(Info).ShowDialog();
 			
-			return MethodState.Succeeded;
+			return MethodState.Success;
 		}
 		
 		public override MethodState OnTerminate()
@@ -62,9 +60,9 @@ namespace OBDATEC
 		  PluginSession = null;
 		  
 		  if(sescheck!= null)
-			OBDATEC.Management.Reminder.UnregisterReminder(sescheck);
+			WB.Management.Reminder.UnregisterReminder(sescheck);
 		  
-		  return MethodState.Succeeded;
+		  return MethodState.Success;
 		}
 
 	
@@ -85,21 +83,21 @@ namespace OBDATEC
 									
 			// The session stores are emptied before the server is stopped. The reminder and events
 			// are detached only when the stop succeeds; otherwise they stay attached.
-			bool status = OBDATEC.Management.Module.StopServer (Session.ID);
+			bool status = WB.Management.Module.StopServer (Session.ID);
 			
 			
 			
 			if (status)		 
 		    {
 		        if(sescheck!=null)
-					OBDATEC.Management.Reminder.UnregisterReminder(sescheck);
+					WB.Management.Reminder.UnregisterReminder(sescheck);
 
 				UnregisterEvent ();
 		        unregEvent();
-				return  MethodState.Succeeded;
+				return  MethodState.Success;
 		    }        
 		    else
-		      return MethodState.Failed;
+		      return MethodState.Failure;
 
 		}
 		
@@ -135,7 +133,7 @@ namespace OBDATEC
 			
 			uninstallConfigFile (domain);
 			
-			return MethodState.Succeeded ;
+			return MethodState.Success ;
 		}
 
 		public override MethodState OnInstall(string domain)
@@ -148,12 +146,12 @@ namespace OBDATEC
 		
 			installConfigFile (domain);
 
-			return MethodState.Succeeded;
+			return MethodState.Success;
 		}
 		
 		private void installConfigFile(string domain)
 		{ 
-			global::OBDATEC.Library.MessageFile msg = new global::OBDATEC.Library.MessageFile(domain , "WebServer.wbmsg");
+			global::WB.Library.MessageFile msg = new global::WB.Library.MessageFile(domain , "WebServer.wbmsg");
 			bool result = msg.IsConfigFileExist();
 			
 			// An existing config file is kept, so reinstalling does not overwrite the user's
@@ -174,13 +172,13 @@ namespace OBDATEC
 			
 			// Returns Failed when the refreshed or newly built config could not be loaded.
 			if(!webConfig.Loaded)
-				return MethodState.Failed ;
-			return MethodState.Succeeded;
+				return MethodState.Failure ;
+			return MethodState.Success;
 		}
 		
 		private void uninstallConfigFile(string domain)
 		{
-			global::OBDATEC.Library.MessageFile msg = new global::OBDATEC.Library.MessageFile(domain , "WebServer.wbmsg");
+			global::WB.Library.MessageFile msg = new global::WB.Library.MessageFile(domain , "WebServer.wbmsg");
 			
 			if (msg.IsConfigFileExist())
 				msg.Clear (); 
@@ -201,9 +199,9 @@ namespace OBDATEC
 			ConfigWeb ();
 			AddPort(Settings.Ports);
 			// One slot per host channel; the array is indexed by ServerChannel.Index.
-			WebClient = new WebServer[OBDATEC.ChannelNumber];
+			WebClient = new WebServer[WB.ChannelNumber];
 			
-			return MethodState.Succeeded;
+			return MethodState.Success;
 		}
 		
 		private void ConfigWeb()
@@ -289,44 +287,44 @@ namespace OBDATEC
 			try
 			{	
 			if(webConfig.LogIncoming)
-				OBDATEC.Audit.WriteInformation (this, 1 , "webserver.dll" , "Web Incoming" , "Incoming IP: " + sender.ClientIP + "   Channel: " + sender.Index.ToString ());
+				WB.Audit.WriteInformation (this, 1 , "webserver.dll" , "Web Incoming" , "Incoming IP: " + sender.ClientIP + "   Channel: " + sender.Index.ToString ());
 			}
 			catch{}
 		}
 
 		private void regEvent()
 		{
-			OBDATEC.ByteArrived+= new DataArrivedEventHandler (WB_ByteArrived );
-			OBDATEC.ClientConnected+= new ClientConnectedEventHandler (WB_ClientConnected );
-			OBDATEC.ChannelReseted+= new ChannelResetedEventHandler (WB_ChannelReseted );
+			WB.ByteArrived+= new DataArrivedEventHandler (WB_ByteArrived );
+			WB.ClientConnected+= new ClientConnectedEventHandler (WB_ClientConnected );
+			WB.ChannelReseted+= new ChannelResetedEventHandler (WB_ChannelReseted );
 		}
 		
 		private void  unregEvent()
 		{
-		  OBDATEC.ByteArrived-= new DataArrivedEventHandler (WB_ByteArrived );	
-		  OBDATEC.ClientConnected-= new ClientConnectedEventHandler (WB_ClientConnected );
-		  OBDATEC.ChannelReseted-= new ChannelResetedEventHandler (WB_ChannelReseted );
+		  WB.ByteArrived-= new DataArrivedEventHandler (WB_ByteArrived );	
+		  WB.ClientConnected-= new ClientConnectedEventHandler (WB_ClientConnected );
+		  WB.ChannelReseted-= new ChannelResetedEventHandler (WB_ChannelReseted );
 		}
 
 		public override MethodState OnRegister(string ip , int port)
 		{
-		 bool result = OBDATEC.Management.Module.CreateServer (ip ,  port , this);
+		 bool result = WB.Management.Module.CreateServer (ip ,  port , this);
 		 
 		 if(result)
-		  return MethodState.Succeeded;
+		  return MethodState.Success;
 		 else
-		  return MethodState.Failed;
+		  return MethodState.Failure;
 
 		}
 
 		private void RegisterEvent()
 		{
-		 	OBDATEC.Management.Module.RegisterPluginEvent (this);			
+		 	WB.Management.Module.RegisterPluginEvent (this);			
 		}
 
 		private void UnregisterEvent()
 		{
-			OBDATEC.Management.Module.UnregisterPluginEvent (this);	
+			WB.Management.Module.UnregisterPluginEvent (this);	
 		}
 
 		public override MethodState OnStart()
@@ -343,9 +341,9 @@ namespace OBDATEC
 		  webPluginConfiged = new List<string> ();
 		  
 		  	   
-		  bool status = OBDATEC.Management.Module.StartServer (Session.ID);
+		  bool status = WB.Management.Module.StartServer (Session.ID);
 		  	  
-		  OBDATEC.Audit.WriteInformation (this , 2 , "webserver.dll" , "Web Server Started: " + status.ToString() , "SessionID: " + Session.ID);
+		  WB.Audit.WriteInformation (this , 2 , "webserver.dll" , "Web Server Started: " + status.ToString() , "SessionID: " + Session.ID);
 		  
 		  string dom = DomainUtility.GetDomainPath (Session.Domain);
 	
@@ -359,16 +357,16 @@ namespace OBDATEC
 		   	{
 		   	   sescheck = new EventHandler (CheckSessionExpiration);
 		   		// Runs CheckSessionExpiration every 60 seconds to drop expired sessions.
-		   		OBDATEC.Management.Reminder.RegisterReminder (sescheck  , 60 , false , true);   
+		   		WB.Management.Reminder.RegisterReminder (sescheck  , 60 , false , true);   
 
 			  
 				RegisterEvent();
 				regEvent	();
 				          		
-		     	return MethodState.Succeeded;
+		     	return MethodState.Success;
 		   	}
 		   	else
-		    	return MethodState.Failed;
+		    	return MethodState.Failure;
 					
 		}
 
@@ -394,14 +392,13 @@ namespace OBDATEC
 		   	    WebApplicationCached item = values[i];
 		   	  
 		   	    TimeSpan span = DateTime.Now - item.StartTime;
-		   	    // TimeOut is read as minutes: a TimeOut of 20 gives "0:20:0", which is 20 minutes.
-		   	    // A value that does not parse throws, and the catch below skips that entry.
-		   	    TimeSpan exp = TimeSpan.Parse (string.Format("0:{0}:0" , item.TimeOut));
+		   	    // TimeOut is read as minutes.
+		   	    TimeSpan exp = TimeSpan.FromMinutes (item.TimeOut);
 		   	    
 		   		if(  span > exp   )
 			      {		      	
-			      	OBDATEC.Audit.WriteInformation (this , 3 , "webserver.dll" , "WebServer: Deleting expired web sessions." , 
-			      	                            "SessionId: " + item.ID + " App: " + AppGlobalSession[ item.ID].Application
+			      	WB.Audit.WriteInformation (this , 3 , "webserver.dll" , "WebServer: Deleting expired web sessions." , 
+			      	                            "SessionId: " + item.ID + " App: " + item
 			      	                            .FileName );
 			      	
 			      	if(AppGlobalSession.ContainsKey (item.ID))
@@ -424,7 +421,7 @@ namespace OBDATEC
 	       frmWebPlugin frm = new frmWebPlugin (Session.Domain);
 	       frm.Show();
 	          
-	       return MethodState.Succeeded;
+	       return MethodState.Success;
 		}
 
 		private void CopyFile(string source , string target)

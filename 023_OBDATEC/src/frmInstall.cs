@@ -5,9 +5,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using System.Reflection;
-using OBDATEC.Library;
-using OBDATEC.Library.Web;
-using OBDATEC.Library.Control;
+using WB.Library;
+using WB.Library.Web;
+using WB.Library.Control;
 
 namespace OBDATEC
 {
@@ -59,7 +59,7 @@ namespace OBDATEC
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmInstall));
             this.panel2 = new System.Windows.Forms.Panel();
-            this.txtURL = new OBDATEC.Library.Control.WBTextBox();
+            this.txtURL = new WB.Library.Control.WBTextBox();
             this.listWebPlugin = new System.Windows.Forms.ListBox();
             this.label3 = new System.Windows.Forms.Label();
             this.panel1 = new System.Windows.Forms.Panel();
@@ -68,11 +68,11 @@ namespace OBDATEC
             this.panel5 = new System.Windows.Forms.Panel();
             this.label8 = new System.Windows.Forms.Label();
             this.label7 = new System.Windows.Forms.Label();
-            this.wizardPage1 = new OBDATEC.Library.Control.WizardPage();
+            this.wizardPage1 = new WB.Library.Control.WizardPage();
             this.panel3 = new System.Windows.Forms.Panel();
             this.lblTotalURL = new System.Windows.Forms.Label();
             this.listURLs = new System.Windows.Forms.ListBox();
-            this.txtWebAppURL = new OBDATEC.Library.Control.WBTextBox();
+            this.txtWebAppURL = new WB.Library.Control.WBTextBox();
             this.label5 = new System.Windows.Forms.Label();
             this.label6 = new System.Windows.Forms.Label();
             this.panel2.SuspendLayout();
@@ -253,7 +253,6 @@ namespace OBDATEC
             this.Controls.Add(this.panel2);
             this.Controls.Add(this.panel1);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "frmInstall";

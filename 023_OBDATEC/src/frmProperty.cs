@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Reflection;
+using WB.Library.Web;
 
 namespace OBDATEC
 {
@@ -33,7 +34,7 @@ namespace OBDATEC
 			this.lblUrls.Text = urls.Length.ToString() + " Urls have registered.";
 			// LoadFile throws if the DLL is missing, before the dialog is shown. The assembly then
 			// stays loaded in the current AppDomain.
-			Assembly asm = Assembly.LoadFile(OBDATEC.Library.DomainUtility.GetDomainPath(domain) + "\\webapp\\" + file);
+			Assembly asm = Assembly.LoadFile(WB.Library.DomainUtility.GetDomainPath(domain) + "\\WebApp\\" + file);
 			string desc = "[No Description]";
 			string ver = "[No Version]";
 			// If the assembly has no description attribute, indexing [0] throws, and the
@@ -222,7 +223,6 @@ namespace OBDATEC
 			this.Controls.Add(this.btnOK);
 			this.Controls.Add(this.tabProperty);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "frmProperty";

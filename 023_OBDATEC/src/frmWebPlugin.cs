@@ -3,14 +3,14 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using OBDATEC.Library;
-using OBDATEC.Library.Web;
+using WB.Library;
+using WB.Library.Web;
 using System.IO;
 using System.Reflection;
 
 namespace OBDATEC
 {
-  public class frmWebPlugin : OBDATEC.Library.Control.WBFormBase
+  public class frmWebPlugin : WB.Library.Control.WBFormBase
   {
     private System.Windows.Forms.MainMenu mainMenu1;
     private System.Windows.Forms.MenuItem menuAction;
@@ -45,7 +45,7 @@ namespace OBDATEC
       statusBar1.Text = "Domain: " + dom;
       this.Text = this.Text + " - " + dom;
 
-      string[] list = OBDATEC.Library.DomainUtility.GetDomainAliasesList(dom);
+      string[] list = WB.Library.DomainUtility.GetDomainAliasesList(dom);
       cmbDomain.Items.Add(dom);
       if (list != null)
         cmbDomain.Items.AddRange(list);
@@ -264,7 +264,6 @@ namespace OBDATEC
       this.Controls.Add(this.listWebPlugin);
       this.Controls.Add(this.btnClose);
       this.Controls.Add(this.statusBar1);
-      this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
       this.Menu = this.mainMenu1;
       this.Name = "frmWebPlugin";
       this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
@@ -314,7 +313,7 @@ namespace OBDATEC
 
           // A registered plugin whose file is missing still gets a row, marked as an error, so it
           // can be unregistered.
-          if (File.Exists(DomainUtility.GetDomainPath(dom) + "\\webapp\\" + file) == false)
+          if (File.Exists(DomainUtility.GetDomainPath(dom) + "\\WebApp\\" + file) == false)
           {
             description = "Error in getting WebPlugin";
             version = "Error";
@@ -323,7 +322,7 @@ namespace OBDATEC
           {
             // An assembly loaded this way stays in the process until it exits, so each refresh or
             // domain switch can keep plugin files loaded.
-            Assembly asm = Assembly.LoadFile(DomainUtility.GetDomainPath(dom) + "\\webapp\\" + file);
+            Assembly asm = Assembly.LoadFile(DomainUtility.GetDomainPath(dom) + "\\WebApp\\" + file);
 
             // Missing attributes are expected: indexing [0] on an empty attribute array throws and
             // the placeholder text stays.

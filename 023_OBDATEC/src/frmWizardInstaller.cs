@@ -5,8 +5,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using System.Text;
-using OBDATEC.Library;
-using OBDATEC.Library.Control;
+using WB.Library;
+using WB.Library.Control;
+using WB.Library.Web;
 
 namespace OBDATEC
 {
@@ -16,7 +17,7 @@ namespace OBDATEC
 	/// </summary>
 	public class frmWizardInstaller : System.Windows.Forms.Form
 	{
-		private OBDATEC.Library.Control.WizardPage wizardPage1;
+		private WB.Library.Control.WizardPage wizardPage1;
 		private System.Windows.Forms.Panel panelStart;
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.Label label2;
@@ -96,7 +97,7 @@ namespace OBDATEC
 			this.columnHeader3 = new System.Windows.Forms.ColumnHeader();
 			this.columnHeader4 = new System.Windows.Forms.ColumnHeader();
 			this.label25 = new System.Windows.Forms.Label();
-			this.wizardPage1 = new OBDATEC.Library.Control.WizardPage();
+			this.wizardPage1 = new WB.Library.Control.WizardPage();
 			this.panelStart = new System.Windows.Forms.Panel();
 			this.label2 = new System.Windows.Forms.Label();
 			this.label1 = new System.Windows.Forms.Label();
@@ -201,7 +202,9 @@ namespace OBDATEC
 			this.label24.Name = "label24";
 			this.label24.Size = new System.Drawing.Size(288, 96);
 			this.label24.TabIndex = 14;
-			this.label24.Text = resources.GetString("label24.Text");
+			// The text came from the form's missing .resx.
+			this.label24.Text = "The wizard will copy the files of the selected custom plugins to the folders of the domain " +
+				"and register their web plugins on the domain web server.";
 			// 
 			// panelCP
 			// 
@@ -330,7 +333,6 @@ namespace OBDATEC
 			this.Controls.Add(this.panelStart);
 			this.Controls.Add(this.panelConfirm);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "frmWizardInstaller";
@@ -456,6 +458,7 @@ namespace OBDATEC
 					}
 				}
 			}
+			registerWebPlugins(domain, (CustomPluginInstallerInfo[])LlocalUserPlugins.ToArray(typeof(CustomPluginInstallerInfo)));
 			setDesc("Finished.");
 		}
 		/// <summary>
@@ -499,7 +502,7 @@ namespace OBDATEC
 			VDirConfigurationFile file = new VDirConfigurationFile(domain);
 			for(int i=0;i<dlls.Count;i++)
 			{
-				string fileName = OBDATEC.Library.DomainUtility.GetDomainPath(domain) + "\\webapp\\" + dlls[i];
+				string fileName = WB.Library.DomainUtility.GetDomainPath(domain) + "\\WebApp\\" + dlls[i];
 				if (!System.IO.File.Exists(fileName))
 					continue;
 				string[] urls;
@@ -507,6 +510,23 @@ namespace OBDATEC
 				if (result)
 				{
 					this.setDesc(string.Format("WebPlugin registered. File: {0}  VDir: {1}  Urls: {2}",dlls[i],names[i],urls.Length));
+					// As the Web Plugin Manager does after registering (frmWebPlugin.menuInstall_Click).
+					try
+					{
+						foreach (Type t in System.Reflection.Assembly.LoadFile(fileName).GetTypes())
+						{
+							if (t.BaseType == typeof(WebApplicationGlobal))
+							{
+								WebApplicationGlobal wpGlobal = (WebApplicationGlobal)Activator.CreateInstance(t);
+								wpGlobal.ApplicationFile = dlls[i].ToString();
+								wpGlobal.WebPluginRegistered(domain);
+								break;
+							}
+						}
+					}
+					catch
+					{
+					}
 				}
 			}
 		}

@@ -11,6 +11,10 @@ namespace WB.Library
 	{
 		public string UserID { get; set; }
 		public string Password { get; set; }
+		/// <summary>The account keys (rights) the user holds.</summary>
+		public string[] Keys { get; set; } = new string[0];
+		/// <summary>The mailbox quota in KB.</summary>
+		public long MailboxSize { get; set; } = 10240;
 	}
 
 	public class Accounting
@@ -43,6 +47,18 @@ namespace WB.Library
 		}
 
 		public bool IsUserExist(string userId) { return GetUser(userId) != null; }
+
+		/// <summary>Whether the user holds the key; keys are case-insensitive.</summary>
+		public bool HasKey(string key, string userId)
+		{
+			UserAccount account = GetUser(userId);
+			return account != null && account.Keys != null && account.Keys.Any(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase));
+		}
+
+		public string[] GetUserList()
+		{
+			lock (sync) return Load().Select(a => a.UserID).ToArray();
+		}
 
 		/// <summary>Adds the account; false when the user id is empty or taken.</summary>
 		public bool AddUser(UserAccount account)

@@ -19,6 +19,12 @@ namespace WB.Library
 		{
 			return DataRoot + "\\" + domain;
 		}
+
+		/// <summary>The aliases of a domain; the host stand-in keeps none, so null.</summary>
+		public static string[] GetDomainAliasesList(string domain)
+		{
+			return null;
+		}
 	}
 
 	public class MessageFile
@@ -32,6 +38,12 @@ namespace WB.Library
 			// The host's file names are case-insensitive: the code names one file in several spellings.
 			if (!File.Exists(path) && Directory.Exists(folder))
 				path = Directory.GetFiles(folder).FirstOrDefault(f => string.Equals(Path.GetFileName(f), file, StringComparison.OrdinalIgnoreCase)) ?? path;
+		}
+
+		/// <summary>A config file at a path of its own (XmlMessageFile).</summary>
+		protected MessageFile(string path)
+		{
+			this.path = path;
 		}
 
 		public bool IsConfigFileExist() { return File.Exists(path); }
@@ -72,9 +84,126 @@ namespace WB.Library
 			return value == "true" || value == "1" || value == "yes";
 		}
 
+		/// <summary>Replaces all values of a key in a section (none removes the key).</summary>
+		public void SetList(OptionType type, string key, string[] values)
+		{
+			var lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
+			string section = null;
+			int at = -1;
+			for (int i = 0; i < lines.Count; i++)
+			{
+				string line = lines[i].Trim();
+				if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); if (string.Equals(section, type.ToString(), StringComparison.OrdinalIgnoreCase)) at = i + 1; continue; }
+				int eq = line.IndexOf('=');
+				if (eq < 0 || !string.Equals(section, type.ToString(), StringComparison.OrdinalIgnoreCase)) continue;
+				if (string.Equals(line.Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase)) { at = i; lines.RemoveAt(i); i--; }
+			}
+			if (at < 0)
+			{
+				lines.Add("[" + type + "]");
+				at = lines.Count;
+			}
+			lines.InsertRange(at, values.Select(v => key + "=" + v));
+			Directory.CreateDirectory(Path.GetDirectoryName(path.Replace('\\', Path.DirectorySeparatorChar)));
+			File.WriteAllLines(path, lines);
+		}
+
+		public void SetString(OptionType type, string key, string value)
+		{
+			SetList(type, key, new[] { value });
+		}
+
 		public bool Clear()
 		{
 			try { File.Delete(path); return true; } catch { return false; }
+		}
+
+		/// <summary>A named dictionary of a section: its lines are "name:key=value".</summary>
+		public Dictionary GetDictionary(OptionType type, string name)
+		{
+			var dic = new Dictionary();
+			if (!File.Exists(path)) return dic;
+			string section = null;
+			foreach (string raw in File.ReadAllLines(path))
+			{
+				string line = raw.Trim();
+				if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); continue; }
+				int eq = line.IndexOf('=');
+				if (eq < 0 || !string.Equals(section, type.ToString(), StringComparison.OrdinalIgnoreCase)) continue;
+				string key = line.Substring(0, eq).Trim();
+				if (key.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase))
+					dic[key.Substring(name.Length + 1)] = line.Substring(eq + 1).Trim();
+			}
+			return dic;
+		}
+
+		/// <summary>Replaces the named dictionary of a section with the given entries.</summary>
+		public void SetDictionary(OptionType type, string name, Dictionary dic)
+		{
+			var lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
+			string section = null;
+			int sectionEnd = -1;
+			for (int i = 0; i < lines.Count; i++)
+			{
+				string line = lines[i].Trim();
+				if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); if (string.Equals(section, type.ToString(), StringComparison.OrdinalIgnoreCase)) sectionEnd = i + 1; continue; }
+				if (!string.Equals(section, type.ToString(), StringComparison.OrdinalIgnoreCase)) continue;
+				if (line.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase)) { lines.RemoveAt(i); i--; continue; }
+				sectionEnd = i + 1;
+			}
+			if (sectionEnd < 0)
+			{
+				lines.Add("[" + type + "]");
+				sectionEnd = lines.Count;
+			}
+			for (int i = 0; i < dic.Count; i++)
+				lines.Insert(sectionEnd + i, name + ":" + dic.Keys[i] + "=" + dic.Values[i]);
+			Directory.CreateDirectory(Path.GetDirectoryName(path.Replace('\\', Path.DirectorySeparatorChar)));
+			File.WriteAllLines(path, lines);
+		}
+	}
+
+	/// <summary>The global config: a file in the data root (such as WBMain.wbmsg), or at the given full path.</summary>
+	public class XmlMessageFile : MessageFile
+	{
+		public XmlMessageFile(string file)
+			: base(Path.IsPathRooted(file) ? file : DomainUtility.DataRoot + "\\" + file)
+		{
+		}
+	}
+
+	/// <summary>Keys and values in insertion order; keys are case-insensitive.</summary>
+	public class Dictionary
+	{
+		public List<string> Keys { get; } = new List<string>();
+		public List<string> Values { get; } = new List<string>();
+		public int Count { get { return Keys.Count; } }
+
+		private int IndexOf(string key)
+		{
+			return Keys.FindIndex(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase));
+		}
+
+		public bool ContainsKey(string key) { return IndexOf(key) >= 0; }
+
+		/// <summary>The value of a key, or null.</summary>
+		public string this[string key]
+		{
+			get { int i = IndexOf(key); return i < 0 ? null : Values[i]; }
+			set
+			{
+				int i = IndexOf(key);
+				if (i < 0) { Keys.Add(key); Values.Add(value); }
+				else Values[i] = value;
+			}
+		}
+
+		public void Remove(string key)
+		{
+			int i = IndexOf(key);
+			if (i < 0) return;
+			Keys.RemoveAt(i);
+			Values.RemoveAt(i);
 		}
 	}
 }
@@ -85,6 +214,23 @@ namespace WB.Utility
 
 	public static class HelperUtility
 	{
+		public static string StringToBase64(string text)
+		{
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+		}
+
+		public static void FileDelete(string path)
+		{
+			File.Delete(path);
+		}
+
+		/// <summary>The bytes of a file, or null when it cannot be read.</summary>
+		public static byte[] ReadFile(string path)
+		{
+			try { return File.ReadAllBytes(path); }
+			catch (IOException) { return null; }
+		}
+
 		public static byte[] GetResource(Assembly asm, string name)
 		{
 			using (Stream s = asm.GetManifestResourceStream(name))

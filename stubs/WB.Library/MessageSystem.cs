@@ -2,6 +2,7 @@
 // holding the index Msgs.mdb (an SQLite file, table Messages) and one <ID>.msg file of raw
 // RFC 822 text per message. Mail to relay is queued as <DomainPath>\Mailbox\SmtpOut\<Guid>.msg.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Mono.Data.Sqlite;
 using WB.Library.Mime;
@@ -21,10 +22,16 @@ namespace WB.Library
 	/// <summary>The index row of one stored message, and its raw text.</summary>
 	public class MailMessage
 	{
+		/// <summary>The ID of a message read from the index.</summary>
+		public Guid ID;
+		public string Folder = "";
 		public string From = "";
 		public string To = "";
 		public string Topic = "";
 		public DateTime Date = DateTime.Now;
+		/// <summary>The size of the raw message in bytes.</summary>
+		public long Size;
+		public MessageStatus Status;
 		/// <summary>The raw message.</summary>
 		public byte[] Body;
 		/// <summary>The ID the store gave the message when it was saved.</summary>
@@ -63,6 +70,33 @@ namespace WB.Library
 		public string Domain { get; private set; }
 
 		public MailManager MailManager { get; private set; }
+
+		/// <summary>The flag is not used: the callers make the folders with MakeSure.</summary>
+		public MessageSystem(string user, string domain, bool flag) : this(user, domain)
+		{
+		}
+
+		public QuotaManager QuotaManager { get { return new QuotaManager(this); } }
+
+		public bool UserFoldersExist { get { return File.Exists(Folder + "\\Msgs.mdb"); } }
+
+		public void CreateUserFolders() { MakeSure(); }
+
+		private static readonly string[] DomainFolders = { "Mailbox", "Mailbox\\Retry", "Mailbox\\SmtpOut", "Mailbox\\Users" };
+
+		/// <summary>Whether the domain's Mailbox folder and its Retry, SmtpOut and Users folders exist.</summary>
+		public static bool IsDomainFoldersOK(string domain)
+		{
+			foreach (string folder in DomainFolders)
+				if (!Directory.Exists(DomainUtility.GetDomainPath(domain) + "\\" + folder)) return false;
+			return true;
+		}
+
+		public static void CreateDomainFolders(string domain)
+		{
+			foreach (string folder in DomainFolders)
+				Directory.CreateDirectory(DomainUtility.GetDomainPath(domain) + "\\" + folder);
+		}
 
 		/// <summary>The user's folder. User ids are case-insensitive, so the folder name is lower case.</summary>
 		public static string GetMailFolder(string user, string domain)
@@ -142,6 +176,136 @@ namespace WB.Library
 			return id;
 		}
 
+		/// <summary>The messages of one folder of the mailbox, oldest first.</summary>
+		public MailMessage[] GetMails(string folder)
+		{
+			List<MailMessage> list = new List<MailMessage>();
+			system.MakeSure();
+			lock (MessageSystem.Sync)
+			{
+				using (SqliteConnection connection = system.Open())
+				using (SqliteCommand command = connection.CreateCommand())
+				{
+					command.CommandText =
+						"SELECT ID, Folder, [From], Topic, Date, Size, Status FROM Messages WHERE Folder = @folder ORDER BY rowid";
+					command.Parameters.AddWithValue("@folder", folder);
+					using (SqliteDataReader reader = command.ExecuteReader())
+					{
+						while (reader.Read())
+						{
+							MailMessage msg = new MailMessage();
+							msg.ID = new Guid(reader.GetString(0));
+							msg.Folder = reader.GetString(1);
+							msg.From = reader.GetString(2);
+							msg.Topic = reader.GetString(3);
+							msg.Date = reader.GetDateTime(4);
+							msg.Size = reader.GetInt64(5);
+							msg.Status = (MessageStatus)reader.GetInt32(6);
+							list.Add(msg);
+						}
+					}
+				}
+			}
+			return list.ToArray();
+		}
+
+		/// <summary>The raw text of a message, or null when there is no such message.</summary>
+		public byte[] ReadMessage(string id)
+		{
+			return ReadMessage(new Guid(id));
+		}
+
+		public byte[] ReadMessage(Guid id)
+		{
+			string file = system.Folder + "\\" + id + ".msg";
+			lock (MessageSystem.Sync)
+				return File.Exists(file) ? File.ReadAllBytes(file) : null;
+		}
+
+		/// <summary>Removes the given messages of a folder, index rows and files; false when one of them was not there.</summary>
+		public bool DeleteMails(string[] ids, string folder)
+		{
+			bool all = true;
+			system.MakeSure();
+			lock (MessageSystem.Sync)
+			{
+				using (SqliteConnection connection = system.Open())
+				{
+					foreach (string id in ids)
+					{
+						Guid guid = new Guid(id);
+						using (SqliteCommand command = connection.CreateCommand())
+						{
+							command.CommandText = "DELETE FROM Messages WHERE ID = @id AND Folder = @folder";
+							command.Parameters.AddWithValue("@id", guid.ToString());
+							command.Parameters.AddWithValue("@folder", folder);
+							if (command.ExecuteNonQuery() == 0)
+							{
+								all = false;
+								continue;
+							}
+						}
+						File.Delete(system.Folder + "\\" + guid + ".msg");
+					}
+				}
+			}
+			return all;
+		}
+
+		/// <summary>The size in bytes of all the messages of the mailbox.</summary>
+		public long GetMailsSize()
+		{
+			system.MakeSure();
+			lock (MessageSystem.Sync)
+			{
+				using (SqliteConnection connection = system.Open())
+				using (SqliteCommand command = connection.CreateCommand())
+				{
+					command.CommandText = "SELECT COALESCE(SUM(Size), 0) FROM Messages";
+					return Convert.ToInt64(command.ExecuteScalar());
+				}
+			}
+		}
+
+		/// <summary>Removes the messages of a folder dated before the given time; returns how many.</summary>
+		public int DeletePermanently(string folder, DateTime olderThan)
+		{
+			List<string> ids = new List<string>();
+			foreach (MailMessage msg in GetMails(folder))
+				if (msg.Date < olderThan) ids.Add(msg.ID.ToString());
+			DeleteMails(ids.ToArray(), folder);
+			return ids.Count;
+		}
+
+		public bool PutMessageInMailBox(string from, string subject, string body)
+		{
+			return PutMessageInMailBox(from, subject, body, null);
+		}
+
+		/// <summary>Puts a new HTML message, with the given files attached, into the Inbox of the mailbox.</summary>
+		public bool PutMessageInMailBox(string from, string subject, string body, string[] attachFiles)
+		{
+			try
+			{
+				MimeKit.BodyBuilder builder = new MimeKit.BodyBuilder { HtmlBody = body };
+				foreach (string file in attachFiles ?? new string[0])
+					builder.Attachments.Add(Path.GetFileName(file.Replace('\\', Path.DirectorySeparatorChar)), File.ReadAllBytes(file));
+				MimeKit.MimeMessage message = new MimeKit.MimeMessage();
+				message.From.Add(MimeKit.MailboxAddress.Parse(from));
+				message.To.Add(MimeKit.MailboxAddress.Parse(system.User + "@" + system.Domain));
+				message.Subject = subject;
+				message.Body = builder.ToMessageBody();
+				MemoryStream raw = new MemoryStream();
+				message.WriteTo(raw);
+				SaveMessage(new MailMessage(new MimeParser(raw.ToArray())), "Inbox", MessageStatus.Unread);
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
 		/// <summary>
 		/// Queues a raw message for the relay as <DomainPath>\Mailbox\SmtpOut\<Guid>.msg and
 		/// returns that path, or null when it could not be written.
@@ -167,6 +331,24 @@ namespace WB.Library
 			{
 				return null;
 			}
+		}
+	}
+
+	/// <summary>The mailbox quota of a user: the account's MailboxSize, in KB.</summary>
+	public class QuotaManager
+	{
+		private readonly MessageSystem system;
+
+		internal QuotaManager(MessageSystem system)
+		{
+			this.system = system;
+		}
+
+		/// <summary>The quota in KB; 0 for a user without an account.</summary>
+		public long GetMailboxSize()
+		{
+			UserAccount account = new Accounting(system.Domain).GetUser(system.User);
+			return account == null ? 0 : account.MailboxSize;
 		}
 	}
 }

@@ -29,6 +29,7 @@ namespace WB.Library.Mime
 			Cc = Addresses(message.Cc);
 			BCc = Addresses(message.Bcc);
 			Subject = message.Subject ?? "";
+			MessageDate = message.Date.DateTime;
 		}
 
 		/// <summary>The raw message as given.</summary>
@@ -44,6 +45,19 @@ namespace WB.Library.Mime
 		public string[] BCc { get; private set; }
 
 		public string Subject { get; private set; }
+
+		public DateTime MessageDate { get; private set; }
+
+		/// <summary>The raw header block: the text before the first empty line.</summary>
+		public string Headers
+		{
+			get
+			{
+				string text = System.Text.Encoding.UTF8.GetString(Buffer);
+				int end = text.IndexOf("\r\n\r\n");
+				return end < 0 ? text : text.Substring(0, end);
+			}
+		}
 
 		/// <summary>To, Cc and BCc in that order, each address once.</summary>
 		public string[] GetAllReceivers()

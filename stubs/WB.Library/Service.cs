@@ -59,6 +59,8 @@ namespace WB.Library.Service
 		public virtual MethodState OnStop() { return MethodState.Success; }
 		public virtual MethodState OnAbout() { return MethodState.Success; }
 		public virtual MethodState OnSetting() { return MethodState.Success; }
+		public virtual MethodState OnUpdate() { return MethodState.Success; }
+		public virtual MethodState OnTerminate() { return MethodState.Success; }
 	}
 
 	public class ServerName
@@ -100,6 +102,13 @@ namespace WB.Library.Service
 
 		public bool Send(string text) { return Send(Encoding.ASCII.GetBytes(text)); }
 
+		/// <summary>Reads what the client sends next, waiting for it; 0 once closed.</summary>
+		public int Receive(byte[] buffer)
+		{
+			try { return socket.Receive(buffer); }
+			catch { return 0; }
+		}
+
 		/// <summary>Closes the connection; the host then raises ChannelReseted once.</summary>
 		public void ResetChannel()
 		{
@@ -124,6 +133,16 @@ namespace WB.Library.Service
 		IModuleManagement Module { get; }
 		IUserManagement User { get; }
 		IReminder Reminder { get; }
+		IDomainManagement Domain { get; }
+	}
+
+	public interface IDomainManagement
+	{
+		/// <summary>Raised once a domain's plug-ins are started; the sender is the domain name.</summary>
+		event EventHandler DomainLoaded;
+		bool IsDomainExist(string domain);
+		/// <summary>A DomainCollection of the served domains.</summary>
+		object AllDomains { get; }
 	}
 
 	public interface IModuleManagement
@@ -141,7 +160,11 @@ namespace WB.Library.Service
 	{
 		bool AuthUser(int mode, string user, string password, string domain);
 		bool SignUp(UserAccount account, string domain);
+		/// <summary>Records that the user signed in through the plug-in; SignOut removes the record.</summary>
+		void SignIn(string userId, string domain, string pluginName);
 		void SignOut(string userId, string domain, string pluginName);
+		/// <summary>Whether the user exists and holds one of the plug-in's account keys, if it has any.</summary>
+		bool HasAccess(WBPluginBase plugin, string userId, string domain);
 	}
 
 	public interface IReminder
@@ -173,6 +196,18 @@ namespace WB.Library
 		event ChannelResetedEventHandler ChannelReseted;
 	}
 
+	/// <summary>The domains the host serves.</summary>
+	public class DomainCollection : List<string>
+	{
+		public DomainCollection(IEnumerable<string> domains) : base(domains) { }
+
+		/// <summary>The served domain a name or alias stands for, or null; the host stand-in keeps no aliases.</summary>
+		public string GetRealDomain(string domain)
+		{
+			return Find(d => string.Equals(d, domain, StringComparison.OrdinalIgnoreCase));
+		}
+	}
+
 	public enum AuditMode { None, Information, Error, All }
 
 	public enum ModuleType { Service, Application, Library }
@@ -189,6 +224,8 @@ namespace WB.Library
 	public class ModuleSettings
 	{
 		public SettingsManager SettingsManager { get; } = new SettingsManager();
+		/// <summary>The port the plug-in was set up with.</summary>
+		public int Ports { get; set; }
 		public AuditMode AuditMode { get; set; }
 		public ModuleType ModuleType { get; set; }
 		public string LoadCommand { get; set; }

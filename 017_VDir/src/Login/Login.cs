@@ -1,7 +1,6 @@
 using System;
 using WB.Library;
 using WB.Library.Web;
-using WB.Management;
 using WB.Utility;
 
 namespace VDir.Login
@@ -48,6 +47,7 @@ namespace VDir.Login
 			if (WebRequest.IsAuthenticated && WebRequest.IsAuthenticatedOK)
 			{
 				// user logon
+				okVar2["WB_DOMAIN_USERID"] = WebRequest.UserID.ToLower();
 			
 				if(!param.IsValid("onsuccess"))
 					WebResponse.Write(okDnf.ResolvePage());
@@ -72,10 +72,10 @@ namespace VDir.Login
 						sendError(100, "Invalid UserID");
 					else if(param["pw"] == null || param["pw"].Trim().Length == 0)
 						sendError(200, "Invalid Password");
-					else if(OBDATEC.Management.User.AuthUser(1, param["userid"], "", 
+					else if(WB.Management.User.AuthUser(1, param["userid"], "", 
 						WebRequest.Session.Domain))
 					{
-						if(!OBDATEC.Management.User.AuthUser(2, param["userid"], param["pw"], WebRequest.Session.Domain))
+						if(!WB.Management.User.AuthUser(2, param["userid"], param["pw"], WebRequest.Session.Domain))
 						{
 							var["SESSION_USERID"] = param["userid"].ToLower();
 							sendError(300, "Invalid Password");

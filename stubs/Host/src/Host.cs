@@ -94,6 +94,8 @@ namespace WBService
 					WriteAudit("Error", null, 0, "wbservice.exe", "Cannot load " + words[0], e.ToString());
 				}
 			}
+			foreach (PluginServer s in running.ToList())
+				s.RaiseDomainLoaded();
 		}
 
 		/// <summary>Calls OnStop of every plug-in and closes what they left open.</summary>
@@ -135,6 +137,15 @@ namespace WBService
 					case "script":
 						if (words.Length != 3) return "usage: script FILE DOMAIN";
 						return RunScript(words[1], words[2]);
+					case "webcopy":
+						if (words.Length != 3) return "usage: webcopy FILE DOMAIN";
+						return WebCopy(words[1], words[2]);
+					case "webregister":
+						if (words.Length != 4) return "usage: webregister DLL MAINURL DOMAIN";
+						return WebRegister(words[1], words[2], words[3]);
+					case "webunregister":
+						if (words.Length != 3) return "usage: webunregister MAINURL DOMAIN";
+						return WebUnregister(words[1], words[2]);
 					case "about":
 					case "setting":
 					case "uninstall":
@@ -160,7 +171,7 @@ namespace WBService
 			{
 				return "error: " + e.Message;
 			}
-			return "commands: about PLUGIN [DOMAIN], setting PLUGIN [DOMAIN], uninstall PLUGIN [DOMAIN], script FILE DOMAIN, quit";
+			return "commands: about PLUGIN [DOMAIN], setting PLUGIN [DOMAIN], uninstall PLUGIN [DOMAIN], script FILE DOMAIN, webcopy FILE DOMAIN, webregister DLL MAINURL DOMAIN, webunregister MAINURL DOMAIN, quit";
 		}
 
 		// The windows of the about and setting commands are shown one after another on one STA
@@ -171,13 +182,22 @@ namespace WBService
 			lock (sync)
 			{
 				if (windowThread != null) return;
-				windowThread = new Thread(() =>
-				{
-					foreach (Action show in windows.GetConsumingEnumerable()) show();
-				});
+				windowThread = new Thread(PumpWindows);
 				windowThread.SetApartmentState(ApartmentState.STA);
 				windowThread.IsBackground = true;
 				windowThread.Start();
+			}
+		}
+
+		// The window thread: shows the queued windows and, while a window shown with Show (the web
+		// server's settings window) is open, keeps its messages going between them.
+		private void PumpWindows()
+		{
+			while (true)
+			{
+				Action show;
+				if (windows.TryTake(out show, 20)) show();
+				else if (System.Windows.Forms.Application.OpenForms.Count > 0) System.Windows.Forms.Application.DoEvents();
 			}
 		}
 
@@ -292,6 +312,55 @@ namespace WBService
 				scriptSettings = null;
 				scriptInstalled = null;
 			}
+		}
+
+		/// <summary>The custom plug-in installer's copy step (frmWizardInstaller): copies the files an install file names into the domain.</summary>
+		private string WebCopy(string file, string domain)
+		{
+			var installer = new CustomPluginInstaller();
+			if (!File.Exists(file)) file = Path.Combine(CustomPluginInstaller.InstallerFolder, file);
+			CustomPluginInstallerInfo info = installer.ReadFile(file);
+			for (int i = 0; i < info.SourceTarget.Length; i++)
+				installer.Install(i, info, domain);
+			return "copied " + info.SourceTarget.Length + " files of " + info.PluginName + " to " + domain;
+		}
+
+		/// <summary>The Web Plugin Manager's register step (frmInstall): registers the URLs of a DLL of the
+		/// domain's WebApp folder under a main URL, then tells the DLL's WebApplicationGlobal.</summary>
+		private string WebRegister(string dll, string mainUrl, string domain)
+		{
+			string path = DomainUtility.GetDomainPath(domain) + "\\WebApp\\" + dll;
+			if (!File.Exists(path)) return "no " + dll + " in the WebApp folder of " + domain;
+			string[] urls;
+			if (!new WB.Library.Web.VDirConfigurationFile(domain).RegisterDLL(path, mainUrl, out urls))
+				return "could not register " + dll + " in " + domain;
+			WB.Library.Web.WebApplicationGlobal global = WebPluginGlobal(path, dll);
+			if (global != null) global.WebPluginRegistered(domain);
+			return "registered " + dll + " in " + domain + ": " + string.Join(" ", urls.Select(u => "/" + u));
+		}
+
+		/// <summary>The Web Plugin Manager's un-register step: tells the DLL's WebApplicationGlobal, then removes the URLs of the main URL.</summary>
+		private string WebUnregister(string mainUrl, string domain)
+		{
+			var config = new WB.Library.Web.VDirConfigurationFile(domain);
+			WB.Library.Web.WebPluginInfo info = (config.GetInstalledWebPlugins() ?? new WB.Library.Web.WebPluginInfo[0])
+				.FirstOrDefault(p => string.Equals(p.Url, mainUrl, StringComparison.OrdinalIgnoreCase));
+			if (info == null) return "no web plug-in under /" + mainUrl + " in " + domain;
+			string path = DomainUtility.GetDomainPath(domain) + "\\WebApp\\" + info.File;
+			WB.Library.Web.WebApplicationGlobal global = File.Exists(path) ? WebPluginGlobal(path, info.File) : null;
+			if (global != null) global.WebPluginUnregistered(domain);
+			config.Remove(info.Url);
+			return "unregistered " + info.File + " from /" + info.Url + " in " + domain;
+		}
+
+		// The first type of the DLL deriving directly from WebApplicationGlobal, with its ApplicationFile set, or null.
+		private static WB.Library.Web.WebApplicationGlobal WebPluginGlobal(string path, string file)
+		{
+			Type t = Assembly.LoadFile(path).GetTypes().FirstOrDefault(x => x.BaseType == typeof(WB.Library.Web.WebApplicationGlobal));
+			if (t == null) return null;
+			var global = (WB.Library.Web.WebApplicationGlobal)Activator.CreateInstance(t);
+			global.ApplicationFile = file;
+			return global;
 		}
 
 		/// <summary>IModuleManagement.InstallPlugin: loads, installs and initializes the plug-in in the domain, then starts it (at the end of a running script).</summary>
@@ -428,7 +497,7 @@ namespace WBService
 	}
 
 	/// <summary>The host object one plug-in sees: its listeners and channels, and the Management and Audit calls.</summary>
-	public class PluginServer : IWBServer, IManagement, IModuleManagement, IUserManagement, IReminder, IAudit
+	public class PluginServer : IWBServer, IManagement, IModuleManagement, IUserManagement, IReminder, IAudit, IDomainManagement
 	{
 		private readonly Host host;
 		private readonly List<TcpListener> created = new List<TcpListener>();
@@ -462,6 +531,7 @@ namespace WBService
 		public IModuleManagement Module { get { return this; } }
 		public IUserManagement User { get { return this; } }
 		public IReminder Reminder { get { return this; } }
+		IDomainManagement IManagement.Domain { get { return this; } }
 
 		public event DataArrivedEventHandler ByteArrived;
 		public event ClientConnectedEventHandler ClientConnected;
@@ -533,7 +603,54 @@ namespace WBService
 
 		public bool SignUp(UserAccount account, string domain) { return new Accounting(domain).AddUser(account); }
 
-		public void SignOut(string userId, string domain, string pluginName) { }
+		/// <summary>One user signed in through a plug-in.</summary>
+		public class SignedInUser
+		{
+			public string UserID, Domain, PluginName;
+			public DateTime Time;
+		}
+
+		/// <summary>The users signed in through any plug-in of the process, in sign-in order.</summary>
+		public static readonly List<SignedInUser> SignedIn = new List<SignedInUser>();
+
+		public void SignIn(string userId, string domain, string pluginName)
+		{
+			lock (SignedIn)
+				SignedIn.Add(new SignedInUser { UserID = userId, Domain = domain, PluginName = pluginName, Time = DateTime.Now });
+		}
+
+		/// <summary>Removes one record of the user's sign-in through the plug-in.</summary>
+		public void SignOut(string userId, string domain, string pluginName)
+		{
+			lock (SignedIn)
+			{
+				int at = SignedIn.FindIndex(u => string.Equals(u.UserID, userId, StringComparison.OrdinalIgnoreCase) &&
+					string.Equals(u.Domain, domain, StringComparison.OrdinalIgnoreCase) && u.PluginName == pluginName);
+				if (at >= 0) SignedIn.RemoveAt(at);
+			}
+		}
+
+		/// <summary>The user exists and, when the plug-in was set up with account keys, holds one of them.</summary>
+		public bool HasAccess(WBPluginBase plugin, string userId, string domain)
+		{
+			Accounting accounting = new Accounting(domain);
+			if (!accounting.IsUserExist(userId)) return false;
+			List<string> keys = plugin.Settings.SettingsManager.Keys;
+			return keys.Count == 0 || keys.Any(k => accounting.HasKey(k, userId));
+		}
+
+		// Domain
+
+		public event EventHandler DomainLoaded;
+
+		public bool IsDomainExist(string domain) { return host.Serves(domain); }
+
+		public object AllDomains { get { return new DomainCollection(host.Domains); } }
+
+		internal void RaiseDomainLoaded()
+		{
+			Raise("DomainLoaded", () => DomainLoaded?.Invoke(Domain, EventArgs.Empty));
+		}
 
 		// Reminder
 
