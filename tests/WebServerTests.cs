@@ -270,7 +270,7 @@ namespace VDir { public class Global : WebApplicationGlobal {
 		{
 			InstallLogin(t);
 			var config = new VDirConfigurationFile("example.com");
-			Assert.Equal(new[] { "session/login", "session/logoff" }, config.GetUrlsOfVDir("session").OrderBy(u => u).ToArray());
+			Assert.Equal(new[] { "session/hint", "session/hint/send", "session/login", "session/logoff" }, config.GetUrlsOfVDir("session").OrderBy(u => u).ToArray());
 			string mainUrl;
 			Assert.Equal("login.dll!VDir.Logoff.Logoff", config.GetWebPlugin("/Session/LogOff/", out mainUrl));
 			Assert.Equal("session", mainUrl);

@@ -1,7 +1,4 @@
 using WB.Library;
-using WB.Accounting;
-using WB.Accounting.Data;
-using WB.Library.QueuedWork;
 using WB.Library.Web;
 
 namespace VDir
@@ -13,7 +10,7 @@ namespace VDir
         /// </summary>
         public override void Config(string domain)
         {
-            OBDATEC.Utility.HelperUtility.LoadWbCnf(domain,"signup.wbmsg",true);
+            WB.Utility.HelperUtility.LoadWbCnf(domain,"signup.wbmsg",true);
         }
     }
 }

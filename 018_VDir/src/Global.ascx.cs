@@ -13,7 +13,7 @@ namespace VDir
 		{
 			// The default settings file is an embedded resource, so its resource name must match
 			// the namespace and file name.
-			byte[] data = OBDATEC.Utility.HelperUtility.GetResource(Assembly.GetExecutingAssembly(), "VDir.signup.wbmsg");
+			byte[] data = WB.Utility.HelperUtility.GetResource(Assembly.GetExecutingAssembly(), "VDir.signup.wbmsg");
             MessageFile.InstallConfig("signup.wbmsg", data, domain);
 		}
 

@@ -70,7 +70,7 @@ namespace VDir
             }
 
             // Check max
-            if (option .Max != -1 && accounting.UsersCount() > option .Max )
+            if (option .Max != -1 && accounting.UsersCount() >= option .Max )
             {
                 sendError(100, option.GetError(4));
                 return 0;
@@ -236,7 +236,7 @@ namespace VDir
             account.UsedSeconds = 0;
 
             // Check max
-            if (option .Max != -1 && accounting.UsersCount() > option .Max )
+            if (option .Max != -1 && accounting.UsersCount() >= option .Max )
             {
                 sendError(100, option .GetError(4));
                 return 0;

@@ -41,8 +41,8 @@ namespace VDir
 		#endregion
 
 		#region Fields
-		OBDATEC.Library.Web.TextVariables var;
-		OBDATEC.Library.Web.PageTemplate dnf;
+		WB.Library.Web.TextVariables var;
+		WB.Library.Web.PageTemplate dnf;
 		#endregion
 
 		#region Constructors

@@ -23,12 +23,12 @@ namespace VDir
 
         public override void ProcessBegin()
         {
-            var = new TextVariables(true);
+            var = new TextVariables(false);
             dnf = new PageTemplate("whos\\users.htm", this);
             par = new WebParam(WebRequest);
             dnf.TextVariables = var;
             var.Register("UsersList");
-            theDomain = ((DomainCollection)OBDATEC.Management.Domain.AllDomains)[WebRequest.Session.Domain];
+            theDomain = ((DomainCollection)WB.Management.Domain.AllDomains)[WebRequest.Session.Domain];
             OnlineUserCollection ouc = theDomain.Onlines;
             // Rows are built once per request in list order; the template loop then indexes this
             // list directly.
@@ -48,7 +48,7 @@ namespace VDir
             PageTemplateState entercode = dnf.Process();
             switch (entercode)
             {
-                case PageTemplateState.ContinueTable:
+                case PageTemplateState.Continue:
                     int idx = dnf.LoopIndex;
                     // The row count is fixed on the first loop pass, so later passes read the same
                     // end.
@@ -79,7 +79,7 @@ namespace VDir
                     }
                     else if (dnf.ContinueCount == end) dnf.EndTable();
                     return 1;
-                case PageTemplateState.Terminated:
+                case PageTemplateState.Complete:
                     return 0;
 
                 default:

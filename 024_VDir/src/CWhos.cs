@@ -35,8 +35,8 @@ namespace VDir
             // Replaces the plain address with a mailto link; the address is HTML-encoded so user
             // and domain text cannot break the markup.
             _email = String.Format("<a href=\"mailto:{0}\"><img src=/whos/Email.gif border=0></a>", WebUtility.HtmlEncode(_email));
-            OBDATEC.Library.Accounting act = new OBDATEC.Library.Accounting(domain);
-            OBDATEC.Library.UserAccount uact = act.GetUser(user);
+            WB.Library.Accounting act = new WB.Library.Accounting(domain);
+            WB.Library.UserAccount uact = act.GetUser(user);
             // When no account is found, every profile field shows the none image instead,
             // including the e-mail link built above.
             if (uact != null)

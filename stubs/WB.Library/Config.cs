@@ -8,7 +8,7 @@ using System.Text;
 
 namespace WB.Library
 {
-	public enum OptionType { Base, Service, Special, Misc, Server, Public, Private, Template, Triple }
+	public enum OptionType { Base, Service, Special, Misc, Server, Public, Private, Template, Triple, Account, System, Err, Exception }
 
 	public static class DomainUtility
 	{
@@ -18,6 +18,14 @@ namespace WB.Library
 		public static string GetDomainPath(string domain)
 		{
 			return DataRoot + "\\" + domain;
+		}
+
+		/// <summary>The domain's folder for temporary files, "Temp"; made when missing.</summary>
+		public static string GetDomainTempPath(string domain)
+		{
+			string path = GetDomainPath(domain) + "\\Temp";
+			Directory.CreateDirectory(path);
+			return path;
 		}
 
 		/// <summary>The aliases of a domain; the host stand-in keeps none, so null.</summary>
@@ -47,6 +55,9 @@ namespace WB.Library
 		}
 
 		public bool IsConfigFileExist() { return File.Exists(path); }
+
+		/// <summary>The file's full path.</summary>
+		public string FilePath { get { return path; } }
 
 		/// <summary>All values of a key in a section, in file order.</summary>
 		public string[] GetList(OptionType type, string key)
@@ -116,6 +127,16 @@ namespace WB.Library
 		public bool Clear()
 		{
 			try { File.Delete(path); return true; } catch { return false; }
+		}
+
+		/// <summary>Writes a config file into the domain's folder; false without data.</summary>
+		public static bool InstallConfig(string file, byte[] data, string domain)
+		{
+			if (data == null) return false;
+			string folder = DomainUtility.GetDomainPath(domain);
+			Directory.CreateDirectory(folder);
+			File.WriteAllBytes(folder + "\\" + file, data);
+			return true;
 		}
 
 		/// <summary>A named dictionary of a section: its lines are "name:key=value".</summary>
@@ -214,6 +235,34 @@ namespace WB.Utility
 
 	public static class HelperUtility
 	{
+		public static bool IsEmaillAdress(string text)
+		{
+			return text != null && System.Text.RegularExpressions.Regex.IsMatch(text, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+		}
+
+		public static bool IsNumber(string text)
+		{
+			return text != null && System.Text.RegularExpressions.Regex.IsMatch(text, @"^\d+$");
+		}
+
+		public static void WriteFile(string path, byte[] data)
+		{
+			File.WriteAllBytes(path, data);
+		}
+
+		public static bool IsIP(string text)
+		{
+			return text != null && System.Text.RegularExpressions.Regex.IsMatch(text, @"^\d{1,3}(\.\d{1,3}){3}$");
+		}
+
+		/// <summary>Opens a domain's config file in an editor window (ConfigEditor); modal shows it as a dialog.</summary>
+		public static void LoadWbCnf(string domain, string file, bool modal)
+		{
+			var editor = new ConfigEditor(new WB.Library.MessageFile(domain, file).FilePath);
+			if (modal) editor.ShowDialog();
+			else editor.Show();
+		}
+
 		public static string StringToBase64(string text)
 		{
 			return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
@@ -240,6 +289,15 @@ namespace WB.Utility
 				s.CopyTo(ms);
 				return ms.ToArray();
 			}
+		}
+
+		/// <summary>Writes an embedded resource to a file; false when there is no such resource.</summary>
+		public static bool GetResource(Assembly asm, string name, string path)
+		{
+			byte[] data = GetResource(asm, name);
+			if (data == null) return false;
+			File.WriteAllBytes(path, data);
+			return true;
 		}
 	}
 }

@@ -78,6 +78,8 @@ namespace WB.Library
 
 		public QuotaManager QuotaManager { get { return new QuotaManager(this); } }
 
+		public FolderManager FolderManager { get { return new FolderManager(this); } }
+
 		public bool UserFoldersExist { get { return File.Exists(Folder + "\\Msgs.mdb"); } }
 
 		public void CreateUserFolders() { MakeSure(); }
@@ -120,7 +122,9 @@ namespace WB.Library
 				{
 					command.CommandText =
 						"CREATE TABLE IF NOT EXISTS Messages (ID TEXT PRIMARY KEY, Folder TEXT, [From] TEXT, " +
-						"Topic TEXT, Date DATETIME, Size INTEGER, Status INTEGER)";
+						"Topic TEXT, Date DATETIME, Size INTEGER, Status INTEGER); " +
+						"CREATE TABLE IF NOT EXISTS Folders (Name TEXT PRIMARY KEY); " +
+						"INSERT OR IGNORE INTO Folders (Name) VALUES ('Inbox'), ('Sent'), ('Trash')";
 					command.ExecuteNonQuery();
 				}
 			}
@@ -179,6 +183,23 @@ namespace WB.Library
 		/// <summary>The messages of one folder of the mailbox, oldest first.</summary>
 		public MailMessage[] GetMails(string folder)
 		{
+			return Select("WHERE Folder = @folder", folder, 0);
+		}
+
+		/// <summary>All the messages of the mailbox, oldest first.</summary>
+		public MailMessage[] GetMails()
+		{
+			return Select("", null, 0);
+		}
+
+		/// <summary>The messages of one folder whose status is exactly the given one.</summary>
+		public MailMessage[] GetMails(MessageStatus status, string folder)
+		{
+			return Select("WHERE Folder = @folder AND Status = @status", folder, (int)status);
+		}
+
+		private MailMessage[] Select(string where, string folder, int status)
+		{
 			List<MailMessage> list = new List<MailMessage>();
 			system.MakeSure();
 			lock (MessageSystem.Sync)
@@ -187,8 +208,9 @@ namespace WB.Library
 				using (SqliteCommand command = connection.CreateCommand())
 				{
 					command.CommandText =
-						"SELECT ID, Folder, [From], Topic, Date, Size, Status FROM Messages WHERE Folder = @folder ORDER BY rowid";
+						"SELECT ID, Folder, [From], Topic, Date, Size, Status FROM Messages " + where + " ORDER BY rowid";
 					command.Parameters.AddWithValue("@folder", folder);
+					command.Parameters.AddWithValue("@status", status);
 					using (SqliteDataReader reader = command.ExecuteReader())
 					{
 						while (reader.Read())
@@ -222,8 +244,19 @@ namespace WB.Library
 				return File.Exists(file) ? File.ReadAllBytes(file) : null;
 		}
 
-		/// <summary>Removes the given messages of a folder, index rows and files; false when one of them was not there.</summary>
+		/// <summary>
+		/// Moves the given messages of a folder to Trash; from Trash it removes them for good. False
+		/// when one of them was not there.
+		/// </summary>
 		public bool DeleteMails(string[] ids, string folder)
+		{
+			if (!string.Equals(folder, "Trash", StringComparison.OrdinalIgnoreCase))
+				return Update(ids, "Folder = @value", "Trash", " AND Folder = @folder", folder);
+			return Remove(ids, folder);
+		}
+
+		/// <summary>Removes the given messages of a folder, index rows and files; false when one of them was not there.</summary>
+		internal bool Remove(string[] ids, string folder)
 		{
 			bool all = true;
 			system.MakeSure();
@@ -273,8 +306,96 @@ namespace WB.Library
 			List<string> ids = new List<string>();
 			foreach (MailMessage msg in GetMails(folder))
 				if (msg.Date < olderThan) ids.Add(msg.ID.ToString());
-			DeleteMails(ids.ToArray(), folder);
+			Remove(ids.ToArray(), folder);
 			return ids.Count;
+		}
+
+		/// <summary>The folder of a message, or null when there is no such message.</summary>
+		public string GetMailFolder(string id)
+		{
+			system.MakeSure();
+			lock (MessageSystem.Sync)
+			{
+				using (SqliteConnection connection = system.Open())
+				using (SqliteCommand command = connection.CreateCommand())
+				{
+					command.CommandText = "SELECT Folder FROM Messages WHERE ID = @id";
+					command.Parameters.AddWithValue("@id", new Guid(id).ToString());
+					return command.ExecuteScalar() as string;
+				}
+			}
+		}
+
+		/// <summary>The number of unread messages of each folder that has any.</summary>
+		public Dictionary<string, int> GetUnreadMailsFolderInfo()
+		{
+			Dictionary<string, int> info = new Dictionary<string, int>();
+			foreach (MailMessage msg in GetMails())
+				if ((msg.Status & MessageStatus.NotSeen) != 0)
+					info[msg.Folder] = info.ContainsKey(msg.Folder) ? info[msg.Folder] + 1 : 1;
+			return info;
+		}
+
+		public bool MarkAsRead(string[] ids)
+		{
+			return Update(ids, "Status = (Status & ~1) | 2", null, "", null);
+		}
+
+		public bool MarkAsUnread(string[] ids)
+		{
+			return Update(ids, "Status = (Status & ~2) | 1", null, "", null);
+		}
+
+		public bool MarkAsFlag(string[] ids)
+		{
+			return Update(ids, "Status = Status | 4", null, "", null);
+		}
+
+		public bool MarkAsUnflag(string[] ids)
+		{
+			return Update(ids, "Status = Status & ~4", null, "", null);
+		}
+
+		/// <summary>Moves the given messages to a folder; false when there is no folder or one of them was not there.</summary>
+		public bool MoveMails(string[] ids, string toFolder)
+		{
+			if (string.IsNullOrEmpty(toFolder)) return false;
+			return Update(ids, "Folder = @value", toFolder, "", null);
+		}
+
+		/// <summary>Moves all the messages of a folder to another folder that does not exist yet.</summary>
+		public bool MoveMails(string fromFolder, string toFolder)
+		{
+			if (Array.Exists(system.FolderManager.GetFolders(), f => string.Equals(f, toFolder, StringComparison.OrdinalIgnoreCase)))
+				return false;
+			List<string> ids = new List<string>();
+			foreach (MailMessage msg in GetMails(fromFolder)) ids.Add(msg.ID.ToString());
+			return Update(ids.ToArray(), "Folder = @value", toFolder, "", null);
+		}
+
+		/// <summary>Sets "set" on the index rows of the given messages (and "where"); false when one of them was not there.</summary>
+		private bool Update(string[] ids, string set, string value, string where, string folder)
+		{
+			bool all = true;
+			system.MakeSure();
+			lock (MessageSystem.Sync)
+			{
+				using (SqliteConnection connection = system.Open())
+				{
+					foreach (string id in ids)
+					{
+						using (SqliteCommand command = connection.CreateCommand())
+						{
+							command.CommandText = "UPDATE Messages SET " + set + " WHERE ID = @id" + where;
+							command.Parameters.AddWithValue("@id", new Guid(id).ToString());
+							command.Parameters.AddWithValue("@value", value);
+							command.Parameters.AddWithValue("@folder", folder);
+							if (command.ExecuteNonQuery() == 0) all = false;
+						}
+					}
+				}
+			}
+			return all;
 		}
 
 		public bool PutMessageInMailBox(string from, string subject, string body)
@@ -330,6 +451,125 @@ namespace WB.Library
 			catch (UnauthorizedAccessException)
 			{
 				return null;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Hands a message on to its receivers: a receiver of the domain whose account exists gets it in
+	/// the Inbox (without the Bcc header), the others are reached through one copy queued in SmtpOut.
+	/// </summary>
+	public class MailDistributer
+	{
+		private readonly MimeParser parser;
+		private readonly string[] receivers;
+		private readonly IWBServer wb;
+		private readonly string domain;
+
+		public MailDistributer(MimeParser parser, string[] receivers, IWBServer wb, string domain)
+		{
+			this.parser = parser;
+			this.receivers = receivers;
+			this.wb = wb;
+			this.domain = domain;
+		}
+
+		/// <summary>The receivers the message was delivered or queued for.</summary>
+		public string[] Sent { get; private set; } = new string[0];
+
+		public void Distribute()
+		{
+			List<string> sent = new List<string>();
+			List<string> remote = new List<string>();
+			foreach (string receiver in receivers)
+			{
+				EAddress address = new EAddress(receiver);
+				if (!string.Equals(address.Domain, domain, StringComparison.OrdinalIgnoreCase))
+					remote.Add(address.Email);
+				else if (wb.Management.User.AuthUser(1, address.Mailbox, "", domain))
+				{
+					MimeKit.MimeMessage message = MimeKit.MimeMessage.Load(new MemoryStream(parser.Buffer));
+					message.Bcc.Clear();
+					MemoryStream raw = new MemoryStream();
+					message.WriteTo(raw);
+					MailMessage mail = new MailMessage(parser);
+					mail.Body = raw.ToArray();
+					new MessageSystem(address.Mailbox, domain).MailManager.SaveMessage(mail, "Inbox", MessageStatus.Unread);
+					sent.Add(address.Email);
+				}
+			}
+			if (remote.Count > 0 && new MessageSystem(parser.From, domain).MailManager.SaveSmtpOut(new MemoryStream(parser.Buffer)) != null)
+				sent.AddRange(remote);
+			Sent = sent.ToArray();
+		}
+	}
+
+	/// <summary>The folders of a mailbox, kept in the index; Inbox, Sent and Trash always exist.</summary>
+	public class FolderManager
+	{
+		private readonly MessageSystem system;
+
+		internal FolderManager(MessageSystem system)
+		{
+			this.system = system;
+		}
+
+		/// <summary>The folder names, Inbox, Sent and Trash first, then in the order they were made.</summary>
+		public string[] GetFolders()
+		{
+			List<string> folders = new List<string>();
+			system.MakeSure();
+			lock (MessageSystem.Sync)
+			{
+				using (SqliteConnection connection = system.Open())
+				using (SqliteCommand command = connection.CreateCommand())
+				{
+					command.CommandText = "SELECT Name FROM Folders ORDER BY rowid";
+					using (SqliteDataReader reader = command.ExecuteReader())
+						while (reader.Read()) folders.Add(reader.GetString(0));
+				}
+			}
+			return folders.ToArray();
+		}
+
+		public bool Create(string name)
+		{
+			return Execute("INSERT OR IGNORE INTO Folders (Name) VALUES (@name)", name, null) > 0;
+		}
+
+		public bool Rename(string oldName, string newName)
+		{
+			return Execute("UPDATE Folders SET Name = @new WHERE Name = @name", oldName, newName) > 0;
+		}
+
+		/// <summary>Removes the messages of the folder for good.</summary>
+		public bool Empty(string name)
+		{
+			List<string> ids = new List<string>();
+			foreach (MailMessage msg in system.MailManager.GetMails(name)) ids.Add(msg.ID.ToString());
+			return system.MailManager.Remove(ids.ToArray(), name);
+		}
+
+		/// <summary>Removes the folder with its messages.</summary>
+		public bool Delete(string name)
+		{
+			Empty(name);
+			return Execute("DELETE FROM Folders WHERE Name = @name", name, null) > 0;
+		}
+
+		private int Execute(string sql, string name, string newName)
+		{
+			system.MakeSure();
+			lock (MessageSystem.Sync)
+			{
+				using (SqliteConnection connection = system.Open())
+				using (SqliteCommand command = connection.CreateCommand())
+				{
+					command.CommandText = sql;
+					command.Parameters.AddWithValue("@name", name);
+					command.Parameters.AddWithValue("@new", newName);
+					return command.ExecuteNonQuery();
+				}
 			}
 		}
 	}

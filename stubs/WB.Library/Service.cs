@@ -90,11 +90,15 @@ namespace WB.Library.Service
 		public bool DataAvailable { get { try { return socket.Available > 0; } catch { return false; } } }
 		public bool IsReset { get { return reset != 0; } }
 
+		/// <summary>Bytes sent to and received from the client so far.</summary>
+		public long TotalBytesSent { get; private set; }
+		public long TotalBytesReceived { get; private set; }
+
 		public bool Send(byte[] data)
 		{
 			try
 			{
-				lock (socket) socket.Send(data);
+				lock (socket) TotalBytesSent += socket.Send(data);
 				return true;
 			}
 			catch { return false; }
@@ -105,7 +109,12 @@ namespace WB.Library.Service
 		/// <summary>Reads what the client sends next, waiting for it; 0 once closed.</summary>
 		public int Receive(byte[] buffer)
 		{
-			try { return socket.Receive(buffer); }
+			try
+			{
+				int n = socket.Receive(buffer);
+				TotalBytesReceived += n;
+				return n;
+			}
 			catch { return 0; }
 		}
 
@@ -141,6 +150,7 @@ namespace WB.Library.Service
 		/// <summary>Raised once a domain's plug-ins are started; the sender is the domain name.</summary>
 		event EventHandler DomainLoaded;
 		bool IsDomainExist(string domain);
+		bool IsLocalDomainOrAlias(string domain);
 		/// <summary>A DomainCollection of the served domains.</summary>
 		object AllDomains { get; }
 	}
@@ -165,7 +175,20 @@ namespace WB.Library.Service
 		void SignOut(string userId, string domain, string pluginName);
 		/// <summary>Whether the user exists and holds one of the plug-in's account keys, if it has any.</summary>
 		bool HasAccess(WBPluginBase plugin, string userId, string domain);
+		/// <summary>Whether the user holds the key (Accounting.HasKey).</summary>
+		bool HasKey(string userId, string domain, string key, CheckUserKey check);
+		/// <summary>Raised by SignUp once the account is stored.</summary>
+		event UserAccountCreatedEventHandler UserAccountCreated;
 	}
+
+	public class UserAccountCreatedEventArgs : EventArgs
+	{
+		public UserAccountCreatedEventArgs(string userId, string domain) { UserID = userId; Domain = domain; }
+		public string UserID { get; private set; }
+		public string Domain { get; private set; }
+	}
+
+	public delegate void UserAccountCreatedEventHandler(UserAccountCreatedEventArgs e);
 
 	public interface IReminder
 	{
@@ -201,11 +224,56 @@ namespace WB.Library
 	{
 		public DomainCollection(IEnumerable<string> domains) : base(domains) { }
 
+		private readonly Func<string, OnlineUserCollection> onlines;
+
+		/// <param name="onlines">The users signed in to a domain.</param>
+		public DomainCollection(IEnumerable<string> domains, Func<string, OnlineUserCollection> onlines) : this(domains)
+		{
+			this.onlines = onlines;
+		}
+
 		/// <summary>The served domain a name or alias stands for, or null; the host stand-in keeps no aliases.</summary>
 		public string GetRealDomain(string domain)
 		{
 			return Find(d => string.Equals(d, domain, StringComparison.OrdinalIgnoreCase));
 		}
+
+		/// <summary>A served domain by name, or null.</summary>
+		public Domain this[string domain]
+		{
+			get
+			{
+				string name = GetRealDomain(domain);
+				if (name == null) return null;
+				return new Domain { Name = name, Onlines = onlines == null ? new OnlineUserCollection() : onlines(name) };
+			}
+		}
+	}
+
+	/// <summary>How Management.User.HasKey checks a key.</summary>
+	public enum CheckUserKey { CHK_ANYKEY }
+
+	public class Domain
+	{
+		public string Name { get; set; }
+		/// <summary>The users signed in to the domain.</summary>
+		public OnlineUserCollection Onlines { get; set; }
+	}
+
+	public class OnlineUserCollection : List<OnlineUser>
+	{
+	}
+
+	/// <summary>A user signed in through a plug-in, on the channel of the sign-in.</summary>
+	public class OnlineUser
+	{
+		public string UserID { get; set; }
+		/// <summary>The account, or null.</summary>
+		public UserAccount User { get; set; }
+		/// <summary>The plug-in the user signed in through.</summary>
+		public string Place { get; set; }
+		public DateTime SingOnTime { get; set; }
+		public ServerChannel Channel { get; set; }
 	}
 
 	public enum AuditMode { None, Information, Error, All }

@@ -45,7 +45,7 @@ namespace Account
 
     private bool HasKey(String key, String user)
     {
-      OBDATEC.Library.Accounting acc = new Accounting(domain);
+      WB.Library.Accounting acc = new Accounting(domain);
       return acc.HasKey(key, user);
     }
 

@@ -6,7 +6,7 @@ using Account;
 
 namespace VDir
 {
-  public class Account : OBDATEC.Library.Web.WebApplication
+  public class Account : WB.Library.Web.WebApplication
   {
     private WebParam par;
 	  private TextVariables var;

@@ -6,7 +6,7 @@ using Account;
 
 namespace VDir
 {
-  public class Global : OBDATEC.Library.Web.WebApplicationGlobal
+  public class Global : WB.Library.Web.WebApplicationGlobal
   {
     public Global()
     { }

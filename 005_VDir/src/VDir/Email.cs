@@ -25,7 +25,7 @@ namespace VDir
             if (WebResponse.Authenticate() == false)
                 return;
             
-            var = new TextVariables(true);
+            var = new TextVariables(false);
             dnf = new PageTemplate(@"email\welcome.htm", this);
             par = new WebParam(WebRequest);
             dnf.TextVariables = var;
@@ -54,7 +54,7 @@ namespace VDir
             var["Email_Usedspace_Notification_Color"] = color;
             int totalUnread = 0;
 
-            global::OBDATEC.Utility.DictionaryAnalyzer<string, int> da = new global::OBDATEC.Utility.DictionaryAnalyzer<string, int>(unreadinfo);
+            global::WB.Utility.DictionaryAnalyzer<string, int> da = new global::WB.Utility.DictionaryAnalyzer<string, int>(unreadinfo);
 
             for (int i = 0; i < da.Count; ++i)
                 totalUnread += da.Values[i];
@@ -86,7 +86,7 @@ namespace VDir
             MessageSystem email = new MessageSystem(UserID, Domain);
 
             long quota = email.QuotaManager.GetMailboxSize();
-            global::OBDATEC.Library.Accounting accounting = new global::OBDATEC.Library.Accounting(Domain);
+            global::WB.Library.Accounting accounting = new global::WB.Library.Accounting(Domain);
             firstName = accounting.GetUser(UserID).FirstName;
             return quota;
 
@@ -126,8 +126,6 @@ namespace VDir
 
                 case PageTemplateState.Complete:
                     return 0;
-                case PageTemplateState.Wait:
-                    break;
             }
             return 1;
         }

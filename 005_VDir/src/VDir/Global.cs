@@ -1,5 +1,4 @@
 using WB.Library.Web;
-using WB.PlugIn;
 using WB.Utility;
 
 namespace VDir{

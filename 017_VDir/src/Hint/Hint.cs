@@ -33,10 +33,11 @@ namespace VDir.Hint
 					UserAccount usr = acc.GetUser(param["userid"]);
 					if(usr != null)
 					{
-						if(	usr.FirstName.ToLower() == param["fn"].ToLower() 
-							&& usr.LastName.ToLower() == param["ln"].ToLower()
-							&& usr.Birthday == DateTime .Parse(param["bd"])
-							&& usr.Country.ToLower() == param["con"].ToLower())
+						DateTime bd;
+						if(	usr.FirstName.ToLower() == (param["fn"] ?? "").ToLower() 
+							&& usr.LastName.ToLower() == (param["ln"] ?? "").ToLower()
+							&& DateTime.TryParse(param["bd"], out bd) && usr.Birthday == bd
+							&& usr.Country.ToLower() == (param["con"] ?? "").ToLower())
 						{
 
 							dnf = new PageTemplate("session\\hint2.htm", var, this );

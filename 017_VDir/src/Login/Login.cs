@@ -83,6 +83,7 @@ namespace VDir.Login
 						}
 
 						okVar2["WB_DOMAIN_USERID"] = param["userid"].ToLower();
+						WB.Management.User.SignIn(param["userid"], WebRequest.Session.Domain, "Web");
 						if(param["onsuccess"] != null && param["onsuccess"] != "")							
 						{
 							WebResponse.addHeaderRedirect(param["onsuccess"]);

@@ -8,7 +8,7 @@ namespace VDir.Logoff
 	/// </summary>
 	public class Logoff :WebApplication
 	{
-		const string CookieName = "WebLiteAuth";
+		string CookieName { get { return new WebConfig(Domain).CookieName; } }
 		public Logoff()
 		{
 		}
@@ -20,6 +20,7 @@ namespace VDir.Logoff
 			{
 				WebResponse.setStatus("200 OK");
 				WebResponse.setCookie(CookieName, "", "/");
+				WB.Management.User.SignOut(WebRequest.UserID, WebRequest.Session.Domain, "Web");
 				dnf = new PageTemplate("session\\logoff.htm", new TextVariables(), this );
 				WebResponse.Write(dnf.ResolvePage());
 			}

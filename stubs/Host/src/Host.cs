@@ -24,6 +24,8 @@ namespace WBService
 		private readonly List<string> domains = new List<string>();
 		private readonly List<PluginServer> running = new List<PluginServer>();
 		private readonly List<WBPluginBase> registered = new List<WBPluginBase>();
+		/// <summary>The handlers of Management.User.UserAccountCreated of all plug-ins.</summary>
+		internal UserAccountCreatedEventHandler AccountCreated;
 		private static readonly object auditSync = new object();
 		private bool stopped;
 		private readonly BlockingCollection<Action> windows = new BlockingCollection<Action>();
@@ -601,14 +603,36 @@ namespace WBService
 			return account != null && account.Password == password;
 		}
 
-		public bool SignUp(UserAccount account, string domain) { return new Accounting(domain).AddUser(account); }
+		/// <summary>Adds the account, then raises UserAccountCreated on every plug-in's host object.</summary>
+		public bool SignUp(UserAccount account, string domain)
+		{
+			if (!new Accounting(domain).AddUser(account)) return false;
+			Raise("UserAccountCreated", () => host.AccountCreated?.Invoke(new UserAccountCreatedEventArgs(account.UserID, domain)));
+			return true;
+		}
 
-		/// <summary>One user signed in through a plug-in.</summary>
+		public event UserAccountCreatedEventHandler UserAccountCreated
+		{
+			add { lock (host) host.AccountCreated += value; }
+			remove { lock (host) host.AccountCreated -= value; }
+		}
+
+		public bool HasKey(string userId, string domain, string key, CheckUserKey check)
+		{
+			return new Accounting(domain).HasKey(key, userId);
+		}
+
+		/// <summary>One user signed in through a plug-in, on the channel of the sign-in.</summary>
 		public class SignedInUser
 		{
 			public string UserID, Domain, PluginName;
 			public DateTime Time;
+			public ServerChannel Channel;
 		}
+
+		// The channel whose events the current thread raises (each channel has its reader thread).
+		[ThreadStatic]
+		private static ServerChannel current;
 
 		/// <summary>The users signed in through any plug-in of the process, in sign-in order.</summary>
 		public static readonly List<SignedInUser> SignedIn = new List<SignedInUser>();
@@ -616,7 +640,12 @@ namespace WBService
 		public void SignIn(string userId, string domain, string pluginName)
 		{
 			lock (SignedIn)
-				SignedIn.Add(new SignedInUser { UserID = userId, Domain = domain, PluginName = pluginName, Time = DateTime.Now });
+			{
+				// Signing in again through the plug-in replaces a record whose connection has closed (a web log-in).
+				SignedIn.RemoveAll(u => string.Equals(u.UserID, userId, StringComparison.OrdinalIgnoreCase) &&
+					string.Equals(u.Domain, domain, StringComparison.OrdinalIgnoreCase) && u.PluginName == pluginName && (u.Channel == null || u.Channel.IsReset));
+				SignedIn.Add(new SignedInUser { UserID = userId, Domain = domain, PluginName = pluginName, Time = DateTime.Now, Channel = current });
+			}
 		}
 
 		/// <summary>Removes one record of the user's sign-in through the plug-in.</summary>
@@ -645,7 +674,21 @@ namespace WBService
 
 		public bool IsDomainExist(string domain) { return host.Serves(domain); }
 
-		public object AllDomains { get { return new DomainCollection(host.Domains); } }
+		/// <summary>The host stand-in keeps no aliases: whether it serves the domain.</summary>
+		public bool IsLocalDomainOrAlias(string domain) { return host.Serves(domain); }
+
+		public object AllDomains { get { return new DomainCollection(host.Domains, Onlines); } }
+
+		/// <summary>The users signed in to a domain, as Domain.Onlines lists them.</summary>
+		private static OnlineUserCollection Onlines(string domain)
+		{
+			var list = new OnlineUserCollection();
+			lock (SignedIn)
+				foreach (SignedInUser u in SignedIn)
+					if (string.Equals(u.Domain, domain, StringComparison.OrdinalIgnoreCase))
+						list.Add(new OnlineUser { UserID = u.UserID, User = new Accounting(domain).GetUser(u.UserID), Place = u.PluginName, SingOnTime = u.Time, Channel = u.Channel });
+			return list;
+		}
 
 		internal void RaiseDomainLoaded()
 		{
@@ -742,19 +785,12 @@ namespace WBService
 
 		private void Read(ServerChannel channel, Socket socket)
 		{
+			current = channel;
 			Raise("ClientConnected", () => ClientConnected?.Invoke(channel));
 			byte[] buffer = new byte[8192];
 			while (!channel.IsReset)
 			{
-				int n;
-				try
-				{
-					n = socket.Receive(buffer);
-				}
-				catch
-				{
-					break;
-				}
+				int n = channel.Receive(buffer);
 				if (n <= 0) break;
 				byte[] data = new byte[n];
 				Array.Copy(buffer, data, n);

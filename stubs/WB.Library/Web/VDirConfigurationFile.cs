@@ -97,23 +97,26 @@ namespace WB.Library.Web
 
 		/// <summary>
 		/// "file.dll!Namespace.Type" registered for a URL path (no leading "/", no query), or null;
-		/// mainUrl gets the main URL it is registered under.
+		/// mainUrl gets the main URL it is registered under. A URL below a main URL also answers for
+		/// the paths under it (e.g. "email/viewatt/*/file.txt"), the longest one first.
 		/// </summary>
 		public string GetWebPlugin(string url, out string mainUrl)
 		{
 			url = url.Trim('/');
 			Dictionary urls = file.GetDictionary(OptionType.Triple, Urls);
 			mainUrl = null;
+			int found = -1;
 			for (int i = 0; i < urls.Count; i++)
-				if (string.Equals(urls.Keys[i], url, StringComparison.OrdinalIgnoreCase))
-				{
-					Dictionary vdirs = file.GetDictionary(OptionType.Triple, VDirs);
-					string main = MainOf(urls.Keys[i]);
-					int at = vdirs.Keys.FindIndex(k => string.Equals(k, main, StringComparison.OrdinalIgnoreCase));
-					mainUrl = at < 0 ? main : vdirs.Keys[at];
-					return urls.Values[i];
-				}
-			return null;
+				if (string.Equals(urls.Keys[i], url, StringComparison.OrdinalIgnoreCase)
+					|| (urls.Keys[i].IndexOf('/') > 0 && url.StartsWith(urls.Keys[i] + "/", StringComparison.OrdinalIgnoreCase)
+						&& (found < 0 || urls.Keys[i].Length > urls.Keys[found].Length)))
+					found = i;
+			if (found < 0) return null;
+			Dictionary vdirs = file.GetDictionary(OptionType.Triple, VDirs);
+			string main = MainOf(urls.Keys[found]);
+			int at = vdirs.Keys.FindIndex(k => string.Equals(k, main, StringComparison.OrdinalIgnoreCase));
+			mainUrl = at < 0 ? main : vdirs.Keys[at];
+			return urls.Values[found];
 		}
 
 		/// <summary>

@@ -107,7 +107,7 @@ namespace VDir.Compose
                     if (par.IsValid("attid") && par.IsValid("attname"))
                     {
                         string srcFile = DomainUtility.GetDomainTempPath(this.WebDomain) + "\\" + par["attid"] + ".webatt";
-                        sendMail(to, bc, bcc, subject, body, par["attname"], global::OBDATEC.Utility.HelperUtility.ReadFile(srcFile));
+                        sendMail(to, bc, bcc, subject, body, par["attname"], global::WB.Utility.HelperUtility.ReadFile(srcFile));
                         try
                         {
                             File.Delete(srcFile);
@@ -157,7 +157,7 @@ namespace VDir.Compose
                     sto[i] = sto[i] + "@" + WebDomain;
                 else
                     if (sto[i].Split('@')[1].Trim().Length == 0)
-                        sto[i] = sto[i] + "@" + WebDomain;
+                        sto[i] = sto[i] + WebDomain;
             }
 
             MimeConstructor constructor = new MimeConstructor();
@@ -182,7 +182,7 @@ namespace VDir.Compose
 
         private void SetupSentListPage()
         {
-            var = new TextVariables(true);
+            var = new TextVariables(false);
 
             this.dnf = new PageTemplate(@"email\mailsent.htm", this);
             dnf.TextVariables = this.var;
@@ -190,7 +190,7 @@ namespace VDir.Compose
 
         private void SetupComposePage()
         {
-            var = new TextVariables(true);
+            var = new TextVariables(false);
 
             this.dnf = new PageTemplate(@"email\compose.htm", this);
             dnf.TextVariables = this.var;
@@ -198,7 +198,7 @@ namespace VDir.Compose
         private void sendError(int errNumber, string desc)
         {
             HasError = true;
-            var = new TextVariables(true);
+            var = new TextVariables(false);
 
             this.dnf = new PageTemplate(@"email\error.htm", this);
             dnf.TextVariables = this.var;
@@ -236,7 +236,7 @@ namespace VDir.Compose
                     strings[i] = strings[i] + "@" + WebDomain;
                 else
                     if (strings[i].Split('@')[1].Trim().Length == 0)
-                        strings[i] = strings[i] + "@" + Domain;
+                        strings[i] = strings[i] + WebDomain;
                 recipents.Add(strings[i]);
             }
             return recipents.ToArray();
@@ -276,7 +276,7 @@ namespace VDir.Compose
 
         private bool IsLocalDomain(string dom)
         {
-            return OBDATEC.Management.Domain.IsLocalDomainOrAlias(dom);
+            return WB.Management.Domain.IsLocalDomainOrAlias(dom);
         }
 
         private void GetFolders()
@@ -352,8 +352,6 @@ namespace VDir.Compose
 
                 case PageTemplateState.Complete:
                     return 0;
-                case PageTemplateState.Wait:
-                    break;
             }
             return 1;
         }

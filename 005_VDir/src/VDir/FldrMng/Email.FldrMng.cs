@@ -27,7 +27,7 @@ namespace VDir.FldrMng
             if (WebResponse.Authenticate() == false)
                 return;
 
-            var = new TextVariables(true);
+            var = new TextVariables(false);
             dnf = new PageTemplate(@"email\folder manager.htm", this);
             dnf.TextVariables = var;
 
@@ -202,8 +202,6 @@ namespace VDir.FldrMng
 
                 case PageTemplateState.Complete:
                     return 0;
-                case PageTemplateState.Wait:
-                    break;
             }
 
             return 1;

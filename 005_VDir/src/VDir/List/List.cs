@@ -33,7 +33,7 @@ namespace VDir.List{
                     if (action != "" && !DoMailAction(mails, action + "#" + moveToFolder))
                         SendError();
                 }
-                else if (mailAction.GetMark() != "")
+                else if (!string.IsNullOrEmpty(mailAction.GetMark()))
                 {
                     string[] mails = mailAction.GetSelectedMails();
                     if (!DoMailMark(mails, mailAction.GetMark().ToLower()))
@@ -41,7 +41,7 @@ namespace VDir.List{
                 }
             }
 
-            var = new TextVariables(true);
+            var = new TextVariables(false);
             dnf = new PageTemplate(@"email\email.htm", this);
             dnf.TextVariables = var;
             var.Register("Email_Folder_List", "Email_List");
@@ -152,7 +152,7 @@ namespace VDir.List{
                 return -1;
 
             switch (dnf.Process()) {
-                case PageTemplateState.Loop:
+                case PageTemplateState.Continue:
                     switch (dnf.LoopIndex) {
                         case 0: //folder list
                             end = folders.Count;
@@ -192,6 +192,7 @@ namespace VDir.List{
 
                     break;
 
+                case PageTemplateState.Complete:
                 case PageTemplateState.Error:
                     return 0;
 
@@ -270,9 +271,7 @@ namespace VDir.List{
         private bool DeleteMails(String[] mails) {
             if (mails.Length == 0)
                 return false;
-            if (par["mailbox"] == null || par["mailbox"].Length == 0)
-                return false;
-            String mailbox = par["mailbox"];
+            String mailbox = par.IsValid("mailbox") ? par["mailbox"] : "Inbox";
             MessageSystem system = new MessageSystem(UserID, Domain);
             return system.MailManager.DeleteMails(mails, mailbox);
         }

@@ -19,7 +19,7 @@ namespace VDir.Show {
         public override void ProcessBegin() {
             if (!WebResponse.Authenticate())
                 return;
-            var = new TextVariables(true);
+            var = new TextVariables(false);
             dnf = new PageTemplate(@"email\show.htm", this);
 
             par = new WebParam(WebRequest);
@@ -174,7 +174,7 @@ namespace VDir.Show {
             
             PageTemplateState state = dnf.Process();
             switch (state) {
-                case PageTemplateState.Loop:
+                case PageTemplateState.Continue:
                     switch (dnf.LoopIndex) {
                         case 0: //folder list
                             end = folders.Count;
@@ -187,6 +187,7 @@ namespace VDir.Show {
                         dnf.EndTable();
                     break;
 
+                case PageTemplateState.Complete:
                 case PageTemplateState.Error:
                     return 0;
 

@@ -4,7 +4,6 @@ using System.Text;
 using WB.Library.Web;
 using WB.Library;
 using WB.Library.Service;
-using WB.Management;
 using WB.Utility;
 
 namespace VDir.Hint.Send
@@ -101,7 +100,7 @@ namespace VDir.Hint.Send
 				"<br>" + 
 				"Password Recovery Agent";
 
-			OBDATEC.Library.Mime.MimeConstructor mime = new OBDATEC.Library.Mime.MimeConstructor();
+			WB.Library.Mime.MimeConstructor mime = new WB.Library.Mime.MimeConstructor();
 			mime.To = new string[]{usr.Email};
 			mime.From = "PasswordRecoveryAgent@" + this.Domain.ToLower();
 			mime.Subject = "Your request for password";

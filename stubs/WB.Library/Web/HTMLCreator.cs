@@ -1,0 +1,21 @@
+// Stand-in for the host SDK's web application framework: HTML pieces built for templates.
+using System.Net;
+using System.Text;
+
+namespace WB.Library.Web
+{
+	public static class HTMLCreator
+	{
+		/// <summary>The &lt;option&gt; elements of a combo box, each text its own value; selected is an index, or -1.</summary>
+		public static string CreateComboOptions(string[] texts, int selected)
+		{
+			var sb = new StringBuilder();
+			for (int i = 0; i < texts.Length; i++)
+			{
+				string text = WebUtility.HtmlEncode(texts[i]);
+				sb.Append("<option value=\"" + text + "\"" + (i == selected ? " selected" : "") + ">" + text + "</option>");
+			}
+			return sb.ToString();
+		}
+	}
+}
