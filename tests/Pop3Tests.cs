@@ -201,8 +201,8 @@ public class Pop3Tests
 				Assert.StartsWith("+OK", c.Send("RETR 1"));
 				Assert.Contains("Subject: two", Lines(c));
 			}
-			string folder = MessageSystem.GetMailFolder("bob", "example.com").Replace('\\', '/');
-			Assert.Single(Directory.GetFiles(folder, "*.msg"));
+			// A deleted mail goes to Trash (MailManager.DeleteMails), as the web mail's delete does.
+			Assert.Single(new MessageSystem("bob", "example.com").MailManager.GetMails("Trash"));
 		}
 	}
 }

@@ -1,14 +1,11 @@
 using System;
 using System.Windows.Forms;
-using OBDATEC.Library;
-using OBDATEC.Library.Service;
-using OBDATEC.Library.DB;
+using WB.Library;
+using WB.Library.Service;
 using FtpServer.Library;
 using FtpServer.Access;
-using OBDATEC.Library.Toc ;
-using OBDATEC.Utility;
+using WB.Utility;
 using FtpServer;
-using OBDATEC.Library.Security;
 using System.Reflection;
 
 namespace OBDATEC
@@ -36,20 +33,20 @@ namespace OBDATEC
 
 		public override MethodState OnAbout()
 		{
-			Library.Control.WBFormPluginAbout form = new Library.Control.WBFormPluginAbout(Info);
+			global::WB.Library.Control.WBFormPluginAbout form = new global::WB.Library.Control.WBFormPluginAbout(Info);
 			form.ShowDialog();
 
-			return MethodState.Done;
+			return MethodState.Success;
 		}
 
 		public override MethodState OnStop()
 		{
-			bool result = OBDATEC.Management.Module.StopServer(Session .ID);
+			bool result = WB.Management.Module.StopServer(Session .ID);
 
 			if (result)
-				return MethodState.Done;
+				return MethodState.Success;
 			else
-				return MethodState.CanNotDone;
+				return MethodState.Failure;
 		}
 
 		public MethodState initConfig()
@@ -59,9 +56,9 @@ namespace OBDATEC
 			_config = new FtpConfig(Session.Domain);
 			bool res = _config.Load();
 			if (!res)
-				return MethodState.CanNotDone;
+				return MethodState.Failure;
 			else
-				return MethodState.Done;
+				return MethodState.Success;
 
 		}
 
@@ -75,22 +72,22 @@ namespace OBDATEC
 			frmAdmin form = new frmAdmin(Session.Domain, this);
 			form.ShowDialog();
 
-			return MethodState.Done;
+			return MethodState.Success;
 		}
 
 		public override MethodState OnInitialize()
 		{
 			// One session slot per host channel, indexed by ServerChannel.Index, so the array must
 			// be sized before any connection arrives.
-			Ftp = new FtpClient[OBDATEC.ChannelNumber];
+			Ftp = new FtpClient[WB.ChannelNumber];
 			// Kept static so code outside this instance can reach the host.
-			WBServer = OBDATEC;
+			WBServer = WB;
 
 			// register me for plug-in events
-			OBDATEC.Management.Module.RegisterPluginEvent( this);
+			WB.Management.Module.RegisterPluginEvent( this);
 
 			initConfig();
-			return MethodState.Done;
+			return MethodState.Success;
 		}
 
 		private void WB_ByteArrived(ServerChannel sender, DataArrivedEventArgs e)
@@ -113,36 +110,36 @@ namespace OBDATEC
 
 		public override MethodState OnRegister(string ip, int port)
 		{
-			bool rslt = OBDATEC.Management.Module.CreateServer(ip, port, this);
+			bool rslt = WB.Management.Module.CreateServer(ip, port, this);
 
 			// Port and host event handlers are attached only after the server was created, so a
 			// failed register leaves no handlers behind.
 			if (rslt)
 			{
 				AddPort(port);
-				OBDATEC.ByteArrived += new DataArrivedEventHandler (WB_ByteArrived);
-				OBDATEC.ClientConnected += new ClientConnectedEventHandler (WB_ClientConnected);
-				OBDATEC.ChannelReseted += new ChannelResetedEventHandler (WB_ChannelReseted);
-				return MethodState.Done;
+				WB.ByteArrived += new DataArrivedEventHandler (WB_ByteArrived);
+				WB.ClientConnected += new ClientConnectedEventHandler (WB_ClientConnected);
+				WB.ChannelReseted += new ChannelResetedEventHandler (WB_ChannelReseted);
+				return MethodState.Success;
 			}
 			else 
-				return MethodState.CanNotDone;
+				return MethodState.Failure;
 		}
 
 		public override MethodState OnStart()
 		{
-			bool result = OBDATEC.Management.Module.StartServer(Session.ID );
+			bool result = WB.Management.Module.StartServer(Session.ID );
 			// The audit entry is written whether or not the start succeeded, with the result in
 			// the text.
-			OBDATEC.Audit.WriteInformation(this, 1, "ftpserver.dll", "FTP Server Started: " + result.ToString(), "SessionID: " + Session.ID );
+			WB.Audit.WriteInformation(this, 1, "ftpserver.dll", "FTP Server Started: " + result.ToString(), "SessionID: " + Session.ID );
 				
 			if (result)
-				return MethodState.Done;
+				return MethodState.Success;
 			else
-				return MethodState.CanNotDone ;
+				return MethodState.Failure ;
 		}
 
-		private void WB_ChannelReseted(OBDATEC.Library.Service.ServerChannel sender)
+		private void WB_ChannelReseted(global::WB.Library.Service.ServerChannel sender)
 		{
 			Ftp[sender.Index].ChannelReseted();
 			// Clearing the slot makes later bytes on this channel fall through the null check in
@@ -150,7 +147,7 @@ namespace OBDATEC
 			Ftp[sender.Index] = null;
 		}
 
-		private void WB_ClientConnected(OBDATEC.Library.Service.ServerChannel sender)
+		private void WB_ClientConnected(global::WB.Library.Service.ServerChannel sender)
 		{
 			// A new connection always replaces the slot's session. This module is passed twice, as
 			// the event sink and as the raiser.
@@ -168,7 +165,7 @@ namespace OBDATEC
 
 			InstallConfig("ftpserver.wbmsg", HelperUtility.GetResource( Assembly.GetExecutingAssembly(), "FtpServer.FtpServer.wbmsg"), domain);
 
-			return MethodState.Done;
+			return MethodState.Success;
 
 		}
 
@@ -179,9 +176,9 @@ namespace OBDATEC
 			HelperUtility.FileDelete( fPath + "ftp.mdb");
 
 			// Clears the settings installed under this message file name for the domain.
-			OBDATEC.Library.MessageFile msg = new OBDATEC.Library.MessageFile(domain,"FtpServer.wbmsg");
+			global::WB.Library.MessageFile msg = new global::WB.Library.MessageFile(domain,"FtpServer.wbmsg");
 			msg.Clear();
-			return MethodState.Done;
+			return MethodState.Success;
 		}
 
 		public event FtpServer.Library.CommandStartedEventHandler CommandStarted ;

@@ -112,22 +112,20 @@ namespace SecureWeb{
 		{
 			protectedPath = null;
 			access = null;
-			// An empty path, as for a file in the server root, never matches a folder rule.
-			if(_accessTable.Rows.Count == 0 || path.Length == 0)
+			if(_accessTable.Rows.Count == 0)
 			{
 				return false;
 			}
 			// Walks from the deepest folder up, so "docs\a\b" tries "docs/a/b", then "docs/a",
-			// then "docs". A '/' row matches at the first step, so the whole path is returned with
-			// it.
+			// then "docs", and last the '/' row of the whole site.
 			string[] pp = path.Split(new char[]{'\\'});
-			for(int i=pp.Length-1;i >= 0;i--)
+			for(int i=pp.Length-1;i >= -1;i--)
 			{
-				string p = string.Join("/", pp,0, i+1);
+				string p = i < 0 ? "/" : string.Join("/", pp,0, i+1);
 				try
 				{
 
-					DataRow[] drs = _accessTable.Select(string.Format("url ='{0}' or url='/'", p.Replace("'", "''")));
+					DataRow[] drs = _accessTable.Select(string.Format("url ='{0}'", p.Replace("'", "''")));
 					if(drs == null || drs.Length == 0)
 					{
 						continue;
@@ -303,10 +301,10 @@ namespace SecureWeb{
 
 	public class frmAdministration : System.Windows.Forms.Form
 	{
-		private OBDATEC.Library.Control.WBTextBox txtUrl;
+		private WB.Library.Control.WBTextBox txtUrl;
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.ComboBox cmbAccessType;
-		private OBDATEC.Library.Control.WBTextBox txtAccess;
+		private WB.Library.Control.WBTextBox txtAccess;
 		private System.Windows.Forms.Label label3;
 		private System.Windows.Forms.Button btnAdd;
 		private System.Windows.Forms.Button btnRemove;
@@ -382,10 +380,10 @@ namespace SecureWeb{
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmAdministration));
-			this.txtUrl = new OBDATEC.Library.Control.WBTextBox();
+			this.txtUrl = new WB.Library.Control.WBTextBox();
 			this.label1 = new System.Windows.Forms.Label();
 			this.cmbAccessType = new System.Windows.Forms.ComboBox();
-			this.txtAccess = new OBDATEC.Library.Control.WBTextBox();
+			this.txtAccess = new WB.Library.Control.WBTextBox();
 			this.label3 = new System.Windows.Forms.Label();
 			this.btnAdd = new System.Windows.Forms.Button();
 			this.btnRemove = new System.Windows.Forms.Button();
@@ -556,7 +554,6 @@ namespace SecureWeb{
 			this.Controls.Add(this.lblDomain);
 			this.Controls.Add(this.label1);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "frmAdministration";
@@ -580,11 +577,15 @@ namespace SecureWeb{
 
 		private void btnAdd_Click(object sender, System.EventArgs e)
 		{
-			// A trailing slash is cut, so "docs/" becomes "docs". A lone "/" is kept as the
-			// whole-site rule.
+			// A trailing and a leading slash are cut, so "/docs/" becomes "docs". A lone "/" is
+			// kept as the whole-site rule.
 			if(txtUrl.Text.Trim().Length > 1 && txtUrl.Text.EndsWith("/"))
 			{
 				txtUrl.Text = txtUrl.Text.Substring(0, txtUrl.Text.Length-1);
+			}
+			if(txtUrl.Text.Trim().Length > 1 && txtUrl.Text.StartsWith("/"))
+			{
+				txtUrl.Text = txtUrl.Text.Substring(1);
 			}
 			string type="";
 			// The index order of cmbAccessType equals the codes of ParseToInt.
@@ -671,9 +672,9 @@ namespace SecureWeb{
 			switch(this.cmbAccessType.SelectedIndex)
 			{
 				case 0:
-				case 3: this.txtAccess.WBType = OBDATEC.Library.Control.WBTextBox.EWBType.None; break;
-				case 1: this.txtAccess.WBType = OBDATEC.Library.Control.WBTextBox.EWBType.NoHTTP; break;
-				case 2: this.txtAccess.WBType = OBDATEC.Library.Control.WBTextBox.EWBType.Alpha; break;
+				case 3: this.txtAccess.WBType = WB.Library.Control.WBTextBox.EWBType.None; break;
+				case 1: this.txtAccess.WBType = WB.Library.Control.WBTextBox.EWBType.NoHTTP; break;
+				case 2: this.txtAccess.WBType = WB.Library.Control.WBTextBox.EWBType.Alpha; break;
 			}
 			this.Add_Enabaled(null, null);
 		}
@@ -691,6 +692,7 @@ namespace SecureWeb{
 				this.listUrlAccess.SelectedItems[0].SubItems[2].Text))
 			{
 				ShowError("Could not deelete the item.", "Deleting fialed");
+				return;
 			}
 
 			this.listUrlAccess.Items.Remove(this.listUrlAccess.SelectedItems[0]);
@@ -711,7 +713,7 @@ namespace SecureWeb{
 	/// Administrator can select URl to protect and how much protected (AUTH, USER, KEY).
 	/// Version 2.0.0
 	/// </summary>
-	public class SecureWeb:OBDATEC.WBPluginBase
+	public class SecureWeb:WB.Library.Service.WBPluginBase
 	{
 		#region Variables
 		private IWebServerEvents _webEvents;
@@ -737,17 +739,31 @@ namespace SecureWeb{
 		#endregion
 
 		#region Overrides
-		public override OBDATEC.MethodState OnInitialize()
+		public override WB.Library.Service.MethodState OnInitialize()
 		{
 			this._webEvents = this.WB.Management.Module.GetRegisteredEvent("Web Server & Web Application Engine", this.Session) as IWebServerEvents;
+			this.WB.Management.Domain.DomainLoaded += new EventHandler(WB_DomainLoaded);
 			updateAccessList();
-			return global::OBDATEC.MethodState.Success;
+			return global::WB.Library.Service.MethodState.Success;
 		}
 
-		public override OBDATEC.MethodState OnAbout()
+		/// <summary>
+		/// The web server publishes its events when it starts, which may be after this plugin:
+		/// they are taken once all plugins of the domain have started.
+		/// </summary>
+		private void WB_DomainLoaded(object sender, EventArgs e)
 		{
-			new OBDATEC.Library.Control.WBFormPluginAbout(this.Info).ShowDialog();
-			return global::OBDATEC.MethodState.Success;
+			if(this._webEvents == null)
+			{
+				this._webEvents = this.WB.Management.Module.GetRegisteredEvent("Web Server & Web Application Engine", this.Session) as IWebServerEvents;
+				HandleEvent();
+			}
+		}
+
+		public override WB.Library.Service.MethodState OnAbout()
+		{
+			new WB.Library.Control.WBFormPluginAbout(this.Info).ShowDialog();
+			return global::WB.Library.Service.MethodState.Success;
 		}
 
 		/// <summary>
@@ -767,11 +783,11 @@ namespace SecureWeb{
 			}
 		}
 
-		public override OBDATEC.MethodState OnStart()
+		public override WB.Library.Service.MethodState OnStart()
 		{
 			updateAccessList();
 			HandleEvent();
-			return global::OBDATEC.MethodState.Success;
+			return global::WB.Library.Service.MethodState.Success;
 		}
 
 		private void HandleEvent()
@@ -788,10 +804,10 @@ namespace SecureWeb{
 			}
 		}
 
-		public override OBDATEC.MethodState OnStop()
+		public override WB.Library.Service.MethodState OnStop()
 		{
 			ReleaseEvent();
-			return global::OBDATEC.MethodState.Success;
+			return global::WB.Library.Service.MethodState.Success;
 		}
 
 		private void ReleaseEvent()
@@ -810,7 +826,7 @@ namespace SecureWeb{
 			}
 		}
 
-		public override OBDATEC.MethodState OnSetting()
+		public override WB.Library.Service.MethodState OnSetting()
 		{
 			frmAdministration fad = new frmAdministration(this.Session.Domain.ToLower());
 			fad.ShowDialog();
@@ -820,7 +836,7 @@ namespace SecureWeb{
 				MessageBox.Show("You need to Restart the plugin to update recent changes.", "Restart", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 			fad.Dispose();
-			return global::OBDATEC.MethodState.Success;
+			return global::WB.Library.Service.MethodState.Success;
 		}
 
 		private void obj_SendingStatics(IWebServer web)
@@ -838,10 +854,11 @@ namespace SecureWeb{
 				System.IO.FileInfo fi = null;
 				fi = new FileInfo(filepath);
 
-				// Takes the folder below ServerRoot. With ServerRoot "C:\www" and file
-				// "C:\www\docs\a\x.htm" this is "docs\a". For "C:\www\x.htm" IndexOf gives -1, so
-				// Substring(-1+6+1) yields "".
-				string dir = fi.DirectoryName.Substring(fi.DirectoryName.IndexOf(web.Request.ServerRoot + "\\")+web.Request.ServerRoot.Length+1);
+				// Takes the folder below ServerRoot, both written with '\' (Mono gives the folder with
+				// '/'). With ServerRoot "C:\www" and file "C:\www\docs\a\x.htm" this is "docs\a". For
+				// "C:\www\x.htm" IndexOf gives -1, so Substring(-1+6+1) yields "".
+				string folder = fi.DirectoryName.Replace('/', '\\'), root = web.Request.ServerRoot.Replace('/', '\\');
+				string dir = folder.Substring(folder.IndexOf(root + "\\")+root.Length+1);
 				DataRow[] acs = null;
 				string pp = null;
 				this.chkAccess.SetNewAccessTable(this.staticAccessTable);
@@ -891,7 +908,7 @@ namespace SecureWeb{
 				{
 					return;
 				}
-				OBDATEC.Library.Accounting ac = new OBDATEC.Library.Accounting(this.Session.Domain);
+				WB.Library.Accounting ac = new WB.Library.Accounting(this.Session.Domain);
 				string[] keys = ac.GetUserAllKeys(user);
 
 				for(int i=0;keys!=null&&i<keys.Length;i++)
@@ -908,9 +925,9 @@ namespace SecureWeb{
 		}
 
 
-		public override OBDATEC.MethodState OnUninstall(string domain)
+		public override WB.Library.Service.MethodState OnUninstall(string domain)
 		{
-			string path = global::OBDATEC.Library.DomainUtility.GetDomainPath(domain)+"\\secureweb.mdb";
+			string path = global::WB.Library.DomainUtility.GetDomainPath(domain)+"\\secureweb.mdb";
 			try
 			{
 				File.Delete(path);
@@ -920,16 +937,16 @@ namespace SecureWeb{
 				// A failed delete is only audited, and uninstall still reports Success.
 				this.WB.Audit.WriteError(this, 2, "secureweb.dll", "Secure Web: ERROR, Could not delete the file.", path);
 			}
-			return global::OBDATEC.MethodState.Success;
+			return global::WB.Library.Service.MethodState.Success;
 		}
 
-		public override OBDATEC.MethodState OnInstall(string domain)
+		public override WB.Library.Service.MethodState OnInstall(string domain)
 		{
-			string path = global::OBDATEC.Library.DomainUtility.GetDomainPath(domain);
+			string path = global::WB.Library.DomainUtility.GetDomainPath(domain);
 			Assembly assembly = Assembly.GetExecutingAssembly();
 			// The file name must match the "secureweb.mdb" that CSecureWebDB opens.
-			global::OBDATEC.Utility.HelperUtility.GetResource(assembly, "SecureWeb.secureweb.mdb", path+"\\secureweb.mdb");
-			return global::OBDATEC.MethodState.Success;
+			global::WB.Utility.HelperUtility.GetResource(assembly, "SecureWeb.secureweb.mdb", path+"\\secureweb.mdb");
+			return global::WB.Library.Service.MethodState.Success;
 		}
 
 		private void obj_RunningWebPlugin(IWebServer web)

@@ -8,7 +8,7 @@ using System.Text;
 
 namespace WB.Library
 {
-	public enum OptionType { Base, Service, Special, Misc, Server, Public, Private, Template, Triple, Account, System, Err, Exception }
+	public enum OptionType { Base, Service, Special, Misc, Server, Public, Private, Template, Triple, Account, System, Err, Exception, UserDefined }
 
 	public static class DomainUtility
 	{
@@ -93,6 +93,12 @@ namespace WB.Library
 		{
 			string value = GetString(type, key).ToLowerInvariant();
 			return value == "true" || value == "1" || value == "yes";
+		}
+
+		/// <summary>A text of several lines: each line is one value of the key, joined by CRLF.</summary>
+		public string GetHTML(OptionType type, string key)
+		{
+			return string.Join("\r\n", GetList(type, key));
 		}
 
 		/// <summary>Replaces all values of a key in a section (none removes the key).</summary>
@@ -268,9 +274,23 @@ namespace WB.Utility
 			return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 		}
 
+		public static string ReverseString(string text)
+		{
+			char[] chars = text.ToCharArray();
+			Array.Reverse(chars);
+			return new string(chars);
+		}
+
 		public static void FileDelete(string path)
 		{
 			File.Delete(path);
+		}
+
+		/// <summary>Deletes a file of the domain's folder (a missing one too).</summary>
+		public static bool FileDelete(string domain, string file)
+		{
+			File.Delete(WB.Library.DomainUtility.GetDomainPath(domain) + "\\" + file);
+			return true;
 		}
 
 		/// <summary>The bytes of a file, or null when it cannot be read.</summary>

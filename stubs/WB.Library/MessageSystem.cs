@@ -1,6 +1,6 @@
 // Stand-in for the host SDK's mail store. Each user has a folder <DomainPath>\Mailbox\Users\<user>
-// holding the index Msgs.mdb (an SQLite file, table Messages) and one <ID>.msg file of raw
-// RFC 822 text per message. Mail to relay is queued as <DomainPath>\Mailbox\SmtpOut\<Guid>.msg.
+// holding the index Msgs.mdb (an SQLite file, tables Messages and Folders) and one <ID>.msg file of
+// raw RFC 822 text per message. Mail to relay is queued as <DomainPath>\Mailbox\SmtpOut\<Guid>.msg.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -474,6 +474,18 @@ namespace WB.Library
 			this.domain = domain;
 		}
 
+		/// <summary>For the plug-in of the session, in the session's domain.</summary>
+		public MailDistributer(MimeParser parser, string[] receivers, IWBServer wb, WB.Library.Service.Session session)
+			: this(parser, receivers, wb, session.Domain)
+		{
+		}
+
+		/// <summary>The plug-in is not needed to hand the message on.</summary>
+		public MailDistributer(MimeParser parser, string[] receivers, IWBServer wb, WB.Library.Service.Session session, WB.Library.Service.WBPluginBase plugin)
+			: this(parser, receivers, wb, session.Domain)
+		{
+		}
+
 		/// <summary>The receivers the message was delivered or queued for.</summary>
 		public string[] Sent { get; private set; } = new string[0];
 
@@ -501,6 +513,12 @@ namespace WB.Library
 			if (remote.Count > 0 && new MessageSystem(parser.From, domain).MailManager.SaveSmtpOut(new MemoryStream(parser.Buffer)) != null)
 				sent.AddRange(remote);
 			Sent = sent.ToArray();
+		}
+
+		/// <summary>Sends the message to receivers outside the domain (queued in SmtpOut) as Distribute does, and to local ones.</summary>
+		public void SendInternetEmails()
+		{
+			Distribute();
 		}
 	}
 

@@ -159,7 +159,12 @@ namespace WB.Library.Mime
 			foreach (string bcc in BCc ?? new string[0]) message.Bcc.Add(MailboxAddress.Parse(bcc));
 			message.Subject = Subject;
 			var builder = new BodyBuilder { TextBody = Body, HtmlBody = BodyHtml };
-			foreach (Attachment a in Attachments) builder.Attachments.Add(a.FileName, a.Data);
+			foreach (Attachment a in Attachments)
+			{
+				// Base64 keeps the file's bytes as they are (line ends of text files too).
+				MimePart part = builder.Attachments.Add(a.FileName, a.Data) as MimePart;
+				if (part != null) part.ContentTransferEncoding = ContentEncoding.Base64;
+			}
 			message.Body = builder.ToMessageBody();
 			message.Prepare(EncodingConstraint.SevenBit);
 			var data = new MemoryStream();

@@ -59,6 +59,7 @@ namespace WB.Library.Service
 		public virtual MethodState OnStop() { return MethodState.Success; }
 		public virtual MethodState OnAbout() { return MethodState.Success; }
 		public virtual MethodState OnSetting() { return MethodState.Success; }
+		public virtual MethodState OnRestart() { return MethodState.Success; }
 		public virtual MethodState OnUpdate() { return MethodState.Success; }
 		public virtual MethodState OnTerminate() { return MethodState.Success; }
 	}

@@ -2,11 +2,7 @@ using System;
 using System.Web;
 using System.Web.SessionState;
 using WB.Library.Web;
-using WB.Library.Functionality;
-using WB.Library.Localize;
 using WB.Library.Security;
-using WB.Library.Network;
-using WB.Library.Database;
 
 using IMServer.DB;
 
@@ -91,7 +87,7 @@ namespace VDir.Buddy
 
 			switch(dnf.Process())
 			{
-				case PageTemplateState.Process:
+				case PageTemplateState.Continue:
 					int loopidx = dnf.LoopIndex;
 
 					if(loopidx==0 && dnf.ContinueCount<buddies.Length)
@@ -106,7 +102,7 @@ namespace VDir.Buddy
 						dnf.EndTable();
 
 					return 1;
-				case PageTemplateState.Finished:
+				case PageTemplateState.Complete:
 					
 					return 0;
 			}

@@ -2,12 +2,8 @@ using System;
 using System.Web;
 using System.Web.SessionState;
 using WB.Library.Web;
-using WB.Library.Controls;
-using WB.Library.Functionality;
-using WB.Library.Localize;
 using WB.Library.Security;
 using WB.Utility;
-using WB.Library.Database;
 
 
 namespace VDir.DoLogin
@@ -42,12 +38,12 @@ namespace VDir.DoLogin
 			WebResponse.Write();
 		}
 
-		private static bool IsSameHostUrl(string url)
+		private bool IsSameHostUrl(string url)
 		{
-			HttpContext context = HttpContext.Current;
-			if(context == null || string.IsNullOrEmpty(url))
+			string host;
+			if(!WebRequest.Headers.TryGetValue("Host", out host) || string.IsNullOrEmpty(url))
 				return false;
-			Uri current = context.Request.Url;
+			Uri current = new Uri("http://" + host + WebRequest.Uri);
 			Uri target;
 			if(!Uri.TryCreate(current, url, out target))
 				return false;

@@ -1,11 +1,7 @@
 using System.Web;
 using System.Web.SessionState;
 using WB.Library.Web;
-using WB.Library.Functionality;
-using WB.Library.Localize;
 using WB.Library.Security;
-using WB.Library.Network;
-using WB.Library.Database;
 
 using IMServer.DB;
 namespace VDir.PrivateRoom

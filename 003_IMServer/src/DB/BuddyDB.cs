@@ -55,8 +55,8 @@ namespace IMServer.DB
 
         public bool update(string person, bool buddy)
         {
-            string where = base.GetWhere("AND", new string[] { TableSchema_Buddies.TABLE_FIELD_USERID, TableSchema_Buddies.TABLE_FIELD_PERSON, TableSchema_Buddies.TABLE_FIELD_BUDDY });
-            OleDbCommand com = base.GetUpdate(TableSchema_Buddies.TABLE_NAME, TableSchema_Buddies.TABLE_FIELD_BUDDY, new string[] { });
+            string where = base.GetWhere("AND", new string[] { TableSchema_Buddies.TABLE_FIELD_USERID, TableSchema_Buddies.TABLE_FIELD_PERSON });
+            OleDbCommand com = base.GetUpdate(TableSchema_Buddies.TABLE_NAME, where, new string[] { TableSchema_Buddies.TABLE_FIELD_BUDDY });
 
             base.SetParameter(ref com, TableSchema_Buddies.TABLE_FIELD_TYPE_BUDDY, buddy);
 

@@ -32,13 +32,13 @@ namespace IMServer.DB
 				using(BuddyDB db = new BuddyDB(_user, cm))
 				{
 					//find user ID
-					OBDATEC.Library.Accounting acc = new OBDATEC.Library.Accounting(_domain);
+					WB.Library.Accounting acc = new WB.Library.Accounting(_domain);
 					// An unknown person returns false before anything is written.
 					if(!acc.IsUserExist(person))
 						return false;
 					// The name is swapped for its stored user ID, so the list holds IDs while
 					// RemoveBuddy and IsBuddyExist use the string as given.
-					person = acc.GetUserIDField(person, OBDATEC.Library.Managers.UserIDField.User_ID);
+					person = acc.GetUserIDField(person, WB.Library.Managers.UserIDField.User_ID);
 
 					// The existence check runs first, so a duplicate returns false and add is
 					// never called.

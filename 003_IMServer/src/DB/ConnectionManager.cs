@@ -7,16 +7,16 @@ namespace IMServer.DB
     /// Database access for one domain's chitchatter.mdb file. The per-table DB classes take their
     /// connection from Manager, so they share this object's connection.
     /// </summary>
-    public class ConnectionManager : OBDATEC.Library.Data.OleDbDomainBase
+    public class ConnectionManager : WB.Library.Data.OleDbDomainBase
     {
         public const string DBName = "chitchatter.mdb";
 
         private string _domain;
 
         // database
-        private OBDATEC.Library.Data.OleDbConnectionManager ccnn;
+        private WB.Library.Data.OleDbConnectionManager ccnn;
 
-        public OBDATEC.Library.Data.OleDbConnectionManager Manager
+        public WB.Library.Data.OleDbConnectionManager Manager
         {
             get
             {

@@ -26,7 +26,7 @@ namespace IMServer.DB
         public const OleDbType TABLE_FIELD_TYPE_ENTERKEY = OleDbType.WChar;
         public const OleDbType TABLE_FIELD_TYPE_MODKEY = OleDbType.WChar;
         public const OleDbType TABLE_FIELD_TYPE_PASSWORD = OleDbType.WChar;
-        public const OleDbType TABLE_FIELD_TYPE_DATETIME = OleDbType.WChar;
+        public const OleDbType TABLE_FIELD_TYPE_DATETIME = OleDbType.Date;
 
         
 

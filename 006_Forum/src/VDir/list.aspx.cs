@@ -1,7 +1,5 @@
 using System;
-using OBDATEC.Library.Web;
-using OBDATEC.Accounting.Data;
-using OBDATEC.Accounting.Manager;
+using WB.Library.Web;
 using Forum.Manager;
 using Forum.Data;
 using Forum.Security;
@@ -103,6 +101,7 @@ namespace VDir
 						goto default;
 					}
 					goto default;
+				case PageTemplateState.Complete:
 				case PageTemplateState.Error:
 					return 0;
 				default:

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using OBDATEC.Library;
+using WB.Library;
 
 namespace OBDATEC.Controller
 {

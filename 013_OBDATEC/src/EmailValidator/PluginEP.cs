@@ -3,11 +3,8 @@ namespace OBDATEC.EmailValidator
 {
     using WB.Library;
     using WB.Library.Control;
-    using WB.Library.Log;
-    using WB.Library.MessageBox;
     using WB.Library.Mime;
     using WB.Library.Service;
-    using WB.Library.Util;
     using OBDATEC.Controller;
     using OBDATEC.Controller.DAL;
     using WB.Utility;

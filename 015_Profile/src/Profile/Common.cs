@@ -71,8 +71,8 @@ namespace Profile {
 
       if (acc.HasKey(cat.DeniedKey, user)) return false;
 
-      // Either the access key or the sysop key is enough to grant access.
-      if (acc.HasKey(cat.AccessKey, user) ||
+      // An empty access key (as on the category list), the access key or the sysop key grants access.
+      if (cat.AccessKey == "" || acc.HasKey(cat.AccessKey, user) ||
           acc.HasKey(cat.SysopKey, user)) return true;
 
       return false;

@@ -1,4 +1,4 @@
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 using System.Web;
 
 namespace Profile
@@ -26,10 +26,11 @@ namespace Profile
 
         internal static void RedirectErrorTo(WebApplication web, string baseUrl, string errCode)
         {
+            web.HasError = true;
             web.WebResponse.Redirect("/" + web.WebRequest.VDir + baseUrl + "?error=" + GetError(web, errCode));
         }
 
-        internal static void RedirectErrorTo(WebApplication web, string baseUrl, string errCode, string[] oldParams)
+        internal static void RedirectErrorTo(WebApplication web, string baseUrl, string errCode, params string[] oldParams)
         {
             if (oldParams == null || oldParams.Length == 0)
             {
@@ -37,6 +38,7 @@ namespace Profile
             }
             else
             {
+                web.HasError = true;
                 string url = "/" + web.WebRequest.VDir + baseUrl + "?error=" + GetError(web, errCode);
                 web.WebResponse.Redirect(url + "&" + string.Join("&", oldParams));
             }

@@ -8,7 +8,7 @@ namespace VDir
     /// <summary>
     /// Displays a list of profile categories
     /// </summary>
-    public class List : OBDATEC.Library.Web.WebApplication
+    public class List : WB.Library.Web.WebApplication
     {
         private TextVariables _var;
         private PageTemplate _dnf;
@@ -42,7 +42,7 @@ namespace VDir
             PageTemplateState ret = _dnf.Process();
             switch (ret)
             {
-                case PageTemplateState.ParsingTemplate:
+                case PageTemplateState.Continue:
                     switch (_dnf.LoopIndex)
                     {
                         case 0:
@@ -63,10 +63,10 @@ namespace VDir
                     }
                     break;
 
-                case PageTemplateState.Continue:
+                case PageTemplateState.Complete:
                     return 0;
 
-                case PageTemplateState.InitialControls:
+                case PageTemplateState.Error:
                 default:
                     break;
             }

@@ -151,6 +151,7 @@ namespace WBService
 					case "about":
 					case "setting":
 					case "uninstall":
+					case "restart":
 						if (words.Length < 2) return "usage: " + command + " PLUGIN [DOMAIN]";
 						string domain = Domains.FirstOrDefault();
 						int end = words.Length;
@@ -163,6 +164,7 @@ namespace WBService
 						PluginServer s = Find(name, domain);
 						if (s == null) return "no plug-in '" + name + "' in " + domain;
 						if (command == "uninstall") return Uninstall(s);
+						if (command == "restart") return Call(s, "OnRestart", () => s.Plugin.OnRestart()) ? "restarted " + s.Name + " (" + s.Domain + ")" : "restart failed";
 						if (command == "about") windows.Add(() => Call(s, "OnAbout", () => s.Plugin.OnAbout()));
 						else windows.Add(() => Call(s, "OnSetting", () => s.Plugin.OnSetting()));
 						StartWindowThread();
@@ -173,7 +175,7 @@ namespace WBService
 			{
 				return "error: " + e.Message;
 			}
-			return "commands: about PLUGIN [DOMAIN], setting PLUGIN [DOMAIN], uninstall PLUGIN [DOMAIN], script FILE DOMAIN, webcopy FILE DOMAIN, webregister DLL MAINURL DOMAIN, webunregister MAINURL DOMAIN, quit";
+			return "commands: about PLUGIN [DOMAIN], setting PLUGIN [DOMAIN], uninstall PLUGIN [DOMAIN], restart PLUGIN [DOMAIN], script FILE DOMAIN, webcopy FILE DOMAIN, webregister DLL MAINURL DOMAIN, webunregister MAINURL DOMAIN, quit";
 		}
 
 		// The windows of the about and setting commands are shown one after another on one STA

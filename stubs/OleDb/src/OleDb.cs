@@ -91,6 +91,15 @@ namespace System.Data.OleDb
 
 		public OleDbParameter() { }
 
+		public OleDbParameter(string name, OleDbType dataType) : this(name, dataType, 0) { }
+
+		public OleDbParameter(string name, OleDbType dataType, int size)
+		{
+			ParameterName = name;
+			OleDbType = dataType;
+			Size = size;
+		}
+
 		public OleDbParameter(string name, OleDbType dataType, int size, ParameterDirection direction, byte precision, byte scale,
 			string sourceColumn, DataRowVersion sourceVersion, bool sourceColumnNullMapping, object value)
 		{

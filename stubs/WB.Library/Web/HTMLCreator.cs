@@ -17,5 +17,27 @@ namespace WB.Library.Web
 			}
 			return sb.ToString();
 		}
+
+		/// <summary>The &lt;option&gt; elements of a combo box with their values; selected is an index, or -1.</summary>
+		public static string CreateComboOptions(string[] texts, string[] values, int selected)
+		{
+			var sb = new StringBuilder();
+			for (int i = 0; i < texts.Length; i++)
+				sb.Append("<option value=\"" + WebUtility.HtmlEncode(values[i]) + "\"" + (i == selected ? " selected" : "") + ">" +
+					WebUtility.HtmlEncode(texts[i]) + "</option>");
+			return sb.ToString();
+		}
+
+		/// <summary>A combo box (&lt;select&gt;) with its options; selected is an index, or -1.</summary>
+		public static string CreateCombo(string name, string id, string cssClass, string[] texts, string[] values, int selected)
+		{
+			return "<select name=\"" + name + "\" id=\"" + id + "\" class=\"" + cssClass + "\">" +
+				CreateComboOptions(texts, values, selected) + "</select>";
+		}
+
+		public static string CreateCombo(string name, string id, string cssClass, string[] texts, string[] values)
+		{
+			return CreateCombo(name, id, cssClass, texts, values, -1);
+		}
 	}
 }

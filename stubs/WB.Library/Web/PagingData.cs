@@ -13,7 +13,8 @@ namespace WB.Utility
 		public PagingData(object[] items, int pageSize)
 		{
 			this.items = items ?? new object[0];
-			this.pageSize = pageSize;
+			// A page size of 0 (an empty list shown whole) is one page.
+			this.pageSize = Math.Max(1, pageSize);
 		}
 
 		/// <summary>The number of pages; 1 for an empty list.</summary>

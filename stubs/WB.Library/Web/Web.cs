@@ -18,5 +18,11 @@ namespace WB.Library.Web
 		{
 			return System.Uri.EscapeDataString(text);
 		}
+
+		/// <summary>The text with its double quotes as &amp;quot;, to go into an attribute value.</summary>
+		public static string quotEncode(string text)
+		{
+			return text == null ? null : text.Replace("\"", "&quot;");
+		}
 	}
 }

@@ -95,10 +95,15 @@ namespace WB.Library.Web
 				AddParts(new WebMultiPartFormManager(request, true).Parts.ToArray());
 		}
 
+		/// <summary>The fields of a multipart form; Query holds its fields that are not files, encoded.</summary>
 		public WebParam(WebMultiPartFormPart[] parts)
 		{
-			Query = "";
 			AddParts(parts);
+			var query = new List<string>();
+			foreach (WebMultiPartFormPart part in parts)
+				if (part.Name != null && part.FileName == null)
+					query.Add(Uri.EscapeDataString(part.Name) + "=" + Uri.EscapeDataString(Encoding.UTF8.GetString(part.Data ?? new byte[0])));
+			Query = string.Join("&", query);
 		}
 
 		private void Add(string query)

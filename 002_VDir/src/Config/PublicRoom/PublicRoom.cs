@@ -4,12 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using WB.Library.Web;
-using WB.Library.Functionality;
-using WB.Library.Constants;
 using WB.Library.Security;
-using WB.Library.Enumerations;
-using WB.Library.Localize;
-using WB.Library.Console;
 
 using IMServer.DB;
 namespace VDir.Config.PublicRoom

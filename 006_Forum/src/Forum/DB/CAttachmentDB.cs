@@ -9,7 +9,7 @@ namespace Forum.DB
     /// Data access for the [Attachments] table; every instance shares the connection and
     /// transaction of the CConnectionManager it is built from.
     /// </summary>
-    class CAttachmentDB : OBDATEC.Library.Data.OleDbDomainBase
+    class CAttachmentDB : WB.Library.Data.OleDbDomainBase
     {
         public const string TABLE_NAME = "[Attachments]";
         public const string TABLE_FIELD_ATTACHMENTID = "[attachmentid]";

@@ -10,7 +10,7 @@ namespace Forum.DB
     /// Data access for the [Categories] table, sharing the connection of the given
     /// CConnectionManager.
     /// </summary>
-    class CCategoryDB : OBDATEC.Library.Data.OleDbDomainBase
+    class CCategoryDB : WB.Library.Data.OleDbDomainBase
     {
         public const string TABLE_NAME = "[Categories]";
         public const string TABLE_FIELD_ID = "[categoryid]";

@@ -63,7 +63,7 @@ namespace Forum.DB
     /// Data access for the [Forums] table, keeping thread and post counts, last activity and status
     /// flags per board.
     /// </summary>
-    class CForumDB : OBDATEC.Library.Data.OleDbDomainBase
+    class CForumDB : WB.Library.Data.OleDbDomainBase
     {
         public CForumDB(CConnectionManager mngr) 
             : base(mngr.Manager) { }

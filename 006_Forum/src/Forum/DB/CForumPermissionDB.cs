@@ -7,7 +7,7 @@ using Forum.Data;
 
 namespace Forum.DB
 {
-	internal class CForumPermissionDB : OBDATEC.Library.Data.OleDbDomainBase
+	internal class CForumPermissionDB : WB.Library.Data.OleDbDomainBase
 	{
 		// Table
 		public const string TABLE_NAME = "[ForumPermission]";

@@ -10,7 +10,7 @@ namespace Forum.DB
 	/// Reads here use ordinals 0 to 7 in the order messageid, threadid, inreplyto, subject, body,
 	/// dateposted, from, flags, so the table must keep that column order.
 	/// </summary>
-	internal class CMessageDB : OBDATEC.Library.Data.OleDbDomainBase
+	internal class CMessageDB : WB.Library.Data.OleDbDomainBase
 	{
 		// Table
 		public const string TABLE_NAME = "[Messages]";

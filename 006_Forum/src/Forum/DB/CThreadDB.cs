@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using OBDATEC.Library.Data;
+using WB.Library.Data;
 using System.Data.OleDb;
 using Forum.Data;
 using System.Data;
-using OBDATEC.Accounting;
 
 namespace Forum.DB
 {

@@ -1,5 +1,4 @@
 using System;
-using OBDATEC.Library.Web.Data;
 using Forum.DB;
 using Forum.Data;
 

@@ -1,5 +1,4 @@
 using Forum.Data;
-using OBDATEC.Library.Web.Data;
 using Forum.DB;
 
 namespace Forum.Manager

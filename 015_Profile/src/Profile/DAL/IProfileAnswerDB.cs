@@ -1,6 +1,5 @@
 using System;
 using Profile.DAL.Data;
-using WB.Library.DataBase.SqlClient;
 
 namespace Profile.DAL
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using Profile.DAL.Data;
-using WB.Library.DataBase.SqlClient;
 
 namespace Profile.DAL
 {

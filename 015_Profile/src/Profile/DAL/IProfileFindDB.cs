@@ -1,5 +1,4 @@
 using System.Data.Common;
-using WB.Library.DataBase.SqlClient;
 
 namespace Profile.DAL
 {

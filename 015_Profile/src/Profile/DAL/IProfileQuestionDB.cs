@@ -1,5 +1,4 @@
 using Profile.DAL.Data;
-using WB.Library.DataBase.SqlClient;
 
 namespace Profile.DAL
 {

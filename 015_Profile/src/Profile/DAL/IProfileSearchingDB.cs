@@ -1,4 +1,3 @@
-using WB.Library.DataBase.SqlClient;
 
 namespace Profile.DAL
 {

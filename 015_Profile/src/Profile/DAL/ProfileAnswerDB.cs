@@ -10,7 +10,7 @@ namespace Profile.DAL
 	/// Data access for the [Answers] table; one row holds one user's answer to one question of a
 	/// given QAType, with an optional file reference.
 	/// </summary>
-	class ProfileAnswerDB : OBDATEC.Library.Data.OleDbDomainBase, IProfileAnswerDB
+	class ProfileAnswerDB : WB.Library.Data.OleDbDomainBase, IProfileAnswerDB
 	{
 		public ProfileAnswerDB(ProfileConnectionManager cnn)
 			: base(cnn.Manager)

@@ -10,7 +10,7 @@ namespace Profile.DAL
 	/// Data access for the [Categories] table; [access], [noaccess] and [coop] map to AccessKey,
 	/// DeniedKey and SysopKey.
 	/// </summary>
-	class ProfileCategoryDB : OBDATEC.Library.Data.OleDbDomainBase, IProfileCategoryDB
+	class ProfileCategoryDB : WB.Library.Data.OleDbDomainBase, IProfileCategoryDB
 	{
 		public ProfileCategoryDB(ProfileConnectionManager cnn)
 			: base(cnn.Manager)

@@ -8,7 +8,7 @@ namespace Profile.DAL
 	/// Data access for [Categories_Questions], which links a (question, type) pair to a category
 	/// with a priority.
 	/// </summary>
-	internal class ProfileCategoryQuestionDB : OBDATEC.Library.Data.OleDbDomainBase, IProfileCategoryQuestionDB
+	internal class ProfileCategoryQuestionDB : WB.Library.Data.OleDbDomainBase, IProfileCategoryQuestionDB
 	{
 		public ProfileCategoryQuestionDB(ProfileConnectionManager cnn)
 			: base(cnn.Manager)
@@ -56,9 +56,7 @@ namespace Profile.DAL
 				object r = cmd.ExecuteScalar();
 				if (r != DBNull.Value)
 				{
-					// Unboxing assumes the provider returns COUNT(*) as Int32; any other type
-					// throws, and the catch then gives -1.
-					count = (int)r;
+					count = Convert.ToInt32(r);
 				}
 			}
 			catch

@@ -9,7 +9,7 @@ namespace Profile.DAL
 	/// <summary>
 	/// Search helpers that match a text against list items and stored answers.
 	/// </summary>
-	internal class ProfileFindDB : OBDATEC.Library.Data.OleDbDomainBase, IProfileFindDB
+	internal class ProfileFindDB : WB.Library.Data.OleDbDomainBase, IProfileFindDB
 	{
 		public ProfileFindDB(ProfileConnectionManager cnn)
 			: base(cnn.Manager)

@@ -12,7 +12,7 @@ namespace Profile.DAL
   /// Stores and reads questionnaire questions, one table per question kind named "Question_" plus
   /// the QAType name, and the list items of list questions.
   /// </summary>
-  internal class ProfileQuestionDB : OBDATEC.Library.Data.OleDbDomainBase, IProfileQuestionDB
+  internal class ProfileQuestionDB : WB.Library.Data.OleDbDomainBase, IProfileQuestionDB
   {
     public ProfileQuestionDB(ProfileConnectionManager cnn)
       : base(cnn.Manager)

@@ -1,15 +1,9 @@
 namespace VDir.Fill {
   using System;
   using System.Text;
-  using OBDATEC.Library;
-  using OBDATEC.Library.Web;
-  using OBDATEC.Library.Web.Controls;
-  using OBDATEC.Library.Web.Data;
-  using OBDATEC.Library.Web.Messages;
-  using OBDATEC.Library.Web.Validation;
-  using OBDATEC.Library.Resources;
-  using OBDATEC.Library.DataBase;
-  using OBDATEC.Utility;
+  using WB.Library;
+  using WB.Library.Web;
+  using WB.Utility;
   using System.Collections.Generic;
   using Profile.DAL.Manager;
   using Profile.DAL.Data;
@@ -45,7 +39,7 @@ namespace VDir.Fill {
         values = new string[] {"0","1","2"};
         selectedIndex = selected;
       }
-      return HTMLCreator.CreateCombo(String.Format("question_{0}_{1}", q.Type, q.ID),"question_{0}_{1}","bbsdropdownbox",text,values, selectedIndex);
+      return HTMLCreator.CreateCombo(String.Format("question_{0}_{1}", q.Type, q.ID),String.Format("question_{0}_{1}", q.Type, q.ID),"bbsdropdownbox",text,values, selectedIndex);
     }
 
     private string GetAnswerYesNo(QuestionYesNo q) {
@@ -59,7 +53,7 @@ namespace VDir.Fill {
         text = new string[] {"I'll tell you later","Yes", "No"};
         values = new string[] {"0","1","2"};
       }
-      return HTMLCreator.CreateCombo(String.Format("question_{0}_{1}", q.Type, q.ID),"question_{0}_{1}","bbsdropdownbox",text,values);
+      return HTMLCreator.CreateCombo(String.Format("question_{0}_{1}", q.Type, q.ID),String.Format("question_{0}_{1}", q.Type, q.ID),"bbsdropdownbox",text,values);
     }
 
     private bool NeedsCombo(QuestionList q) {
@@ -130,7 +124,7 @@ namespace VDir.Fill {
         sel = (Array.IndexOf(selected, i.ID.ToString()) != -1)?true:false;
         sb.Append(
           string.Format(
-            check, "ListItem", i.ListID, i.ID, i.Item, sel?"CHECKED":""
+            check, "listitem", i.ListID, i.ID, i.Item, sel?"CHECKED":""
             )
           );
         sb.Append("</td>");
@@ -140,7 +134,7 @@ namespace VDir.Fill {
           sel = (Array.IndexOf(selected, i.ID.ToString()) != -1)?true:false;
           sb.Append(
             string.Format(
-              check, "ListItem", i.ListID, i.ID, i.Item, sel?"CHECKED":""
+              check, "listitem", i.ListID, i.ID, i.Item, sel?"CHECKED":""
               )
             );
           sb.Append("</td>");
@@ -162,12 +156,12 @@ namespace VDir.Fill {
         sb.Append("<tr>");
         sb.Append("<td nowarp width=\"50%\">");
         QuestionListItem i = items[j];
-        sb.Append(string.Format(check, "ListItem", i.ListID, i.ID, i.Item));
+        sb.Append(string.Format(check, "listitem", i.ListID, i.ID, i.Item));
         sb.Append("</td>");
         if (j < items.Length - 1) {
           sb.Append("<td nowarp width=\"50%\">");
           i = items[j+1];
-          sb.Append(string.Format(check, "ListItem", i.ListID, i.ID, i.Item));
+          sb.Append(string.Format(check, "listitem", i.ListID, i.ID, i.Item));
           sb.Append("</td>");
           sb.Append("</tr>");
         }
@@ -245,6 +239,7 @@ namespace VDir.Fill {
       _par = new WebParam(WebRequest);
       if (!_par.IsValid("id")) {
         Profile.ProfileError.RedirectErrorTo(this, "","ERR1");
+        return;
       }
       else {
         _id = _par.GetInt("id");
@@ -252,6 +247,7 @@ namespace VDir.Fill {
 
       if (!Profile.Common.HasAccessToCategory(UserID, Domain, _id)) {
         WebResponse.SendError403();
+        return;
       }
       
       Profile.ProfileError.SetError(_dnf,_par);
@@ -270,13 +266,13 @@ namespace VDir.Fill {
 
       PageTemplateState result = _dnf.Process();
       switch (result) {
-        case PageTemplateState.error:
+        case PageTemplateState.Error:
           return (1); //Template.process did not end correctly
 
-        case PageTemplateState.end:
+        case PageTemplateState.Complete:
           return (0); //Template.process ended correctly
 
-        case PageTemplateState.loop:
+        case PageTemplateState.Continue:
           switch (_dnf.LoopIndex) {
             case 0:
               if (_dnf.ContinueCount >= _catqs.Length) {

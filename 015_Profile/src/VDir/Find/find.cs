@@ -1,14 +1,8 @@
 namespace VDir.Find {
   using System;
-  using OBDATEC.Library;
-  using OBDATEC.Library.Web;
-  using OBDATEC.Library.Web.Controls;
-  using OBDATEC.Library.Web.Data;
-  using OBDATEC.Library.Web.Messages;
-  using OBDATEC.Library.Web.Validation;
-  using OBDATEC.Library.Resources;
-  using OBDATEC.Library.DataBase;
-  using OBDATEC.Utility;
+  using WB.Library;
+  using WB.Library.Web;
+  using WB.Utility;
   using Profile.DAL.Manager;
   using Profile.DAL.Data;
   using Profile.DAL;
@@ -50,13 +44,13 @@ namespace VDir.Find {
   		}
       PageTemplateState result = _dnf.Process();
       switch (result) {
-        case PageTemplateState.error:
+        case PageTemplateState.Error:
           return (1); //Template.process did not end correctly
 
-        case PageTemplateState.end:
+        case PageTemplateState.Complete:
           return (0); //Template.process ended correctly
 
-        case PageTemplateState.loop:
+        case PageTemplateState.Continue:
           switch (_dnf.LoopIndex) {
             case 0:
               if (_dnf.ContinueCount >= _answers.Length) {

@@ -1,5 +1,4 @@
-using OBDATEC.Library.Web;
-using OBDATEC.Library.DataBase;
+using WB.Library.Web;
 using Profile.DAL.Data;
 using Profile.DAL.Manager;
 using Profile.DAL;
@@ -32,7 +31,7 @@ namespace VDir.Users
         {
             switch (_dnf.Process())
             {
-                case PageTemplateState.TABLE_CONTINUE:
+                case PageTemplateState.Continue:
                     switch (_dnf.LoopIndex)
                     {
                         case 0:
@@ -52,9 +51,9 @@ namespace VDir.Users
                             break;
                     }
                     break;
-                case PageTemplateState.DONE:
+                case PageTemplateState.Complete:
                     return 0;
-                case PageTemplateState.ERROR_OCCURRED:
+                case PageTemplateState.Error:
                 default:
                     break;
             }

@@ -62,7 +62,7 @@ namespace VDir.View
                 itemIDList.Add(arr[i].ID.ToString());
             }
             selected = itemIDList.IndexOf(selected.ToString());
-            return System.Net.WebUtility.HtmlEncode(itemList[selected]);
+            return selected < 0 ? "" : System.Net.WebUtility.HtmlEncode(itemList[selected]);
         }
 
         private string GetAnswerListAsCheckedBox(QuestionList q, string[] selected)
@@ -147,6 +147,7 @@ namespace VDir.View
             if (!_par.IsValid("id") || !_par.IsValid("userid"))
             {
                 Profile.ProfileError.RedirectErrorTo(this, "", "ERR1");
+                return;
             }
             else
             {
@@ -171,7 +172,7 @@ namespace VDir.View
             PageTemplateState ret = _dnf.Process();
             switch (ret)
             {
-                case PageTemplateState.ParsingTemplate:
+                case PageTemplateState.Continue:
                     switch (_dnf.LoopIndex)
                     {
                         case 0:
@@ -215,10 +216,10 @@ namespace VDir.View
                             break;
                     }
                     break;
-                case PageTemplateState.Continue:
+                case PageTemplateState.Complete:
                     return 0;
 
-                case PageTemplateState.InitialControls:
+                case PageTemplateState.Error:
                 default:
                     break;
             }
@@ -288,10 +289,13 @@ namespace VDir.View
                 ans = amnager.Read(_userid, q.ID, q.Type);
                 if (ans != null && ans.Answer != "-1")
                 {
-                    if (OBDATEC.Utility.HelperUtility.IsNumber(ans.Answer) == false)
+                    if (global::WB.Utility.HelperUtility.IsNumber(ans.Answer) == false)
                         amnager.Remove(ans.ID);
-                    _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCombo(q, int.Parse(ans.Answer));
-                    ret = true;
+                    else
+                    {
+                        _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCombo(q, int.Parse(ans.Answer));
+                        ret = true;
+                    }
                 }
             }
             else
@@ -319,7 +323,7 @@ namespace VDir.View
             QuestionAnswer ans = amnager.Read(_userid, q.ID, q.Type);
             if (ans != null && ans.Answer != "0")
             {
-                if (OBDATEC.Utility.HelperUtility.IsNumber(ans.Answer) == true)
+                if (global::WB.Utility.HelperUtility.IsNumber(ans.Answer) == true)
                     _var["PROFILE_QUESTION_ASK", false] = GetAnswerYesNo(q, int.Parse(ans.Answer));
                 else
                     return false;

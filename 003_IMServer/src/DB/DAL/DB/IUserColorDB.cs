@@ -1,4 +1,3 @@
-using OBDATEC.Library.Exceptions;
 
 namespace IMServer.DB.DAL.DB
 {

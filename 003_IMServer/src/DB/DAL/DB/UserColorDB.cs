@@ -6,7 +6,7 @@ namespace IMServer.DB.DAL.DB
     /// <summary>
     /// Every member throws, so no caller can rely on stored colors yet.
     /// </summary>
-    class UserColorDB : OBDATEC.Library.Data.OleDbDomainBase
+    class UserColorDB : WB.Library.Data.OleDbDomainBase
     {
         public UserColorDB(ConnectionManager mngr)
             : base(mngr.Manager)

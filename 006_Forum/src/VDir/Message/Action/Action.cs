@@ -95,8 +95,8 @@ namespace VDir.Message.Action
 				case "delete":
 					if (par.IsValid("mid") && par.IsValid("fid"))
 					{
-						if (OBDATEC.Utility.HelperUtility.IsNumber(par["mid"]) == true
-							&& OBDATEC.Utility.HelperUtility.IsNumber(par["fid"]) == true) 
+						if (global::WB.Utility.HelperUtility.IsNumber(par["mid"]) == true
+							&& global::WB.Utility.HelperUtility.IsNumber(par["fid"]) == true) 
 						{
 							Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 							Forum.Data.CMessage msg = messageManager.Read(par.GetInt("mid"));
@@ -126,8 +126,8 @@ namespace VDir.Message.Action
 				case "empty":
 					if (par.IsValid("mid") && par.IsValid("fid"))
 					{
-						if (OBDATEC.Utility.HelperUtility.IsNumber(par["mid"]) == true
-							&& OBDATEC.Utility.HelperUtility.IsNumber(par["fid"]) == true) 
+						if (global::WB.Utility.HelperUtility.IsNumber(par["mid"]) == true
+							&& global::WB.Utility.HelperUtility.IsNumber(par["fid"]) == true) 
 						{
 							Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 							Forum.Data.CMessage msg = messageManager.Read(par.GetInt("mid"));
@@ -153,8 +153,8 @@ namespace VDir.Message.Action
 				case "freeze":
 					if (par.IsValid("mid") && par.IsValid("fid"))
 					{
-						if (OBDATEC.Utility.HelperUtility.IsNumber(par["mid"]) == false
-							|| OBDATEC.Utility.HelperUtility.IsNumber(par["fid"]) == false) 
+						if (global::WB.Utility.HelperUtility.IsNumber(par["mid"]) == false
+							|| global::WB.Utility.HelperUtility.IsNumber(par["fid"]) == false) 
 						{
 							break;
 						}
@@ -180,8 +180,8 @@ namespace VDir.Message.Action
 				case "unfreeze":
 					if (par.IsValid("mid") && par.IsValid("fid"))
 					{
-						if (OBDATEC.Utility.HelperUtility.IsNumber(par["mid"]) == false
-							|| OBDATEC.Utility.HelperUtility.IsNumber(par["fid"]) == false) 
+						if (global::WB.Utility.HelperUtility.IsNumber(par["mid"]) == false
+							|| global::WB.Utility.HelperUtility.IsNumber(par["fid"]) == false) 
 						{
 							break;
 						}
@@ -207,8 +207,8 @@ namespace VDir.Message.Action
 				case "sticky":
 					if (par.IsValid("mid") && par.IsValid("fid"))
 					{
-						if (OBDATEC.Utility.HelperUtility.IsNumber(par["mid"]) == false
-							|| OBDATEC.Utility.HelperUtility.IsNumber(par["fid"]) == false) 
+						if (global::WB.Utility.HelperUtility.IsNumber(par["mid"]) == false
+							|| global::WB.Utility.HelperUtility.IsNumber(par["fid"]) == false) 
 						{
 							break;
 						}
@@ -234,8 +234,8 @@ namespace VDir.Message.Action
 				case "unsticky":
 					if (par.IsValid("mid") && par.IsValid("fid"))
 					{
-						if (OBDATEC.Utility.HelperUtility.IsNumber(par["mid"]) == false
-							|| OBDATEC.Utility.HelperUtility.IsNumber(par["fid"]) == false) 
+						if (global::WB.Utility.HelperUtility.IsNumber(par["mid"]) == false
+							|| global::WB.Utility.HelperUtility.IsNumber(par["fid"]) == false) 
 						{
 							break;
 						}

@@ -34,7 +34,7 @@ namespace VDir.Message.Show
 		/// <summary>
 		/// paging data
 		/// </summary>
-		OBDATEC.Utility.PagingData pd;
+		global::WB.Utility.PagingData pd;
 
 		/// <summary>
 		/// paging data object
@@ -83,8 +83,8 @@ namespace VDir.Message.Show
 			dnf = new PageTemplate("forum\\message\\list.htm", var, this);
 			par = new WebParam(WebRequest);
 			//check the defaults
-			if(!par.IsValid("threadid") || !OBDATEC.Utility.HelperUtility.IsNumber(par["threadid"])
-				|| !par.IsValid("forumid") || !OBDATEC.Utility.HelperUtility.IsNumber(par["forumid"]))
+			if(!par.IsValid("threadid") || !global::WB.Utility.HelperUtility.IsNumber(par["threadid"])
+				|| !par.IsValid("forumid") || !global::WB.Utility.HelperUtility.IsNumber(par["forumid"]))
 			{
 				SendError("ERR1000");
 			}
@@ -130,7 +130,7 @@ namespace VDir.Message.Show
 				pageSize = msgs.Length;
 			}
 			//create paging stuffs
-			pd = new OBDATEC.Utility.PagingData(msgs, pageSize);
+			pd = new global::WB.Utility.PagingData(msgs, pageSize);
 			int page = this.getRequestPage();
 			pageItems = pd.GetPage(page);
 			//update paging variables
@@ -171,7 +171,7 @@ namespace VDir.Message.Show
 			if (par.IsValid("pagesize")) 
 			{
 				string pageSizeAsString = par["pagesize"];
-				if (OBDATEC.Utility.HelperUtility.IsNumber(pageSizeAsString)) 
+				if (global::WB.Utility.HelperUtility.IsNumber(pageSizeAsString)) 
 				{
 					pageSize = int.Parse(pageSizeAsString);
 				}
@@ -186,7 +186,7 @@ namespace VDir.Message.Show
 			if (par.IsValid("view")) 
 			{
 				string viewAsString = par["view"];
-				if (OBDATEC.Utility.HelperUtility.IsNumber(viewAsString)) 
+				if (global::WB.Utility.HelperUtility.IsNumber(viewAsString)) 
 				{
 					view = int.Parse(viewAsString);
 				}
@@ -201,7 +201,7 @@ namespace VDir.Message.Show
 			if(par.IsValid("page"))
 			{
 				string defpageAsString = par["page"];
-				if(OBDATEC.Utility.HelperUtility.IsNumber(defpageAsString))
+				if(global::WB.Utility.HelperUtility.IsNumber(defpageAsString))
 				{
 					ret = int.Parse(defpageAsString);
 				}
@@ -248,7 +248,7 @@ namespace VDir.Message.Show
 			}
 		}
 
-		private void SetPagesInCombo(OBDATEC.Utility.PagingData pd, int selected) 
+		private void SetPagesInCombo(global::WB.Utility.PagingData pd, int selected) 
 		{
 			if (pd.PageCount > 0) 
 			{
@@ -274,8 +274,8 @@ namespace VDir.Message.Show
 		private void MakeMessageTree(Forum.Data.CMessage main) 
 		{
 			if (main == null) return;
-			OBDATEC.Library.ITree tree = OBDATEC.Library.NodeTree.NewTree(typeof(Forum.Data.CMessage));
-			OBDATEC.Library.INode root = tree.AddChild(main);
+			global::WB.Library.ITree tree = global::WB.Library.NodeTree.NewTree(typeof(Forum.Data.CMessage));
+			global::WB.Library.INode root = tree.AddChild(main);
 			for (int i = 0; i < msgs.Length; i++) 
 			{
 				Forum.Data.CMessage current = msgs[i];
@@ -283,8 +283,8 @@ namespace VDir.Message.Show
 				for (int j = 0; j < replies.Length; j++) 
 				{
 					Forum.Data.CMessage parent = GetMessage(replies[j].InReplyTo);
-					OBDATEC.Library.INode parentNode = root[parent];
-					OBDATEC.Library.INode node;
+					global::WB.Library.INode parentNode = root[parent];
+					global::WB.Library.INode node;
 					if (parentNode == null) 
 					{
 						node = root.AddChild(replies[j]);
@@ -351,7 +351,7 @@ namespace VDir.Message.Show
 		{
 			switch(dnf.Process())
 			{
-				case PageTemplateState.PageProcess:
+				case PageTemplateState.Continue:
 				{
 					if(dnf.ContinueCount < pd.PageItemsCount)
 					{
@@ -386,9 +386,9 @@ namespace VDir.Message.Show
 						dnf.EndTable();
 					return 1;
 				}
-				case PageTemplateState.ContentType:
+				case PageTemplateState.Complete:
+				case PageTemplateState.Error:
 					return 0;
-				case PageTemplateState.PageInvalid:
 				default:
 					return 1;
 			}

@@ -36,10 +36,10 @@ namespace VDir.Message.Write
 			par = new WebParam(WebRequest);
 			if(!WebRequest.IsPostBack)
 			{
-				if(!par.IsValid("forumid") || !OBDATEC.Utility.HelperUtility.IsNumber(par["forumid"])
-				   || !par.IsValid("threadid") || !OBDATEC.Utility.HelperUtility.IsNumber(par["threadid"])
+				if(!par.IsValid("forumid") || !global::WB.Utility.HelperUtility.IsNumber(par["forumid"])
+				   || !par.IsValid("threadid") || !global::WB.Utility.HelperUtility.IsNumber(par["threadid"])
 				   || (!par.IsValid("repto") && (!par.IsValid("msgid")) 
-						|| !OBDATEC.Utility.HelperUtility.IsNumber(par["repto"]) && (!OBDATEC.Utility.HelperUtility.IsNumber(par["msgid"]))))
+						|| !global::WB.Utility.HelperUtility.IsNumber(par["repto"]) && (!global::WB.Utility.HelperUtility.IsNumber(par["msgid"]))))
 				{
 					SendError("ERR1000");
 				}
@@ -136,9 +136,9 @@ namespace VDir.Message.Write
 					&& par.IsValid("subject") 
 				    && par.IsValid("tick"))
 				{
-					if(OBDATEC.Utility.HelperUtility.IsNumber(par["forumid"]) == true
-						&& (OBDATEC.Utility.HelperUtility.IsNumber(par["repto"]) == true || OBDATEC.Utility.HelperUtility.IsNumber(par["msgid"]) == true)
-						&& OBDATEC.Utility.HelperUtility.IsNumber(par["threadid"]) == true)
+					if(global::WB.Utility.HelperUtility.IsNumber(par["forumid"]) == true
+						&& (global::WB.Utility.HelperUtility.IsNumber(par["repto"]) == true || global::WB.Utility.HelperUtility.IsNumber(par["msgid"]) == true)
+						&& global::WB.Utility.HelperUtility.IsNumber(par["threadid"]) == true)
 					{
 						int forumid = par.GetInt("forumid"), threadid = par.GetInt("threadid");
 						int repto = -1, msgid = -1;

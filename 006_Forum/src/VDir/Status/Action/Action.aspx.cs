@@ -1,6 +1,6 @@
 using System;
-using OBDATEC.Library.Web;
-using OBDATEC.Utility;
+using WB.Library.Web;
+using WB.Utility;
 using Forum.Manager;
 
 namespace VDir.Status.Action

@@ -275,7 +275,7 @@ public class List : WebApplication
 		
 		switch (dnfState)
 		{
-			case PageTemplateState.LOOP_TEMPLATE: 
+			case PageTemplateState.Continue: 
 
 				// The loop stops once ContinueCount reaches the number of items on the current
 				// page, which may be fewer than pagesize on the last page.
@@ -321,7 +321,8 @@ public class List : WebApplication
 				}				
 				break; 
 		
-			case PageTemplateState.END_CONTINUE: return 0;
+			case PageTemplateState.Complete:
+			case PageTemplateState.Error: return 0;
 			default: return 1;
 		}
 

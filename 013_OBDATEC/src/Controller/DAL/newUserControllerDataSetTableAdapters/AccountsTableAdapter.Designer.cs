@@ -30,7 +30,7 @@ namespace OBDATEC.Controller.DAL.newUserControllerDataSetTableAdapters {
         {
             string result="Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Persist Security Info=True";
             
-            string domainpath=OBDATEC.Library.DomainUtility.GetDomainPath(domain);
+            string domainpath=WB.Library.DomainUtility.GetDomainPath(domain);
 
             return string.Format(result, domainpath + "\\newusercontroller.mdb");
         }

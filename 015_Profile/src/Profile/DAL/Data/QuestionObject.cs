@@ -1,4 +1,3 @@
-using Profile.BL;
 
 namespace Profile.DAL.Data
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Profile.DAL.Data;
-using WB.Global;
 using WB.Library;
 using System.IO;
 

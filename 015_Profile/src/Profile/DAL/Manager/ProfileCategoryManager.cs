@@ -41,7 +41,7 @@ namespace Profile.DAL.Manager
                         return null;
                     List<Category> cats = db.List();
                     Category[] res = null;
-                    OBDATEC.Library.Accounting act = new OBDATEC.Library.Accounting(_domain);
+                    WB.Library.Accounting act = new WB.Library.Accounting(_domain);
                     if (act.HasMasterKey(userid))
                     {
                         res = cats.ToArray();

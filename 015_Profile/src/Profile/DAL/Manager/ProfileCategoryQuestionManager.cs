@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WB.Global;
 using Profile.DAL.Data;
 using WB.Library;
 

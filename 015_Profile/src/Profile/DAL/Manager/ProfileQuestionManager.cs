@@ -110,7 +110,7 @@ namespace Profile.DAL.Manager
                 {
                     if (!mgr.Open())
                         return false;
-                    return db.Delete(type, index) && db.DeleteItemAll(index);
+                    return db.Delete(type, index) && (type != QAType.List || db.DeleteItemAll(index));
                 }
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using WB.Global;
 using Profile.DAL.Data;
 using WB.Library;
 

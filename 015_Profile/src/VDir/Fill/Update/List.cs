@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 using Profile.DAL;
 using Profile.DAL.Data;
 using Profile.DAL.Manager;
@@ -26,6 +26,7 @@ namespace VDir.Fill.Update
             if (!_par.IsValid("id"))
             {
                 Profile.ProfileError.RedirectErrorTo(this, "", "ERR1");
+                return;
             }
             else
                 _id = _par.GetInt("id");
@@ -34,6 +35,7 @@ namespace VDir.Fill.Update
             if (!Profile.Common.HasAccessToCategory(UserID, Domain, _id))
             {
                 WebResponse.SendError403();
+                return;
             }
 
             // get all params to update
@@ -48,7 +50,7 @@ namespace VDir.Fill.Update
                 return;
             }
             ProfileAnswerManager man = new ProfileAnswerManager(Domain);
-            man.RegisterAnswer(all);
+            man.RegisterAnswer(Array.FindAll(all, a => a.Type != QAType.Object || a.Answer.Length > 0));
 
             // to category
             WebResponse.Redirect("/" + WebRequest.VDir);
@@ -148,7 +150,7 @@ namespace VDir.Fill.Update
                 if (qa.Answer.Length != 0)
                 {
 
-                    if (qyn.Obligatory && qa.Answer.Length > qyn.MaxLength || qa.Answer.Length < qyn.MinLength)
+                    if (qa.Answer.Length > qyn.MaxLength || qa.Answer.Length < qyn.MinLength)
                     {
                         lst.Add(getErrorDescription("Not a valid length"
                                                     , string.Format("Min:{0} Max:{1}", qyn.MinLength, qyn.MaxLength)
@@ -186,7 +188,7 @@ namespace VDir.Fill.Update
                     return;
                 }
 
-                if (!OBDATEC.Utility.HelperUtility.IsNumber(qa.Answer))
+                if (!global::WB.Utility.HelperUtility.IsNumber(qa.Answer))
                 {
                     lst.Add(getErrorDescription("Invalid type:", "Number only", qo.Question));
                     return;
@@ -203,7 +205,7 @@ namespace VDir.Fill.Update
             {
                 if (qa.Answer.Length != 0)
                 {
-                    if (!OBDATEC.Utility.HelperUtility.IsNumber(qa.Answer))
+                    if (!global::WB.Utility.HelperUtility.IsNumber(qa.Answer))
                     {
                         lst.Add(getErrorDescription("Invalid type:", "Number only", qo.Question));
                         return;
@@ -267,11 +269,11 @@ namespace VDir.Fill.Update
                 }
                 string[] parts = all.Answer.Split('/');
                 if (parts.Length != 3 ||
-                    !OBDATEC.Utility.HelperUtility.IsNumber(parts[0]) ||
-                    !OBDATEC.Utility.HelperUtility.IsNumber(parts[1]) ||
-                    !OBDATEC.Utility.HelperUtility.IsNumber(parts[2]))
+                    !global::WB.Utility.HelperUtility.IsNumber(parts[0]) ||
+                    !global::WB.Utility.HelperUtility.IsNumber(parts[1]) ||
+                    !global::WB.Utility.HelperUtility.IsNumber(parts[2]))
                 {
-                    result.Add(getErrorDescription("Required", dt.Question, "mm/dd/yyyy"));
+                    result.Add(getErrorDescription("Required", "mm/dd/yyyy", dt.Question));
                     return;
                 }
                 try
@@ -293,11 +295,11 @@ namespace VDir.Fill.Update
                 {
                     string[] parts = all.Answer.Split('/');
                     if (parts.Length != 3 ||
-                        !OBDATEC.Utility.HelperUtility.IsNumber(parts[0]) ||
-                        !OBDATEC.Utility.HelperUtility.IsNumber(parts[1]) ||
-                        !OBDATEC.Utility.HelperUtility.IsNumber(parts[2]))
+                        !global::WB.Utility.HelperUtility.IsNumber(parts[0]) ||
+                        !global::WB.Utility.HelperUtility.IsNumber(parts[1]) ||
+                        !global::WB.Utility.HelperUtility.IsNumber(parts[2]))
                     {
-                        result.Add(getErrorDescription("Required", dt.Question, "mm/dd/yyyy"));
+                        result.Add(getErrorDescription("Required", "mm/dd/yyyy", dt.Question));
                         return;
                     }
                     try

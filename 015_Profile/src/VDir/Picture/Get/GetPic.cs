@@ -2,14 +2,8 @@ namespace VDir.Picture.Get {
   using System;
   using System.IO;
   using System.Security.Cryptography;
-  using OBDATEC.Library;
-  using OBDATEC.Library.Web;
-  using OBDATEC.Library.Web.Controls;
-  using OBDATEC.Library.Web.Data;
-  using OBDATEC.Library.Web.Messages;
-  using OBDATEC.Library.Web.Validation;
-  using OBDATEC.Library.Resources;
-  using OBDATEC.Library.DataBase;
+  using WB.Library;
+  using WB.Library.Web;
   using Profile.DAL.Manager;
   using Profile.DAL.Data;
   using Profile.DAL;
@@ -37,7 +31,7 @@ namespace VDir.Picture.Get {
     
     private byte[] getImage(string id, int w, int h) {
       byte[] data = null;
-      string filename = OBDATEC.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + _par["id"];
+      string filename = global::WB.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + _par["id"];
       if (File.Exists(filename)) {
         if (w != 0 && h != 0) {
           MemoryStream ms = null;

@@ -1,14 +1,8 @@
 namespace VDir.Picture.Remove {
   using System;
   using System.IO;
-  using OBDATEC.Library;
-  using OBDATEC.Library.Web;
-  using OBDATEC.Library.Web.Controls;
-  using OBDATEC.Library.Web.Data;
-  using OBDATEC.Library.Web.Messages;
-  using OBDATEC.Library.Web.Validation;
-  using OBDATEC.Library.Resources;
-  using OBDATEC.Library.DataBase;
+  using WB.Library;
+  using WB.Library.Web;
   using Profile.DAL.Manager;
   using Profile.DAL.Data;
   using Profile.DAL;
@@ -24,9 +18,9 @@ namespace VDir.Picture.Remove {
     
       _par = new WebParam(WebRequest);
       if (_par.IsValid("id") && _par.IsValid("qid")) {
-        string filename = OBDATEC.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + _par["id"];
+        string filename = global::WB.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + _par["id"];
         if (File.Exists(filename)) {
-          OBDATEC.Utility.HelperUtility.FileDelete(filename);
+          global::WB.Utility.HelperUtility.FileDelete(filename);
           ProfileAnswerManager am = new ProfileAnswerManager(Domain);
           int id = am.IndexOf(UserID,_par.GetInt("qid"),QAType.Object);
           if (id != -1) {

@@ -89,7 +89,7 @@ namespace VDir.Config.Category.Action
 					id = par["id"];
 					// The ID is checked as a number before int.Parse so bad input yields ERR1000
 					// instead of an exception.
-					if (OBDATEC.Utility.HelperUtility.IsNumber(id)== false)
+					if (global::WB.Utility.HelperUtility.IsNumber(id)== false)
 					{
 						err = "ERR1000";
 						return false;
@@ -115,7 +115,7 @@ namespace VDir.Config.Category.Action
 					}
 
 					id = par["id"];
-					if (OBDATEC.Utility.HelperUtility.IsNumber(id) == false)
+					if (global::WB.Utility.HelperUtility.IsNumber(id) == false)
 					{
 						err = "ERR1000";
 						return false;

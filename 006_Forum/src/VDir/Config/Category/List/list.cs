@@ -78,9 +78,9 @@ namespace VDir.Config.Category.List
 						dnf.EndTable();					
 					
                     break;
+				case PageTemplateState.Complete:
 				case PageTemplateState.Error:
 					return 0;
-				case PageTemplateState.Begin:
 				default:
 					break;
 			}

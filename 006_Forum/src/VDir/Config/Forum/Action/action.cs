@@ -91,7 +91,7 @@ namespace VDir.Config.Forum.Action
 					}
 					
 					id = par["id"];
-					if (OBDATEC.Utility.HelperUtility.IsNumber(id)== false)
+					if (global::WB.Utility.HelperUtility.IsNumber(id)== false)
 					{
 						err = "ERR1000";
 						return false;
@@ -117,7 +117,7 @@ namespace VDir.Config.Forum.Action
 					}
 					
 					id = par["id"];
-					if (OBDATEC.Utility.HelperUtility.IsNumber(id)== false)
+					if (global::WB.Utility.HelperUtility.IsNumber(id)== false)
 					{
 						err = "ERR1000";
 						return false;
@@ -147,7 +147,7 @@ namespace VDir.Config.Forum.Action
 					}
 
 					id = par["id"];
-					if (OBDATEC.Utility.HelperUtility.IsNumber(id) == false)
+					if (global::WB.Utility.HelperUtility.IsNumber(id) == false)
 					{
 						err = "ERR1000";
 						return false;

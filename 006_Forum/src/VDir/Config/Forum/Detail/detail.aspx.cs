@@ -1,7 +1,7 @@
 using Forum.Data;
 using Forum.Manager;
-using OBDATEC.Library.Web;
-using OBDATEC.Utility;
+using WB.Library.Web;
+using WB.Utility;
 
 namespace VDir.Config.Forum.Detail
 {

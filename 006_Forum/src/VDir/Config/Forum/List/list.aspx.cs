@@ -1,6 +1,6 @@
 using Forum.Manager;
 using Forum.Data;
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 
 namespace VDir.Config.Forum.List
 {
@@ -76,6 +76,7 @@ namespace VDir.Config.Forum.List
 						goto default;
 					}
 					goto default;
+				case PageTemplateState.Complete:
 				case PageTemplateState.Error:
 					return 0;
 				default:

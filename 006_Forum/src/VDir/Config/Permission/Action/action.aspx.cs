@@ -1,8 +1,8 @@
 using System;
 using Forum.Manager;
 using Forum.Data;
-using OBDATEC.Library.Web;
-using OBDATEC.Utility;
+using WB.Library.Web;
+using WB.Utility;
 
 namespace VDir.Config.Permission.Action
 {

@@ -1,4 +1,4 @@
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 
 namespace VDir.Config.Permission.Add
 {

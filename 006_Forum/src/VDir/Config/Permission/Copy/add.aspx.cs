@@ -1,7 +1,7 @@
 using System;
 using Forum.Data;
 using Forum.Manager;
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 
 namespace VDir.Config.Permission.Copy
 {

@@ -1,4 +1,4 @@
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 using Forum.Manager;
 
 namespace VDir.Config.Permission.Edit
@@ -30,7 +30,7 @@ namespace VDir.Config.Permission.Edit
 
 			WebParam p = new WebParam(WebRequest);
 			string id = p["id"];
-			if (!p.IsValid("id") || !OBDATEC.Utility.HelperUtility.IsNumber(id))
+			if (!p.IsValid("id") || !global::WB.Utility.HelperUtility.IsNumber(id))
 			{
 				WebResponse.Redirect("/" + base.WebRequest.VDir + "/config/permission/list?errmsg=" + global::Forum.CForumError.GetError(this, "ERR1000"));
 				return;

@@ -1,6 +1,6 @@
 using Forum.Manager;
 using Forum.Data;
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 
 namespace VDir.Config.Permission.List
 {
@@ -77,6 +77,7 @@ namespace VDir.Config.Permission.List
 						goto default;
 					}
 					goto default;
+				case PageTemplateState.Complete:
 				case PageTemplateState.Error:
 					return 0;
 				default:

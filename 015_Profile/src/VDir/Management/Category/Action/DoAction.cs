@@ -19,7 +19,8 @@ namespace VDir.Management.Category.Action
             }
             _url = getRedirect(_par["cmd"]);
             execCommand(_par["cmd"]);
-            this.WebResponse.Redirect(_url);
+            if (!HasError)
+                this.WebResponse.Redirect(_url);
         }
 
         private void execCommand(string cmd)
@@ -32,8 +33,8 @@ namespace VDir.Management.Category.Action
                 case "update": updateCategory(); break;
                 case "clear": clearCategory(); break;
                 case "setpriority": updatePriorityCategory(); break;
-                case "removecq": removeCQ(); _url = "/" + this.WebRequest.VDir + "/management/category/question/list?id=" + _par["cid"].Trim(); break;
-                case "setcqp": setCQpriority(); _url = "/" + this.WebRequest.VDir + "/management/category/question/list?id=" + _par["cid"].Trim(); break;
+                case "removecq": removeCQ(); _url = "/" + this.WebRequest.VDir + "/management/category/question/list?id=" + _par["cid"]; break;
+                case "setcqp": setCQpriority(); _url = "/" + this.WebRequest.VDir + "/management/category/question/list?id=" + _par["cid"]; break;
             }
         }
 

@@ -13,9 +13,12 @@ namespace VDir.Management.Category.Add
             if (!WebResponse.Authenticate())
                 return;
 
-            OBDATEC.Library.Accounting acc = new OBDATEC.Library.Accounting(Domain);
+            global::WB.Library.Accounting acc = new global::WB.Library.Accounting(Domain);
             if (!acc.HasMasterKey(UserID))
+            {
                 this.WebResponse.SendError403();
+                return;
+            }
 
             _par = new WebParam(WebRequest);
 

@@ -3,8 +3,6 @@ using System;
 using WB.Library;
 using WB.Library.Web;
 
-using WB.Library.DataBase;
-using WB.Library.DataBase.Helper;
 
 using Profile;
 using Profile.DAL.Manager;
@@ -15,7 +13,7 @@ namespace VDir.Management.Category.List
     /// <summary>
     /// Summary description for List
     /// </summary>
-    public class List : OBDATEC.Library.Web.WebApplication
+    public class List : WB.Library.Web.WebApplication
     {
         private TextVariables _var = null;
         private PageTemplate _dnf = null;
@@ -29,7 +27,14 @@ namespace VDir.Management.Category.List
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
+
+            {
+
                 WebResponse.SendError403();
+
+                return;
+
+            }
 
             _var = new TextVariables();
             _var.AutoEncodeDecode = true;
@@ -49,7 +54,7 @@ namespace VDir.Management.Category.List
 
             switch (_dnf.Process())
             {
-                case PageTemplateState.Loop:
+                case PageTemplateState.Continue:
 
                     switch (_dnf.LoopIndex)
                     {
@@ -69,7 +74,7 @@ namespace VDir.Management.Category.List
                             break;
                     }
                     break;
-                case PageTemplateState.End:
+                case PageTemplateState.Complete:
                     return 0;
             }
 

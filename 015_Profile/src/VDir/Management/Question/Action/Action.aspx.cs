@@ -4,8 +4,6 @@ using System;
 using WB.Library;
 using WB.Library.Web;
 
-using WB.Library.DataBase;
-using WB.Library.DataBase.Helper;
 
 using Profile;
 using Profile.DAL;
@@ -32,9 +30,13 @@ namespace VDir.Management.Question.Action
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
+
             {
+
                 WebResponse.SendError403();
+
                 return;
+
             }
 
             _par = new WebParam(WebRequest);
@@ -52,7 +54,8 @@ namespace VDir.Management.Question.Action
             _url = getRedirect(_par["cmd"]);
             _type = Common.ParseQAType(_par["quesType"]);
             execCommand(_par["cmd"]);
-            WebResponse.Redirect(_url);
+            if (!HasError)
+                WebResponse.Redirect(_url);
         }
 
         private void execCommand(String cmd)
@@ -343,7 +346,7 @@ namespace VDir.Management.Question.Action
 
         private void removeListItem()
         {
-            if (!_par.IsValid("itemid") && _par.GetInt("itemid") != -1)
+            if (!_par.IsValid("itemid") || _par.GetInt("itemid") == -1)
             {
                 ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR1", "type=" + _type.ToString());
                 return;
@@ -356,7 +359,7 @@ namespace VDir.Management.Question.Action
 
         private void setPriorityListItem()
         {
-            if (!_par.IsValid("itemid") && _par.GetInt("itemid") != -1 && _par.IsValid("priority"))
+            if (!_par.IsValid("itemid") || _par.GetInt("itemid") == -1 || !_par.IsValid("priority"))
             {
                 ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR1", "type=" + _type.ToString());
                 return;
@@ -369,7 +372,7 @@ namespace VDir.Management.Question.Action
 
         private void sendQuestionTo()
         {
-            if (!_par.IsValid("id") && _par.GetInt("cid") != -1)
+            if (!_par.IsValid("id") || _par.GetInt("cid") == -1)
             {
                 ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR1", "type=" + _type.ToString());
                 return;

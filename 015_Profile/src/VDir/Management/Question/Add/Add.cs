@@ -1,8 +1,6 @@
 using WB.Library;
 using WB.Library.Web;
 
-using WB.Library.DataBase;
-using WB.Library.DataBase.Helper;
 
 using Profile;
 using Profile.DAL.Manager;
@@ -27,7 +25,14 @@ namespace VDir.Management.Question.Add
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
+
+            {
+
                 WebResponse.SendError403();
+
+                return;
+
+            }
 
             par = new WebParam(WebRequest);
             if(!par.IsValid("type"))

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 using Profile.DAL;
 using Profile.DAL.Data;
 using Profile.DAL.Manager;
@@ -23,9 +23,10 @@ namespace VDir.Management.Question.Edit
             }
 
             // Check if user can manage.
-            if (!new OBDATEC.Library.Accounting(Domain).HasMasterKey(UserID))
+            if (!new global::WB.Library.Accounting(Domain).HasMasterKey(UserID))
             {
                 WebResponse.SendError403();
+                return;
             }
 
             // Get the params

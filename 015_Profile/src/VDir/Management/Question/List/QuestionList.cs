@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 using Profile.DAL;
 using Profile.DAL.Data;
 using Profile.DAL.Manager;
@@ -25,9 +25,10 @@ namespace VDir.Management.Question.List
             }
 
             // Check if user can manage.
-            if (!new OBDATEC.Library.Accounting(Domain).HasMasterKey(UserID))
+            if (!new global::WB.Library.Accounting(Domain).HasMasterKey(UserID))
             {
                 WebResponse.SendError403();
+                return;
             }
 
             var = new TextVariables();
@@ -53,7 +54,7 @@ namespace VDir.Management.Question.List
 
             switch (dnf.Process())
             {
-                case PageTemplateState.TABLE_CONTINUE:
+                case PageTemplateState.Continue:
                     switch (dnf.LoopIndex)
                     {
                         case 0:
@@ -92,9 +93,9 @@ namespace VDir.Management.Question.List
                             break;
                     }
                     break;
-                case PageTemplateState.DONE:
+                case PageTemplateState.Complete:
                     return 0;
-                case PageTemplateState.ERROR_OCCURRED:
+                case PageTemplateState.Error:
                 default:
                     break;
             }

@@ -3,8 +3,6 @@ using System;
 using WB.Library;
 using WB.Library.Web;
 
-using WB.Library.DataBase;
-using WB.Library.DataBase.Helper;
 
 using Profile;
 using Profile.DAL;
@@ -32,7 +30,14 @@ namespace VDir.Management.Question.SendTo
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
+
+            {
+
                 WebResponse.SendError403();
+
+                return;
+
+            }
 
             _var = new TextVariables();
             _var.AutoEncodeDecode = true;
@@ -73,7 +78,7 @@ namespace VDir.Management.Question.SendTo
 
             switch (_dnf.Process())
             {
-                case PageTemplateState.Loop:
+                case PageTemplateState.Continue:
 
                     switch (_dnf.LoopIndex)
                     {
@@ -93,7 +98,7 @@ namespace VDir.Management.Question.SendTo
                             break;
                     }
                     break;
-                case PageTemplateState.End:
+                case PageTemplateState.Complete:
                     return 0;
             }
 

@@ -36,7 +36,7 @@ namespace VDir.Management.Search.List
             int ret;
             switch (_dnf.Process())
             {
-                case PageTemplateState.Loop:
+                case PageTemplateState.Continue:
                     switch (_dnf.LoopIndex)
                     {
                         case 0:
@@ -56,8 +56,8 @@ namespace VDir.Management.Search.List
                             }
                         default: return 1;
                     }
-                case PageTemplateState.End: ret = 0; break;
-                case PageTemplateState.Merge: default: ret = 1; break;
+                case PageTemplateState.Complete: ret = 0; break;
+                case PageTemplateState.Error: default: ret = 1; break;
             }
             return ret;
             

@@ -16,9 +16,12 @@ namespace VDir.Management.Category.Question.List
             if (!WebResponse.Authenticate())
                 return;
 
-            OBDATEC.Library.Accounting acc = new OBDATEC.Library.Accounting(Domain);
+            global::WB.Library.Accounting acc = new global::WB.Library.Accounting(Domain);
             if (!acc.HasMasterKey(UserID))
+            {
                 this.WebResponse.SendError403();
+                return;
+            }
 
             _var = new TextVariables();
             _var.AutoEncodeDecode = true;
@@ -43,7 +46,7 @@ namespace VDir.Management.Category.Question.List
             int ret;
             switch (_dnf.Process())
             {
-                case PageTemplateState.Loop:
+                case PageTemplateState.Continue:
                     switch (_dnf.LoopIndex)
                     {
                         case 0:
@@ -72,8 +75,8 @@ namespace VDir.Management.Category.Question.List
                             }
                         default: return 1;
                     }
-                case PageTemplateState.End: ret = 0; break;
-                case PageTemplateState.Merge: default: ret = 1; break;
+                case PageTemplateState.Complete: ret = 0; break;
+                case PageTemplateState.Error: default: ret = 1; break;
             }
             return ret;
         }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using OBDATEC.Library.Web;
+using WB.Library.Web;
 using Profile.DAL;
 using Profile.DAL.Data;
 using Profile.DAL.Manager;
@@ -24,9 +24,14 @@ namespace VDir.Management.Question.List.Items
                 return;
             }
 
-            if (!new OBDATEC.Library.Accounting(Domain).HasMasterKey(UserID))
+            if (!new global::WB.Library.Accounting(Domain).HasMasterKey(UserID))
+
             {
+
                 WebResponse.SendError403();
+
+                return;
+
             }
 
             _var = new TextVariables();
@@ -61,7 +66,7 @@ namespace VDir.Management.Question.List.Items
 
             switch (_dnf.Process())
             {
-                case PageTemplateState.TABLE_CONTINUE:
+                case PageTemplateState.Continue:
                     switch (_dnf.LoopIndex)
                     {
                         case 0:
@@ -76,9 +81,9 @@ namespace VDir.Management.Question.List.Items
                             break;
                     }
                     break;
-                case PageTemplateState.DONE:
+                case PageTemplateState.Complete:
                     return 0;
-                case PageTemplateState.ERROR_OCCURRED:
+                case PageTemplateState.Error:
                 default:
                     break;
             }
