@@ -201,6 +201,8 @@ public class NewUserControllerTests
 			form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text);
 		}
 		Assert.NotNull(form);
+		// Let the window finish showing before the test closes it.
+		Thread.Sleep(500);
 		return form;
 	}
 

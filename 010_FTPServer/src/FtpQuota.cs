@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-using OBDATEC;
+using WB.Library.Service;
 using FtpServer.Library;
 using WB.Utility;
 using WB.Library.Control;
@@ -45,9 +45,9 @@ namespace FTPServer
 		{
 			// Null when the registered object is not an IFtpEvents; HandleEvents and ReleaseEvents
 			// then do nothing.
-			_ftpEvents = OBDATEC.Management.Module.GetRegisteredEvent("FTP Server",Session) as IFtpEvents;
+			_ftpEvents = WB.Management.Module.GetRegisteredEvent("FTP Server",Session) as IFtpEvents;
 
-			return MethodState.SUCCESS;
+			return MethodState.Success;
 		}
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace FTPServer
 
 			formAbout.ShowDialog();
 
-			return MethodState.SUCCESS;
+			return MethodState.Success;
 		}
 		
 		public override MethodState OnStart()
@@ -87,14 +87,14 @@ namespace FTPServer
 
 			LimKey = "Quota";
 
-			return MethodState.SUCCESS;
+			return MethodState.Success;
 		}
 
 		public override MethodState OnStop()
 		{
 			ReleaseEvents();
 
-			return MethodState.SUCCESS;
+			return MethodState.Success;
 		}
 
 		/// <summary>
@@ -166,7 +166,7 @@ namespace FTPServer
 
 			if (e.SavedSize != 0)
 			{
-				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,true);
+				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,false);
 				
 				int							size		= _acManag.GetSize(e.VDir);
 
@@ -179,7 +179,7 @@ namespace FTPServer
 				}
 				else
 				{
-					OBDATEC.Audit.WriteError(this, 1, "ftpserver.quota.dll", "FTP Quota Manager: ERROR in updating VDir size.", string.Format ( "User:{0} Domain:{1} Vdir:{2} +Size:{3} (bytes)", e.User, e.Domain, e.VDir, e.SavedSize ));
+					WB.Audit.WriteError(this, 1, "ftpserver.quota.dll", "FTP Quota Manager: ERROR in updating VDir size.", string.Format ( "User:{0} Domain:{1} Vdir:{2} +Size:{3} (bytes)", e.User, e.Domain, e.VDir, e.SavedSize ));
 				}
 			}
 		}
@@ -198,7 +198,7 @@ namespace FTPServer
             // deletes the same file.
             HelperUtility.GetResource(System.Reflection.Assembly.GetExecutingAssembly(), "FTPServer.Quota.ftp.quota.mdb", pReg + "\\ftp.quota.mdb");
 
-			return MethodState.SUCCESS;
+			return MethodState.Success;
 		}
 
 		public override MethodState OnUninstall(string domain)
@@ -207,7 +207,7 @@ namespace FTPServer
 
 			HelperUtility.FileDelete(pReg+@"\ftp.quota.mdb");
 
-			return MethodState.SUCCESS;
+			return MethodState.Success;
 		}
 
 		public override MethodState OnSetting()
@@ -216,7 +216,7 @@ namespace FTPServer
 			lstf.ShowDialog();
 			lstf.Dispose();
 
-			return MethodState.SUCCESS;
+			return MethodState.Success;
 		}
 
 		/// <summary>
@@ -262,7 +262,7 @@ namespace FTPServer
 					}
 					else
 					{
-						handler.IsLimited	= OBDATEC.Management.User.HasKey (e.User, e.Domain, this.LimKey, CheckUserKey.CHK_ANYKEY );
+						handler.IsLimited	= WB.Management.User.HasKey (e.User, e.Domain, this.LimKey, CheckUserKey.CHK_ANYKEY );
 					}
 
 					if (!sizes.ContainsKey(e.User))
@@ -328,7 +328,7 @@ namespace FTPServer
 							}
 
 							//Get the server space
-							FtpAccessManager	_acManag	= new FtpAccessManager(e.Domain,e.User,true);
+							FtpAccessManager	_acManag	= new FtpAccessManager(e.Domain,e.User,false);
 
 							try
 							{
@@ -370,14 +370,13 @@ namespace FTPServer
 			}
 			if (sizes.ContainsKey(e.User) && e.Size != 0)
 			{
-				// The new running total, not the deleted file size, is written as the directory
-				// size; Convert.ToInt32 throws above 2147483647.
+				// Convert.ToInt32 throws above 2147483647.
 				sizes[e.User].Size -= e.Size;
-				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,true);
+				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,false);
 
-				if(!_acManag.UpdateDirectoryAlias(e.VDir,Convert.ToInt32(sizes[e.User].Size)))
+				if(!_acManag.UpdateDirectoryAlias(e.VDir,Convert.ToInt32(_acManag.GetSize(e.VDir) - e.Size)))
 				{
-					OBDATEC.Audit.WriteError(this, 2, "ftpserver.quota.dll", "FTP Quota Manager: ERROR in updating size during deletation.", string.Format ( "User:{0} Domain:{1} Vdir:{2} +FileSize:{3} (bytes)", e.User, e.Domain, e.VDir, e.Size ));
+					WB.Audit.WriteError(this, 2, "ftpserver.quota.dll", "FTP Quota Manager: ERROR in updating size during deletation.", string.Format ( "User:{0} Domain:{1} Vdir:{2} +FileSize:{3} (bytes)", e.User, e.Domain, e.VDir, e.Size ));
 				}
 			}
 		}

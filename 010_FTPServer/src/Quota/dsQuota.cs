@@ -26,7 +26,6 @@ namespace FTPServer.Quota {
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Design.TypedDataSetGenerator", "4.0.0.0")]
-        [global::System.Diagnostics.DebuggerStepThroughAttribute()]
         [global::System.ComponentModel.DesignerSerializationVisibility(global::System.ComponentModel.DesignerSerializationVisibility.Content)]
         public KeysQuotaDataTable KeysQuota {
             get {
@@ -36,7 +35,6 @@ namespace FTPServer.Quota {
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Design.TypedDataSetGenerator", "4.0.0.0")]
-        [global::System.Diagnostics.DebuggerStepThroughAttribute()]
         [global::System.ComponentModel.Browsable(true)]
         [global::System.ComponentModel.DesignerSerializationVisibility(global::System.ComponentModel.DesignerSerializationVisibility.Content)]
         public System.Data.SchemaSerializationMode SchemaSerializationMode {
@@ -87,7 +85,6 @@ namespace FTPServer.Quota {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Design.TypedDataSetGenerator", "4.0.0.0")]
-            [global::System.Diagnostics.DebuggerStepThroughAttribute()]
             [global::System.ComponentModel.Browsable(false)]
             [global::System.ComponentModel.DesignerSerializationVisibility(global::System.ComponentModel.DesignerSerializationVisibility.Content)]
             public int Count {
@@ -99,7 +96,6 @@ namespace FTPServer.Quota {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Design.TypedDataSetGenerator", "4.0.0.0")]
-            [global::System.Diagnostics.DebuggerStepThroughAttribute()]
             public FTPServer.Quota.dsQuota.KeysQuotaRow this[int index] {
                 // Casts the untyped row, so a row of another type throws InvalidCastException and
                 // an index outside 0..Count-1 throws from Rows.
@@ -123,7 +119,6 @@ namespace FTPServer.Quota {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Design.TypedDataSetGenerator", "4.0.0.0")]
-            [global::System.Diagnostics.DebuggerStepThroughAttribute()]
             public KeysQuotaRow Row {
                 get {
                     return this.eventRow;
@@ -132,7 +127,6 @@ namespace FTPServer.Quota {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Data.Design.TypedDataSetGenerator", "4.0.0.0")]
-            [global::System.Diagnostics.DebuggerStepThroughAttribute()]
             public global::System.Data.DataRowAction Action {
                 get {
                     return this.eventAction;

@@ -6,7 +6,6 @@ using System.Data;
 using System.Windows.Forms;
 
 
-using OBDATEC;
 using WB.Service;
 using WB.Library;
 using WB.Library.Control;
@@ -44,7 +43,7 @@ namespace FTPServer.Quota
 
 			InitializeComponent();
 
-			quota			= OBDATEC.Session.LoginInfo.Parameter;
+			quota			= WB.Service.Session.LoginInfo.Parameter;
 		}
 		#region Windows Form Designer generated code
 		/// <summary>
@@ -171,7 +170,7 @@ namespace FTPServer.Quota
 			{
 				tvUsers.Nodes.Clear();
 
-				TreeNode _tNode			= new TreeNode(OBDATEC.Session.Domain);
+				TreeNode _tNode			= new TreeNode(WB.Service.Session.Domain);
 				
 				_tNode.ImageIndex		= (int)ImageList.TREE_DOMAIN ;
 				_tNode.SelectedImageIndex= (int)ImageList.TREE_DOMAIN ;
@@ -227,7 +226,7 @@ namespace FTPServer.Quota
 		private void ondrUsers_Tree(object sender,TreeViewCancelEventArgs e)
 		{
 			// When not clicked the root node
-			if (e.Node.Index == 0)
+			if (e.Node.Parent == null)
 			{
 				return;
 			}
@@ -278,8 +277,8 @@ namespace FTPServer.Quota
 			frm.ShowDialog();
 			frm.Dispose();
 
-			// Refreshes the list by replaying a selection of the node at point (6,21).
-			ondrUsers_Tree(null,new TreeViewCancelEventArgs(tvUsers.GetNodeAt(6,21),false, TreeViewAction.ByMouse));
+			// Refreshes the list by replaying a selection of the Users node.
+			ondrUsers_Tree(null,new TreeViewCancelEventArgs(tvUsers.Nodes[0].Nodes[0],false, TreeViewAction.ByMouse));
 		}
 		private void onbEdit_Click(object sender,System.EventArgs e)
 		{
@@ -305,7 +304,7 @@ namespace FTPServer.Quota
 				mf.ShowDialog();
 				mf.Dispose();
 
-				ondrUsers_Tree(null,new TreeViewCancelEventArgs(tvUsers.GetNodeAt(6,21),false, TreeViewAction.ByMouse));
+				ondrUsers_Tree(null,new TreeViewCancelEventArgs(tvUsers.Nodes[0].Nodes[0],false, TreeViewAction.ByMouse));
 			}
 		}
 		private void onbDel_Click(object sender,System.EventArgs e)

@@ -165,6 +165,7 @@ namespace WBService
 						if (s == null) return "no plug-in '" + name + "' in " + domain;
 						if (command == "uninstall") return Uninstall(s);
 						if (command == "restart") return Call(s, "OnRestart", () => s.Plugin.OnRestart()) ? "restarted " + s.Name + " (" + s.Domain + ")" : "restart failed";
+						WB.Service.Session.Domain = s.Domain;
 						if (command == "about") windows.Add(() => Call(s, "OnAbout", () => s.Plugin.OnAbout()));
 						else windows.Add(() => Call(s, "OnSetting", () => s.Plugin.OnSetting()));
 						StartWindowThread();

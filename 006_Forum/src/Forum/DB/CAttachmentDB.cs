@@ -134,7 +134,10 @@ namespace Forum.DB
         // check for exist
         public bool Exist(int messageID, string filename)
         {
-            return false;
+            OleDbCommand comd = GetSelect(TABLE_NAME, TABLE_FIELD_MESSAGEID + "=? AND " + TABLE_FIELD_FILENAME + "=?", new string[] { TABLE_FIELD_ATTACHMENTID });
+            SetParameter(ref comd, TABLE_FIELD_TYPE_NUMBER, messageID);
+            SetParameter(ref comd, TABLE_FIELD_TYPE_FILENAME, TABLE_FIELD_SIZE_FILENAME, filename);
+            return Exist(comd);
         }
 
         public bool Remove(int attachmentID)

@@ -30,8 +30,9 @@ namespace Forum.Data
 		{
 			// FileSize always comes from the bytes just read.
 			File = HelperUtility.ReadFile(path);
+			if (File == null) return false;
 			FileSize = File.Length;
-			return (File != null);
+			return true;
 		}
         
 	}

@@ -42,9 +42,6 @@ namespace Forum.Manager
                 return false;
             using (CConnectionManager mngr = new CConnectionManager(domain))
             {
-                // The true argument is also passed by the multi-step forum deletes, which commit
-                // through Close(res). This method never calls Close(true), so the write relies
-                // only on the using disposal.
                 if (!mngr.Open(true))
                     return false;
 
@@ -69,10 +66,54 @@ namespace Forum.Manager
 
                     //add to attachments table
                     ret = attachmentDB.Upload(attachment);
+                    if (ret)
+                        mngr.Close(true);
                 }//eo using db
             }//eo using mngr
 
             return ret;
+        }//eom
+
+        /// <summary>
+        /// the attachments of a message with their files, or null when it has none
+        /// </summary>
+        public CAttachment[] GetAttachments(int messageID)
+        {
+            using (CConnectionManager mngr = new CConnectionManager(domain))
+            {
+                if (!mngr.Open(false))
+                    return null;
+                using (CAttachmentDB attachmentDB = new CAttachmentDB(mngr))
+                    return attachmentDB.GetAttachments(messageID);
+            }
+        }//eom
+
+        /// <summary>
+        /// reads an attachment with its file, or null
+        /// </summary>
+        public CAttachment GetAttachment(int attachmentID)
+        {
+            using (CConnectionManager mngr = new CConnectionManager(domain))
+            {
+                if (!mngr.Open(false))
+                    return null;
+                using (CAttachmentDB attachmentDB = new CAttachmentDB(mngr))
+                    return attachmentDB.GetAttachment(attachmentID);
+            }
+        }//eom
+
+        /// <summary>
+        /// removes an attachment
+        /// </summary>
+        public bool Remove(int attachmentID)
+        {
+            using (CConnectionManager mngr = new CConnectionManager(domain))
+            {
+                if (!mngr.Open(false))
+                    return false;
+                using (CAttachmentDB attachmentDB = new CAttachmentDB(mngr))
+                    return attachmentDB.Remove(attachmentID);
+            }
         }//eom
     }//eoc
 }//eon

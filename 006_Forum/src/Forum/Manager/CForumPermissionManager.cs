@@ -71,8 +71,11 @@ namespace Forum.Manager
 
                 try
                 {
-                    //defensive programming
-                    if (!permissionDB.Exist(access.Name))
+                    //defensive programming: the profile must exist, and a new name must be free
+                    if (!permissionDB.Exist(access.PermissionID))
+                        return false;
+                    int id = permissionDB.GetID(access.Name);
+                    if (id != -1 && id != access.PermissionID)
                         return false;
 
                     res = permissionDB.Update(access);

@@ -46,6 +46,7 @@ namespace Forum.Security
 			{
 				// Redirects with ERR21 when the forum or its permission record cannot be loaded.
 				SendError("ERR21");
+				return;
 			}
 
 			if (readAll)
@@ -136,7 +137,7 @@ namespace Forum.Security
 		{
 			// The looked-up message text, not the code, goes into the query string.
 			string errmsg_query = "?" + "errmsg=" + CForumError.GetError(_app, errmsg);
-			_app.WebResponse.Redirect("/" + _app.WebRequest.VDir + errmsg_query);
+			_app.WebResponse.Redirect("/" + _app.WebRequest.VDir + errmsg_query, true);
 		}
 	
 		public void SendNoAccess()

@@ -280,6 +280,10 @@ namespace VDir.Fill {
                 break;
               }
               CategoryQuestion q = _catqs[_dnf.ContinueCount];
+              if (new ProfileQuestionManager(Domain).GetQuestion(q.Type, q.QuestionID) == null) {
+                _dnf.IgnoreRow();
+                break;
+              }
               if (q.Type == QAType.Text) {
                 SetQuestionText(q);
                 break;

@@ -32,7 +32,7 @@ namespace VDir.Find {
         _var["PROFILE_SEARCH_TITLE"] = new ProfileQuestionManager(Domain).GetQuestion(qatype,id).Question;
       }
       else {
-        WebResponse.Redirect("/" + WebRequest.VDir);  
+        WebResponse.Redirect("/" + WebRequest.VDir, true);
       }
       _var.Register(new string[] {"PROFILE_SEARCH_RESULT_LIST"});
       _var["PROFILE_SEARCH_OPTIONS", false] = Profile.Common.getSearchOptions(Domain);

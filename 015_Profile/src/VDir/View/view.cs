@@ -179,6 +179,8 @@ namespace VDir.View
                             if (_dnf.ContinueCount < _catqs.Length)
                             {
                                 cq = _catqs[_dnf.ContinueCount];
+                                if (new ProfileQuestionManager(Domain).GetQuestion(cq.Type, cq.QuestionID) == null)
+                                    return _dnf.IgnoreRow();
                                 if (cq.Type == QAType.Text)
                                 {
                                     if (SetQuestionText(cq) == false)

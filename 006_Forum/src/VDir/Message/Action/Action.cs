@@ -52,6 +52,7 @@ namespace VDir.Message.Action
 				execCommand(cmd, ref errmsg, out forumid, out threadid, out isThread);
 			}
 			else errmsg = "ERR1000";
+			if (WebResponse.Ended) return;
 			string path;
 			if (errmsg.Length == 0) 
 			{
@@ -104,6 +105,7 @@ namespace VDir.Message.Action
 							if (!permission.CanDelete(msg, new Forum.Manager.CThreadManager(Domain, par.GetInt("fid")).GetThread(msg.ThreadID).TotalPost)) 
 							{
 								permission.SendNoAccess();
+								return false;
 							}
 							if (msg.InReplyTo != -1) 
 							{
@@ -137,6 +139,7 @@ namespace VDir.Message.Action
 								if (!permission.CanEmpty(msg)) 
 								{
 									permission.SendNoAccess();
+									return false;
 								}
 								Forum.Manager.CThreadManager threadManager = new Forum.Manager.CThreadManager(Domain, par.GetInt("fid"));
 								retval = threadManager.MakeEmpty(msg.ThreadID);
@@ -159,9 +162,10 @@ namespace VDir.Message.Action
 							break;
 						}
 						Forum.Security.CForumUserPermission permission = new Forum.Security.CForumUserPermission(this, par.GetInt("fid"), false);
-						if (!permission.FreezeThread) 
+						if (!permission.CheckPermission(Forum.Security.ForumPermission.FreezeThread)) 
 						{
 							permission.SendNoAccess();
+							return false;
 						}
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, par.GetInt("mid"));
@@ -186,9 +190,10 @@ namespace VDir.Message.Action
 							break;
 						}
 						Forum.Security.CForumUserPermission permission = new Forum.Security.CForumUserPermission(this, par.GetInt("fid"), false);
-						if (!permission.FreezeThread) 
+						if (!permission.CheckPermission(Forum.Security.ForumPermission.FreezeThread)) 
 						{
 							permission.SendNoAccess();
+							return false;
 						}
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, par.GetInt("mid"));
@@ -213,9 +218,10 @@ namespace VDir.Message.Action
 							break;
 						}
 						Forum.Security.CForumUserPermission permission = new Forum.Security.CForumUserPermission(this, par.GetInt("fid"), false);
-						if (!permission.StickyThread) 
+						if (!permission.CheckPermission(Forum.Security.ForumPermission.StickyThread)) 
 						{
 							permission.SendNoAccess();
+							return false;
 						}
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, par.GetInt("mid"));
@@ -240,9 +246,10 @@ namespace VDir.Message.Action
 							break;
 						}
 						Forum.Security.CForumUserPermission permission = new Forum.Security.CForumUserPermission(this, par.GetInt("fid"), false);
-						if (!permission.StickyThread) 
+						if (!permission.CheckPermission(Forum.Security.ForumPermission.StickyThread)) 
 						{
 							permission.SendNoAccess();
+							return false;
 						}
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, par.GetInt("mid"));

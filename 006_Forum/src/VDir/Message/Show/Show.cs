@@ -72,7 +72,7 @@ namespace VDir.Message.Show
 		private void SendError(string errmsg) 
 		{
 			string errorMessage = "?errmsg=" + Forum.CForumError.GetError(this, errmsg);
-			WebResponse.Redirect("/" + WebRequest.VDir + errorMessage);
+			WebResponse.Redirect("/" + WebRequest.VDir + errorMessage, true);
 		}
 
 		public override void ProcessBegin()
@@ -87,20 +87,22 @@ namespace VDir.Message.Show
 				|| !par.IsValid("forumid") || !global::WB.Utility.HelperUtility.IsNumber(par["forumid"]))
 			{
 				SendError("ERR1000");
+				return;
 			}
 			//get the parameters 
 			int view = this.getViewMode();
 			threadid = par.GetInt("threadid");
 			int forumid = par.GetInt("forumid");
 			security = new Forum.Security.CForumUserPermission(this, forumid, true);
-			if(!security.CheckPermission(Forum.Security.ForumPermission.HaveForumAccess))
+			if(!WebResponse.Ended && !security.CheckPermission(Forum.Security.ForumPermission.HaveForumAccess))
 			{
 				security.SendNoAccess();
 			}
-			if(!security.CheckPermission(Forum.Security.ForumPermission.ViewForum))
+			else if(!WebResponse.Ended && !security.CheckPermission(Forum.Security.ForumPermission.ViewForum))
 			{
 				security.SendNoAccess();
 			}
+			if (WebResponse.Ended) return;
 			frm = new Forum.Manager.CForumManager(Domain, -1, -1).GetForum(forumid);
 			var["FORUM_FREEZED"] = frm.IsFreezed.ToString().ToLower();
 			var["FORUM_STICKY"] = frm.IsSticky.ToString().ToLower();
@@ -110,8 +112,8 @@ namespace VDir.Message.Show
 			var["THREAD_FREEZED"] = main.IsFreezed.ToString().ToLower();
 			var["THREAD_STICKY"] = main.IsSticky.ToString().ToLower();
 			var["MESSAGE_THREAD_ID"] = GetMessageIDofThread();
-			var["CAN_REPLY"] = (!main.IsFreezed || !frm.IsFreezed || isSysop) && security.CanReply(main);
-			var["CAN_NEWTHREAD"] = (!main.IsFreezed || !frm.IsFreezed || isSysop) && security.CreateNewThread;
+			var["CAN_REPLY"] = ((!main.IsFreezed && !frm.IsFreezed) || isSysop) && security.CanReply(main);
+			var["CAN_NEWTHREAD"] = (!frm.IsFreezed || isSysop) && security.CreateNewThread;
 			//generate list
 			if (view != 0) 
 			{
@@ -374,9 +376,9 @@ namespace VDir.Message.Show
 								var["REPLYTO_ID"] = msg.InReplyTo;
 								// message tree level required for flat or nested
 								var["NODE_LEVEL"] = msg.Level;
-								var["CAN_DELETE"] = (!main.IsFreezed || !frm.IsFreezed || isSysop) && security.CanDelete(msg, TotalPostOfThread);
-								var["CAN_EDIT"] = (!main.IsFreezed || !frm.IsFreezed || isSysop) && security.CanEdit(msg, TotalPostOfThread);
-								var["CAN_REPLY"] = (!main.IsFreezed || !frm.IsFreezed || isSysop) && security.CanReply(main);
+								var["CAN_DELETE"] = ((!main.IsFreezed && !frm.IsFreezed) || isSysop) && security.CanDelete(msg, TotalPostOfThread);
+								var["CAN_EDIT"] = ((!main.IsFreezed && !frm.IsFreezed) || isSysop) && security.CanEdit(msg, TotalPostOfThread);
+								var["CAN_REPLY"] = ((!main.IsFreezed && !frm.IsFreezed) || isSysop) && security.CanReply(main);
 								var["CAN_EMPTY"] = security.CanEmpty(msg);
 								break;
 

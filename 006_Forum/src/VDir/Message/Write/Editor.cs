@@ -21,7 +21,7 @@ namespace VDir.Message.Write
 		private void SendError(string errmsg) 
 		{
 			string errorMessage = "?errmsg=" + Forum.CForumError.GetError(this, errmsg);
-			WebResponse.Redirect("/" + WebRequest.VDir + errorMessage);
+			WebResponse.Redirect("/" + WebRequest.VDir + errorMessage, true);
 		}
 
 		public Editor()
@@ -42,6 +42,7 @@ namespace VDir.Message.Write
 						|| !global::WB.Utility.HelperUtility.IsNumber(par["repto"]) && (!global::WB.Utility.HelperUtility.IsNumber(par["msgid"]))))
 				{
 					SendError("ERR1000");
+					return;
 				}
 				//get forum id
 				int id = par.GetInt("forumid");
@@ -53,12 +54,14 @@ namespace VDir.Message.Write
 				bool isSysop = Forum.CForumCommon.IsSysop(UserID, Domain);
 				if (forum.IsFreezed && !isSysop) {
 					SendError("ERR68");
+					return;
 				}
 				Forum.Data.CMessage threadInfo = new Forum.Manager.CMessageManager(Domain).ReadThreadOfMessage(-1, par.GetInt("threadid"));
-				bool isModerator = new Forum.Security.CForumUserPermission(this, forum.ForumID, false).Moderator;
+				bool isModerator = new Forum.Security.CForumUserPermission(this, forum.ForumID, false).CheckPermission(Forum.Security.ForumPermission.Moderator);
 				if (threadInfo.IsFreezed && !isSysop && !isModerator) 
 				{
 					SendError("ERR69");
+					return;
 				}
 				//set to dnf editor variables
 				var["FORUM_ID"] = id;
@@ -158,7 +161,12 @@ namespace VDir.Message.Write
 						subject = par["subject"];
 						body = par["richeditor:text"];
 						Forum.Security.CForumUserPermission security = new Forum.Security.CForumUserPermission(this, forumid, false);
+						if (WebResponse.Ended) return;
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
+						// The freeze checks of the form hold for its post too.
+						bool isSysop = Forum.CForumCommon.IsSysop(UserID, Domain);
+						if (new Forum.Manager.CForumManager(Domain, -1, -1).GetForum(forumid).IsFreezed && !isSysop) { SendError("ERR68"); return; }
+						if (messageManager.ReadThreadOfMessage(-1, threadid).IsFreezed && !isSysop && !security.CheckPermission(Forum.Security.ForumPermission.Moderator)) { SendError("ERR69"); return; }
 						string retpath = "/" + this.WebRequest.VDir + "/thread/list?forumid=" + forumid;
 						bool retval = false;
 						if (isEditor) 
@@ -167,21 +175,23 @@ namespace VDir.Message.Write
 							if (!security.CanEdit(msg, new Forum.Manager.CThreadManager(Domain, forumid).GetThread(threadid).TotalPost)) 
 							{
 								security.SendNoAccess();
+								return;
 							}
 							retval = messageManager.Update(par.GetInt("msgid"), subject, body);
 						} else 
 						{
-							Forum.Data.CMessage msg = messageManager.Read(repto);
+							Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, threadid);
 							//security..
 							if (!security.CanReply(msg)) 
 							{
 								security.SendNoAccess();
+								return;
 							}
 							retval = messageManager.Create(forumid, threadid, repto, UserID, subject, body, ticklong);
 						}
 						if (!retval)
 						{
-							retpath += "&errmsg=ERR50";
+							retpath += "&errmsg=" + Forum.CForumError.GetError(this, "ERR50");
 						}
 						WebResponse.Redirect(retpath);
 					}

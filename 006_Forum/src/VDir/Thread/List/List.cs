@@ -41,7 +41,7 @@ public class List : WebApplication
     private void SendError(string errmsg)
     {
         string error="?errmsg="+CForumError.GetError(this, errmsg) ;
-        this.WebResponse.Redirect("/" + this.WebRequest.VDir + error);
+        this.WebResponse.Redirect("/" + this.WebRequest.VDir + error, true);
     }
     
 
@@ -57,10 +57,11 @@ public class List : WebApplication
 		this.dnf        = new PageTemplate("forum\\thread\\list.htm", this.@var, this);				
 		this.par        = new WebParam(WebRequest);
 
-		// A missing or non-numeric forumid redirects with ERR1000; execution still falls through
-		// to int.Parse below, so the redirect must end the request for this check to hold.
 		if (!par.IsValid("forumid") || !HelperUtility.IsNumber(par["forumid"]))			
+		{
 			SendError("ERR1000");
+			return;
+		}
 
 		int forumid = int.Parse(par["forumid"]);
 
@@ -71,11 +72,12 @@ public class List : WebApplication
 		if (!security.Read(forumid))
             SendError("ERR21");
 
-		if (!security.CheckPermission(ForumPermission.HaveForumAccess))
+		else if (!security.CheckPermission(ForumPermission.HaveForumAccess))
 			SendError("ERR22");
 
-		if (!security.CheckPermission(ForumPermission.ViewForum))				
+		else if (!security.CheckPermission(ForumPermission.ViewForum))				
 			SendError("ERR22");
+		if (WebResponse.Ended) return;
 
 
 		this.moderator =  security.CheckPermission(ForumPermission.Moderator);

@@ -28,7 +28,7 @@ public class Editor : WebApplication
     private void SendError(string errmsg)
     {
         string error="?errmsg="+CForumError.GetError(this, errmsg) ;
-        this.WebResponse.Redirect("/" + this.WebRequest.VDir + error);
+        this.WebResponse.Redirect("/" + this.WebRequest.VDir + error, true);
     }
 
     
@@ -50,22 +50,25 @@ public class Editor : WebApplication
         {
             int forumid;
 
-            // A non-numeric forumid is followed by int.Parse, so this relies on SendError ending
-            // the request.
             if (!par.IsValid("forumid") || !HelperUtility.IsNumber(par["forumid"]))
+            {
                 SendError("ERR1000");
+                return;
+            }
 
             forumid = int.Parse(par["forumid"]);
 
             this.CheckSecurity(forumid);
+            if (WebResponse.Ended) return;
 
             CForumManager fm = new CForumManager(this.Domain, -1, -1);
             CForum frm       = fm.GetForum(forumid);
 
-            // frm is used before its null check below, so the check there cannot help if GetForum
-            // returns null.
             if (frm.IsFreezed && !CForumCommon.IsSysop(this.UserID, this.Domain))
+            {
                 SendError("ERR68");
+                return;
+            }
 
             @var["FORUM_ID"] = forumid;
 
@@ -130,6 +133,7 @@ public class Editor : WebApplication
                 // Permission is checked again on postback because the forumid comes from the
                 // posted form.
                 this.CheckSecurity(forumid);
+                if (WebResponse.Ended) return;
 
                 CThreadManager tm = new CThreadManager(this.Domain, forumid);
                 string backURL;
@@ -137,12 +141,11 @@ public class Editor : WebApplication
                 backURL = "/" + this.WebRequest.VDir + 
 		                        "/thread/list?forumid=" + forumid;
 
-                // A missing editor text is stored as an empty body; a failed create redirects with
-                // ERR23 before the list redirect.
+                // A missing editor text is stored as an empty body.
                 if (!tm.Create(-1, this.UserID, subject, (text == null) ? "" : text, threadtick))
                     this.SendError("ERR23");                                    
-									
-                this.WebResponse.Redirect(backURL);
+                else
+                    this.WebResponse.Redirect(backURL);
             }
             else
 			{
@@ -156,7 +159,7 @@ public class Editor : WebApplication
         // On a missing CreateNewThread permission, SendNoAccess handles the response.
         CForumUserPermission perm = new CForumUserPermission(this, forumid, false);
 
-        if (!perm.CheckPermission(ForumPermission.CreateNewThread))
+        if (!WebResponse.Ended && !perm.CheckPermission(ForumPermission.CreateNewThread))
             perm.SendNoAccess();
     }
 }

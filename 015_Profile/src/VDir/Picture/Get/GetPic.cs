@@ -37,7 +37,7 @@ namespace VDir.Picture.Get {
           MemoryStream ms = null;
           try {
             ms = new MemoryStream();
-            var Bitmap = new System.Drawing.Bitmap(filename);
+            var Bitmap = new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(filename)));
             var resizedBitmap = Bitmap.GetThumbnailImage(w, h, null, IntPtr.Zero);
             resizedBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
             data = ms.ToArray();

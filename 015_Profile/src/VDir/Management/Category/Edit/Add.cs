@@ -25,13 +25,9 @@ namespace VDir.Management.Category.Edit
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
-
             {
-
                 WebResponse.SendError403();
-
                 return;
-
             }
 
             _par = new WebParam(WebRequest);

@@ -27,13 +27,9 @@ namespace VDir.Management.Category.List
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
-
             {
-
                 WebResponse.SendError403();
-
                 return;
-
             }
 
             _var = new TextVariables();

@@ -30,13 +30,9 @@ namespace VDir.Management.Question.Action
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
-
             {
-
                 WebResponse.SendError403();
-
                 return;
-
             }
 
             _par = new WebParam(WebRequest);

@@ -25,13 +25,9 @@ namespace VDir.Management.Question.Add
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
-
             {
-
                 WebResponse.SendError403();
-
                 return;
-
             }
 
             par = new WebParam(WebRequest);

@@ -36,6 +36,7 @@ namespace VDir.Management.Question.Edit
             if (!_par.IsValid("type") || !_par.IsValid("id") || !IsTemplateName(_par["type"]))
             {
                 Profile.ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR1");
+                return;
             }
 
             // create the template;

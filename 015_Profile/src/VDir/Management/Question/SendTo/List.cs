@@ -30,13 +30,9 @@ namespace VDir.Management.Question.SendTo
                 return;
 
             if (!new Accounting(Domain).HasMasterKey(UserID))
-
             {
-
                 WebResponse.SendError403();
-
                 return;
-
             }
 
             _var = new TextVariables();
@@ -45,7 +41,10 @@ namespace VDir.Management.Question.SendTo
 
             _par = new WebParam(WebRequest);
             if(!_par.IsValid("id") || !_par.IsValid("type") || !_par.IsValid("to"))
+            {
                 ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR1");
+                return;
+            }
             _id = _par.GetInt("id");
             _type = Common.ParseQAType(_par["type"]);
 

@@ -31,6 +31,7 @@ namespace VDir.Management.Category.Question.List
             if (!_par.IsValid("id"))
 			{
                 Profile.ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR1");
+                return;
 			}
 			_catqs = new Profile.DAL.Manager.ProfileCategoryQuestionManager(Domain).GetQuestionRef(_par.GetInt("id"));
 			_var.Register("PROFILE_CATEGORY_QUESTION_LIST");

@@ -25,13 +25,9 @@ namespace VDir.Management.Question.List.Items
             }
 
             if (!new global::WB.Library.Accounting(Domain).HasMasterKey(UserID))
-
             {
-
                 WebResponse.SendError403();
-
                 return;
-
             }
 
             _var = new TextVariables();
@@ -42,7 +38,8 @@ namespace VDir.Management.Question.List.Items
             _type = QAType.List;
             if (!_par.IsValid("id"))
             {
-                Profile.ProfileError.RedirectErrorTo(this, "/management/list?type=" + _type.ToString(), "ERR5");
+                Profile.ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR5", "type=" + _type.ToString());
+                return;
             }
             _id = _par.GetInt("id");
 

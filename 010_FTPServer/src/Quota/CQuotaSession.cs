@@ -1,0 +1,16 @@
+namespace FTPServer.Quota
+{
+	/// <summary>
+	/// One signed-on user's quota state: whether he is limited, his quota and the bytes he uses.
+	/// </summary>
+	public class CQuotaSession
+	{
+		/// <summary>The next Uploading event is the check before an upload's first packet.</summary>
+		public bool First;
+		public bool IsLimited;
+		/// <summary>Bytes.</summary>
+		public long Quota;
+		/// <summary>Bytes.</summary>
+		public long Size;
+	}
+}
