@@ -315,6 +315,14 @@ public class FtpTests
 			((Button)add.Controls.Find("ok", true)[0]).PerformClick();
 		}));
 		WaitGone("Add");
+		// The Add button's handler fills the list again after the dialog; then the window closes.
+		bool listed = false;
+		for (int i = 0; i < 50 && !listed; i++)
+		{
+			Thread.Sleep(100);
+			list.Invoke((Action)(() => listed = ((ListView)list.Controls.Find("lvKey", true)[0]).Items.Cast<ListViewItem>().Any(it => it.Text == key)));
+		}
+		Assert.True(listed);
 		list.Invoke((Action)list.Close);
 		WaitGone("Available Keys");
 	}
@@ -387,9 +395,16 @@ public class FtpTests
 				((Button)edit.Controls.Find("ok", true)[0]).PerformClick();
 			}));
 			WaitGone("Edit");
+			// The list is filled again once the Edit button's handler goes on after the dialog.
+			string bob = null;
+			for (int i = 0; i < 50 && bob != "2 M"; i++)
+			{
+				Thread.Sleep(100);
+				form.Invoke((Action)(() => bob = list.Items.Cast<ListViewItem>().Where(it => it.Text == "bob").Select(it => it.SubItems[2].Text).FirstOrDefault()));
+			}
+			Assert.Equal("2 M", bob);
 			form.Invoke((Action)(() =>
 			{
-				Assert.Equal("2 M", list.Items.Cast<ListViewItem>().Single(i => i.Text == "bob").SubItems[2].Text);
 				list.Items.Cast<ListViewItem>().Single(i => i.Text == "FTPUSERS").Selected = true;
 				((Button)form.Controls.Find("bDel", true)[0]).PerformClick();
 				Assert.Equal(new[] { "bob" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));

@@ -42,12 +42,12 @@ namespace OBDATEC
 			vdirs.MultiSelect = false;
 			vdirs.Location = new Point(8, 8);
 			vdirs.Size = new Size(624, 220);
-			vdirs.Columns.Add("Owner", 110);
-			vdirs.Columns.Add("Key", 45);
-			vdirs.Columns.Add("Alias", 100);
-			vdirs.Columns.Add("Path", 200);
-			vdirs.Columns.Add("Rights", 80);
-			vdirs.Columns.Add("Size", 80);
+			vdirs.Columns.Add("Owner", 90);
+			vdirs.Columns.Add("Key", 40);
+			vdirs.Columns.Add("Alias", 80);
+			vdirs.Columns.Add("Path", 160);
+			vdirs.Columns.Add("Rights", 170);
+			vdirs.Columns.Add("Size", 70);
 			vdirs.SelectedIndexChanged += new EventHandler(vdirs_SelectedIndexChanged);
 			Controls.Add(vdirs);
 

@@ -512,12 +512,15 @@ namespace FtpServer.Access
 					int n;
 					while ((n = data.Receive(buffer)) > 0)
 					{
+						// After a refusal the rest is read and dropped, so the client gets the 552 reply.
+						if (refused)
+							continue;
 						var packet = new UploadingEventArgs(user, domain, path, n, saved);
 						Raise(() => raiser.OnUploading(channel, packet));
 						if (!packet.Continue)
 						{
 							refused = true;
-							break;
+							continue;
 						}
 						file.Write(buffer, 0, n);
 						saved += n;

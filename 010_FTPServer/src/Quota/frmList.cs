@@ -107,6 +107,7 @@ namespace FTPServer.Quota
 			this.bAdd.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.bAdd.Location = new System.Drawing.Point(208, 456);
 			this.bAdd.Name = "bAdd";
+			this.bAdd.Size = new System.Drawing.Size(75, 25);
 			this.bAdd.TabIndex = 3;
 			this.bAdd.Text = "&Add";
 			this.bAdd.Click += new System.EventHandler(this.onbAdd_Click);
@@ -116,6 +117,7 @@ namespace FTPServer.Quota
 			this.bEdit.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.bEdit.Location = new System.Drawing.Point(367, 456);
 			this.bEdit.Name = "bEdit";
+			this.bEdit.Size = new System.Drawing.Size(75, 25);
 			this.bEdit.TabIndex = 4;
 			this.bEdit.Text = "&Edit";
 			this.bEdit.Click += new System.EventHandler(this.onbEdit_Click);
@@ -125,6 +127,7 @@ namespace FTPServer.Quota
 			this.bDel.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.bDel.Location = new System.Drawing.Point(527, 456);
 			this.bDel.Name = "bDel";
+			this.bDel.Size = new System.Drawing.Size(75, 25);
 			this.bDel.TabIndex = 5;
 			this.bDel.Text = "&Delete";
 			this.bDel.Click += new System.EventHandler(this.onbDel_Click);
@@ -220,8 +223,8 @@ namespace FTPServer.Quota
 
 		#region Events (users)
 		/// <summary>
-		/// Ignores nodes that are first among their siblings, and nodes whose parent is not first
-		/// among its siblings; otherwise reloads every default key quota.
+		/// Ignores the root node, and nodes whose parent is not first among its siblings; otherwise
+		/// reloads every default key quota.
 		/// </summary>
 		private void ondrUsers_Tree(object sender,TreeViewCancelEventArgs e)
 		{
