@@ -107,6 +107,14 @@ public class FtpTests
 		return form;
 	}
 
+	/// <summary>Closes the windows a failed step left open, so the window thread goes on.</summary>
+	private static void CloseForms(params string[] texts)
+	{
+		foreach (string text in texts)
+			foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Text == text).ToList())
+				try { f.Invoke((Action)f.Close); } catch { }
+	}
+
 	private static void WaitGone(string text)
 	{
 		for (int i = 0; i < 100 && Application.OpenForms.Cast<Form>().Any(f => f.Text == text); i++)
@@ -246,57 +254,64 @@ public class FtpTests
 		using (var t = Start(out port, false))
 		{
 			string path = Path.Combine(t.Folder, "files", "docs");
-			Directory.CreateDirectory(path);
-			File.WriteAllText(Path.Combine(path, "a.txt"), "a");
-			var events = new List<string>();
-			var ftp = (IFtpEvents)Ftp(t);
-			ftp.VirtualDirectoryCreated += (s, e) => events.Add("Created " + e.User + " " + e.Alias + " " + e.Access);
-			ftp.VirtualDirectoryDeleted += (s, e) => events.Add("Deleted " + e.User + " " + e.Alias);
+			try
+			{
+				Directory.CreateDirectory(path);
+				File.WriteAllText(Path.Combine(path, "a.txt"), "a");
+				var events = new List<string>();
+				var ftp = (IFtpEvents)Ftp(t);
+				ftp.VirtualDirectoryCreated += (s, e) => events.Add("Created " + e.User + " " + e.Alias + " " + e.Access);
+				ftp.VirtualDirectoryDeleted += (s, e) => events.Add("Deleted " + e.User + " " + e.Alias);
 
-			Assert.StartsWith("showing", t.Host.Execute("setting FTP Server"));
-			Form form = WaitForm("FTP Server - example.com");
-			form.Invoke((Action)(() =>
-			{
-				form.Controls.Find("owner", true)[0].Text = "bob";
-				form.Controls.Find("alias", true)[0].Text = "docs";
-				form.Controls.Find("path", true)[0].Text = path;
-				((CheckBox)form.Controls.Find("read", true)[0]).Checked = true;
-				((CheckBox)form.Controls.Find("list", true)[0]).Checked = true;
-				((Button)form.Controls.Find("add", true)[0]).PerformClick();
-			}));
-			Assert.Equal(new[] { "Created bob docs " + (int)(EHomeFlag.ReadFile | EHomeFlag.List) }, events);
-			using (var c = SignIn(port))
-			{
-				Assert.Equal("a", Get(c, "RETR docs/a.txt"));
-				Assert.StartsWith("550", Put(c, "STOR docs/b.txt", new byte[] { 1 }));
+				Assert.StartsWith("showing", t.Host.Execute("setting FTP Server"));
+				Form form = WaitForm("FTP Server - example.com");
+				form.Invoke((Action)(() =>
+				{
+					form.Controls.Find("owner", true)[0].Text = "bob";
+					form.Controls.Find("alias", true)[0].Text = "docs";
+					form.Controls.Find("path", true)[0].Text = path;
+					((CheckBox)form.Controls.Find("read", true)[0]).Checked = true;
+					((CheckBox)form.Controls.Find("list", true)[0]).Checked = true;
+					((Button)form.Controls.Find("add", true)[0]).PerformClick();
+				}));
+				Assert.Equal(new[] { "Created bob docs " + (int)(EHomeFlag.ReadFile | EHomeFlag.List) }, events);
+				using (var c = SignIn(port))
+				{
+					Assert.Equal("a", Get(c, "RETR docs/a.txt"));
+					Assert.StartsWith("550", Put(c, "STOR docs/b.txt", new byte[] { 1 }));
+				}
+
+				form.Invoke((Action)(() =>
+				{
+					var list = (ListView)form.Controls.Find("vdirs", true)[0];
+					Assert.Single(list.Items);
+					list.Items[0].Selected = true;
+					Assert.Equal("docs", form.Controls.Find("alias", true)[0].Text);
+					((CheckBox)form.Controls.Find("write", true)[0]).Checked = true;
+					form.Controls.Find("alias", true)[0].Text = "papers";
+					((Button)form.Controls.Find("update", true)[0]).PerformClick();
+				}));
+				using (var c = SignIn(port))
+				{
+					Assert.StartsWith("226", Put(c, "STOR papers/b.txt", new byte[] { 1 }));
+					Assert.StartsWith("550", c.Send("CWD docs"));
+				}
+
+				form.Invoke((Action)(() =>
+				{
+					var list = (ListView)form.Controls.Find("vdirs", true)[0];
+					list.Items[0].Selected = true;
+					((Button)form.Controls.Find("remove", true)[0]).PerformClick();
+					Assert.Empty(list.Items);
+					form.Close();
+				}));
+				Assert.Equal("Deleted bob papers", events.Last());
+				Assert.Empty(new FtpAccessManager("example.com", "bob", false).GetUserDirectory());
 			}
-
-			form.Invoke((Action)(() =>
+			finally
 			{
-				var list = (ListView)form.Controls.Find("vdirs", true)[0];
-				Assert.Equal(1, list.Items.Count);
-				list.Items[0].Selected = true;
-				Assert.Equal("docs", form.Controls.Find("alias", true)[0].Text);
-				((CheckBox)form.Controls.Find("write", true)[0]).Checked = true;
-				form.Controls.Find("alias", true)[0].Text = "papers";
-				((Button)form.Controls.Find("update", true)[0]).PerformClick();
-			}));
-			using (var c = SignIn(port))
-			{
-				Assert.StartsWith("226", Put(c, "STOR papers/b.txt", new byte[] { 1 }));
-				Assert.StartsWith("550", c.Send("CWD docs"));
+				CloseForms("FTP Server - example.com");
 			}
-
-			form.Invoke((Action)(() =>
-			{
-				var list = (ListView)form.Controls.Find("vdirs", true)[0];
-				list.Items[0].Selected = true;
-				((Button)form.Controls.Find("remove", true)[0]).PerformClick();
-				Assert.Equal(0, list.Items.Count);
-				form.Close();
-			}));
-			Assert.Equal("Deleted bob papers", events.Last());
-			Assert.Empty(new FtpAccessManager("example.com", "bob", false).GetUserDirectory());
 		}
 	}
 
@@ -305,6 +320,19 @@ public class FtpTests
 	{
 		Assert.StartsWith("showing", t.Host.Execute("setting FTP Server Quota Controller"));
 		Form list = WaitForm("Available Keys");
+		try
+		{
+			AddQuota(list, key, user, megabytes);
+		}
+		finally
+		{
+			CloseForms("Add", "Available Keys");
+		}
+		WaitGone("Available Keys");
+	}
+
+	private static void AddQuota(Form list, string key, bool user, int megabytes)
+	{
 		list.BeginInvoke((Action)(() => ((Button)list.Controls.Find("bAdd", true)[0]).PerformClick()));
 		Form add = WaitForm("Add");
 		add.Invoke((Action)(() =>
@@ -323,8 +351,6 @@ public class FtpTests
 			list.Invoke((Action)(() => listed = ((ListView)list.Controls.Find("lvKey", true)[0]).Items.Cast<ListViewItem>().Any(it => it.Text == key)));
 		}
 		Assert.True(listed);
-		list.Invoke((Action)list.Close);
-		WaitGone("Available Keys");
 	}
 
 	[Fact]
@@ -363,6 +389,46 @@ public class FtpTests
 		}
 	}
 
+	/// <summary>In the quota window: lists the quotas, edits bob's to 2 M, deletes FTPUSERS'.</summary>
+	private static void EditAndDelete(Form form)
+	{
+		ListView list = null;
+		form.Invoke((Action)(() =>
+		{
+			var tree = (TreeView)form.Controls.Find("tvUsers", true)[0];
+			Assert.Equal("example.com", tree.Nodes[0].Text);
+			tree.SelectedNode = tree.Nodes[0].Nodes[0];
+			list = (ListView)form.Controls.Find("lvKey", true)[0];
+			Assert.Equal(new[] { "FTPUSERS 5 M", "bob 1 M" }, list.Items.Cast<ListViewItem>().Select(i => i.Text + " " + i.SubItems[2].Text));
+			list.Items[1].Selected = true;
+		}));
+		form.BeginInvoke((Action)(() => ((Button)form.Controls.Find("bEdit", true)[0]).PerformClick()));
+		Form edit = WaitForm("Edit");
+		edit.Invoke((Action)(() =>
+		{
+			Assert.True(((CheckBox)edit.Controls.Find("isuser", true)[0]).Checked);
+			Assert.Equal("1", edit.Controls.Find("quota", true)[0].Text);
+			edit.Controls.Find("quota", true)[0].Text = "2";
+			((Button)edit.Controls.Find("ok", true)[0]).PerformClick();
+		}));
+		WaitGone("Edit");
+		// The list is filled again once the Edit button's handler goes on after the dialog.
+		string bob = null;
+		for (int i = 0; i < 50 && bob != "2 M"; i++)
+		{
+			Thread.Sleep(100);
+			form.Invoke((Action)(() => bob = list.Items.Cast<ListViewItem>().Where(it => it.Text == "bob").Select(it => it.SubItems[2].Text).FirstOrDefault()));
+		}
+		Assert.Equal("2 M", bob);
+		form.Invoke((Action)(() =>
+		{
+			list.Items.Cast<ListViewItem>().Single(i => i.Text == "FTPUSERS").Selected = true;
+			((Button)form.Controls.Find("bDel", true)[0]).PerformClick();
+			Assert.Equal(new[] { "bob" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+			form.Close();
+		}));
+	}
+
 	[Fact]
 	public void TheQuotaWindowListsEditsAndDeletesQuotasOfKeysAndUsers()
 	{
@@ -375,41 +441,14 @@ public class FtpTests
 
 			Assert.StartsWith("showing", t.Host.Execute("setting FTP Server Quota Controller"));
 			Form form = WaitForm("Available Keys");
-			ListView list = null;
-			form.Invoke((Action)(() =>
+			try
 			{
-				var tree = (TreeView)form.Controls.Find("tvUsers", true)[0];
-				Assert.Equal("example.com", tree.Nodes[0].Text);
-				tree.SelectedNode = tree.Nodes[0].Nodes[0];
-				list = (ListView)form.Controls.Find("lvKey", true)[0];
-				Assert.Equal(new[] { "FTPUSERS 5 M", "bob 1 M" }, list.Items.Cast<ListViewItem>().Select(i => i.Text + " " + i.SubItems[2].Text));
-				list.Items[1].Selected = true;
-			}));
-			form.BeginInvoke((Action)(() => ((Button)form.Controls.Find("bEdit", true)[0]).PerformClick()));
-			Form edit = WaitForm("Edit");
-			edit.Invoke((Action)(() =>
-			{
-				Assert.True(((CheckBox)edit.Controls.Find("isuser", true)[0]).Checked);
-				Assert.Equal("1", edit.Controls.Find("quota", true)[0].Text);
-				edit.Controls.Find("quota", true)[0].Text = "2";
-				((Button)edit.Controls.Find("ok", true)[0]).PerformClick();
-			}));
-			WaitGone("Edit");
-			// The list is filled again once the Edit button's handler goes on after the dialog.
-			string bob = null;
-			for (int i = 0; i < 50 && bob != "2 M"; i++)
-			{
-				Thread.Sleep(100);
-				form.Invoke((Action)(() => bob = list.Items.Cast<ListViewItem>().Where(it => it.Text == "bob").Select(it => it.SubItems[2].Text).FirstOrDefault()));
+				EditAndDelete(form);
 			}
-			Assert.Equal("2 M", bob);
-			form.Invoke((Action)(() =>
+			finally
 			{
-				list.Items.Cast<ListViewItem>().Single(i => i.Text == "FTPUSERS").Selected = true;
-				((Button)form.Controls.Find("bDel", true)[0]).PerformClick();
-				Assert.Equal(new[] { "bob" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
-				form.Close();
-			}));
+				CloseForms("Edit", "Available Keys");
+			}
 			WaitGone("Available Keys");
 
 			// bob's own quota (2 M) counts, not his key's.
