@@ -62,19 +62,22 @@ namespace WB.Library
 		/// <summary>All values of a key in a section, in file order.</summary>
 		public string[] GetList(OptionType type, string key)
 		{
-			var values = new List<string>();
-			if (!File.Exists(path)) return values.ToArray();
+			return Entries(type).Where(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase)).Select(e => e.Value).ToArray();
+		}
+
+		/// <summary>The "key=value" lines of a section, in file order.</summary>
+		private IEnumerable<KeyValuePair<string, string>> Entries(OptionType type)
+		{
+			if (!File.Exists(path)) yield break;
 			string section = null;
 			foreach (string raw in File.ReadAllLines(path))
 			{
 				string line = raw.Trim();
 				if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); continue; }
 				int eq = line.IndexOf('=');
-				if (eq < 0 || !string.Equals(section, type.ToString(), StringComparison.OrdinalIgnoreCase)) continue;
-				if (string.Equals(line.Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
-					values.Add(line.Substring(eq + 1).Trim());
+				if (eq >= 0 && string.Equals(section, type.ToString(), StringComparison.OrdinalIgnoreCase))
+					yield return new KeyValuePair<string, string>(line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim());
 			}
-			return values.ToArray();
 		}
 
 		public string GetString(OptionType type, string key)
@@ -149,18 +152,9 @@ namespace WB.Library
 		public Dictionary GetDictionary(OptionType type, string name)
 		{
 			var dic = new Dictionary();
-			if (!File.Exists(path)) return dic;
-			string section = null;
-			foreach (string raw in File.ReadAllLines(path))
-			{
-				string line = raw.Trim();
-				if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); continue; }
-				int eq = line.IndexOf('=');
-				if (eq < 0 || !string.Equals(section, type.ToString(), StringComparison.OrdinalIgnoreCase)) continue;
-				string key = line.Substring(0, eq).Trim();
-				if (key.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase))
-					dic[key.Substring(name.Length + 1)] = line.Substring(eq + 1).Trim();
-			}
+			foreach (KeyValuePair<string, string> e in Entries(type))
+				if (e.Key.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase))
+					dic[e.Key.Substring(name.Length + 1)] = e.Value;
 			return dic;
 		}
 
