@@ -8,7 +8,7 @@ using System.Text;
 
 namespace WB.Library
 {
-	public enum OptionType { Base, Service, Special, Misc, Server, Public, Private, Template, Triple, Account, System, Err, Exception, UserDefined }
+	public enum OptionType { Base, Service, Special, Server, Public, Private, Template, Triple, Account, System, Err, Exception, UserDefined }
 
 	public static class DomainUtility
 	{

@@ -21,7 +21,6 @@ namespace WB.Library.Net
 
 	public class MX_Record
 	{
-		public int Preference;
 		public string Host;
 	}
 
@@ -72,7 +71,7 @@ namespace WB.Library.Net
 				int code = (int)r.Header.ResponseCode;
 				response.ResponseCode = code <= (int)RCODE.REFUSED ? (RCODE)code : RCODE.SERVER_FAILURE;
 				response.MX = r.Answers.MxRecords().OrderBy(m => m.Preference)
-					.Select(m => new MX_Record { Preference = m.Preference, Host = m.Exchange.Value.TrimEnd('.') }).ToArray();
+					.Select(m => new MX_Record { Host = m.Exchange.Value.TrimEnd('.') }).ToArray();
 				response.A = r.Answers.ARecords().Select(a => a.Address).ToArray();
 			}
 			catch (DnsResponseException)

@@ -78,7 +78,6 @@ namespace System.Data.OleDb
 			Inner = inner;
 		}
 
-		public new OleDbConnection Connection { get { return connection; } }
 		protected override DbConnection DbConnection { get { return connection; } }
 		public override IsolationLevel IsolationLevel { get { return Inner.IsolationLevel; } }
 		public override void Commit() { Inner.Commit(); }

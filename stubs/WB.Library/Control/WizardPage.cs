@@ -1,8 +1,8 @@
 // Stand-in for the host SDK's wizard control: shows one of its pages (a Panel of the form) at a time
 // under a title and a description, with Back, Next, Finish, Cancel and Close buttons. Next and Back
 // move between the pages; on the last page Next and Cancel give way to Close (captioned "Finish"
-// there). Finish, Cancel and Close raise their events and end the dialog with their DialogResult
-// when it is not None.
+// there). Cancel and Close raise their events; Finish, Cancel and Close end the dialog with their
+// DialogResult when it is not None.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -36,9 +36,7 @@ namespace WB.Library.Control
 		private bool finishVisible;
 
 		public event EventHandler NextPressed;
-		public event EventHandler BackPressed;
 		public event EventHandler PageShowed;
-		public event EventHandler FinishPressed;
 		public event EventHandler CancelPressed;
 		public event EventHandler ClosePressed;
 
@@ -69,9 +67,9 @@ namespace WB.Library.Control
 				b.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 				buttons.Controls.Add(b);
 			}
-			btnBack.Click += delegate { Move(-1); if (BackPressed != null) BackPressed(this, EventArgs.Empty); };
+			btnBack.Click += delegate { Move(-1); };
 			btnNext.Click += delegate { Move(1); if (NextPressed != null) NextPressed(this, EventArgs.Empty); };
-			btnFinish.Click += delegate { Press(FinishPressed, FinishDialogResult); };
+			btnFinish.Click += delegate { Press(null, FinishDialogResult); };
 			btnCancel.Click += delegate { Press(CancelPressed, CancelDialogResult); };
 			btnClose.Click += delegate { Press(ClosePressed, CloseDialogResult); };
 
