@@ -28,8 +28,9 @@ namespace WBService
 		internal UserAccountCreatedEventHandler AccountCreated;
 		private static readonly object auditSync = new object();
 		private bool stopped;
-		private readonly BlockingCollection<Action> windows = new BlockingCollection<Action>();
-		private Thread windowThread;
+		// One window thread for the whole process, whichever host opens the window.
+		private static readonly BlockingCollection<Action> windows = new BlockingCollection<Action>();
+		private static Thread windowThread;
 		// Set while an install script runs: the settings it builds and the plug-ins it installed.
 		private ModuleSettings scriptSettings;
 		private List<PluginServer> scriptInstalled;
@@ -182,9 +183,9 @@ namespace WBService
 		// The windows of the about and setting commands are shown one after another on one STA
 		// thread: a window shown with ShowDialog runs its own message loop there, so the console
 		// keeps reading commands, and Mono's drawing libraries are not used from two threads at once.
-		private void StartWindowThread()
+		private static void StartWindowThread()
 		{
-			lock (sync)
+			lock (windows)
 			{
 				if (windowThread != null) return;
 				windowThread = new Thread(PumpWindows);
@@ -196,7 +197,7 @@ namespace WBService
 
 		// The window thread: shows the queued windows and, while a window shown with Show (the web
 		// server's settings window) is open, keeps its messages going between them.
-		private void PumpWindows()
+		private static void PumpWindows()
 		{
 			while (true)
 			{
