@@ -31,13 +31,19 @@ public sealed class TestHost : IDisposable
 
 	public string DomainPath(string domain) { return Path.Combine(Folder, "data", domain); }
 
+	private static readonly System.Collections.Generic.HashSet<int> given = new System.Collections.Generic.HashSet<int>();
+
+	/// <summary>A free port never handed out before in this run, so no two listeners share one.</summary>
 	public static int FreePort()
 	{
-		var l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
+		while (true)
+		{
+			var l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			lock (given) if (given.Add(port)) return port;
+		}
 	}
 
 	public void Dispose()
