@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using WB.Library;
@@ -28,28 +27,14 @@ public class AccountTests
 		return t;
 	}
 
-	private static string Http(int port, string request)
-	{
-		using (var tcp = new TcpClient("127.0.0.1", port))
-		{
-			tcp.ReceiveTimeout = 10000;
-			NetworkStream s = tcp.GetStream();
-			byte[] data = Encoding.UTF8.GetBytes(request);
-			s.Write(data, 0, data.Length);
-			var answer = new MemoryStream();
-			s.CopyTo(answer);
-			return Encoding.UTF8.GetString(answer.ToArray());
-		}
-	}
-
 	private static string Get(int port, string path, string user = null, string pw = null)
 	{
-		return Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + Cookie(user, pw) + "\r\n");
+		return TestHost.Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + Cookie(user, pw) + "\r\n");
 	}
 
 	private static string Post(int port, string path, string body, string user = null, string pw = null)
 	{
-		return Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " +
+		return TestHost.Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " +
 			Encoding.UTF8.GetByteCount(body) + "\r\n" + Cookie(user, pw) + "\r\n" + body);
 	}
 

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using IMServer;
 using IMServer.Data;
@@ -25,20 +23,6 @@ public class ChatTests
 		return t;
 	}
 
-	private static string Http(int port, string request)
-	{
-		using (var tcp = new TcpClient("127.0.0.1", port))
-		{
-			tcp.ReceiveTimeout = 10000;
-			NetworkStream s = tcp.GetStream();
-			byte[] data = Encoding.UTF8.GetBytes(request);
-			s.Write(data, 0, data.Length);
-			var answer = new MemoryStream();
-			s.CopyTo(answer);
-			return Encoding.UTF8.GetString(answer.ToArray());
-		}
-	}
-
 	private static string Cookie(string user, string pw)
 	{
 		return "Cookie: WebLiteAuth=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + pw)) + "\r\n";
@@ -46,12 +30,12 @@ public class ChatTests
 
 	private static string Get(int port, string path, string cookie = "")
 	{
-		return Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com:" + port + "\r\n" + cookie + "\r\n");
+		return TestHost.Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com:" + port + "\r\n" + cookie + "\r\n");
 	}
 
 	private static string Post(int port, string body, string cookie)
 	{
-		return Http(port, "POST /chat/buddy HTTP/1.1\r\nHost: example.com:" + port + "\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " +
+		return TestHost.Http(port, "POST /chat/buddy HTTP/1.1\r\nHost: example.com:" + port + "\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " +
 			Encoding.UTF8.GetByteCount(body) + "\r\n" + cookie + "\r\n" + body);
 	}
 

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
@@ -22,20 +20,10 @@ public class CounterTests
 	/// <summary>Requests a URL from a client at the given loopback address and returns the number the counter shows.</summary>
 	private static int Hit(int port, string url, string clientIP = "127.0.0.1")
 	{
-		using (var tcp = new TcpClient(new IPEndPoint(IPAddress.Parse(clientIP), 0)))
-		{
-			tcp.ReceiveTimeout = 10000;
-			tcp.Connect(IPAddress.Loopback, port);
-			NetworkStream s = tcp.GetStream();
-			byte[] request = Encoding.ASCII.GetBytes("GET " + url + " HTTP/1.1\r\nHost: example.com\r\n\r\n");
-			s.Write(request, 0, request.Length);
-			var answer = new MemoryStream();
-			s.CopyTo(answer);
-			string page = Encoding.UTF8.GetString(answer.ToArray());
-			Match m = Regex.Match(page, "<span class=\"counter\">(-?[0-9]+)</span>");
-			Assert.True(m.Success, page);
-			return int.Parse(m.Groups[1].Value);
-		}
+		string page = TestHost.Http(port, "GET " + url + " HTTP/1.1\r\nHost: example.com\r\n\r\n", null, clientIP);
+		Match m = Regex.Match(page, "<span class=\"counter\">(-?[0-9]+)</span>");
+		Assert.True(m.Success, page);
+		return int.Parse(m.Groups[1].Value);
 	}
 
 	[Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using CodeHtmler;
@@ -42,20 +40,6 @@ public class ForumTests
 		return t;
 	}
 
-	private string Http(string request)
-	{
-		using (var tcp = new TcpClient("127.0.0.1", port))
-		{
-			tcp.ReceiveTimeout = 10000;
-			NetworkStream s = tcp.GetStream();
-			byte[] data = Encoding.UTF8.GetBytes(request);
-			s.Write(data, 0, data.Length);
-			var answer = new MemoryStream();
-			s.CopyTo(answer);
-			return Encoding.UTF8.GetString(answer.ToArray());
-		}
-	}
-
 	private static string Auth(string user)
 	{
 		return user == null ? "" : "Cookie: WebLiteAuth=" + Convert.ToBase64String(Encoding.ASCII.GetBytes(user + ":" + user.Substring(0, 1))) + "\r\n";
@@ -63,12 +47,12 @@ public class ForumTests
 
 	private string Get(string path, string user = null)
 	{
-		return Http("GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + Auth(user) + "\r\n");
+		return TestHost.Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + Auth(user) + "\r\n");
 	}
 
 	private string Post(string path, string body, string user)
 	{
-		return Http("POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " +
+		return TestHost.Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " +
 			Encoding.UTF8.GetByteCount(body) + "\r\n" + Auth(user) + "\r\n" + body);
 	}
 

@@ -95,18 +95,6 @@ public class FtpTests
 		}
 	}
 
-	private static Form WaitForm(string text)
-	{
-		Form form = null;
-		for (int i = 0; i < 100 && form == null; i++)
-		{
-			Thread.Sleep(100);
-			form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text);
-		}
-		Assert.NotNull(form);
-		return form;
-	}
-
 	/// <summary>Closes the windows a failed step left open, so the window thread goes on.</summary>
 	private static void CloseForms(params string[] texts)
 	{
@@ -264,7 +252,7 @@ public class FtpTests
 				ftp.VirtualDirectoryDeleted += (s, e) => events.Add("Deleted " + e.User + " " + e.Alias);
 
 				Assert.StartsWith("showing", t.Host.Execute("setting FTP Server"));
-				Form form = WaitForm("FTP Server - example.com");
+				Form form = TestHost.WaitForm("FTP Server - example.com");
 				form.Invoke((Action)(() =>
 				{
 					form.Controls.Find("owner", true)[0].Text = "bob";
@@ -319,7 +307,7 @@ public class FtpTests
 	private static void AddQuota(TestHost t, string key, bool user, int megabytes)
 	{
 		Assert.StartsWith("showing", t.Host.Execute("setting FTP Server Quota Controller"));
-		Form list = WaitForm("Available Keys");
+		Form list = TestHost.WaitForm("Available Keys");
 		try
 		{
 			AddQuota(list, key, user, megabytes);
@@ -334,7 +322,7 @@ public class FtpTests
 	private static void AddQuota(Form list, string key, bool user, int megabytes)
 	{
 		list.BeginInvoke((Action)(() => ((Button)list.Controls.Find("bAdd", true)[0]).PerformClick()));
-		Form add = WaitForm("Add");
+		Form add = TestHost.WaitForm("Add");
 		add.Invoke((Action)(() =>
 		{
 			add.Controls.Find("key", true)[0].Text = key;
@@ -403,7 +391,7 @@ public class FtpTests
 			list.Items[1].Selected = true;
 		}));
 		form.BeginInvoke((Action)(() => ((Button)form.Controls.Find("bEdit", true)[0]).PerformClick()));
-		Form edit = WaitForm("Edit");
+		Form edit = TestHost.WaitForm("Edit");
 		edit.Invoke((Action)(() =>
 		{
 			Assert.True(((CheckBox)edit.Controls.Find("isuser", true)[0]).Checked);
@@ -440,7 +428,7 @@ public class FtpTests
 			AddQuota(t, "bob", true, 1);
 
 			Assert.StartsWith("showing", t.Host.Execute("setting FTP Server Quota Controller"));
-			Form form = WaitForm("Available Keys");
+			Form form = TestHost.WaitForm("Available Keys");
 			try
 			{
 				EditAndDelete(form);
@@ -476,7 +464,7 @@ public class FtpTests
 			foreach (string name in new[] { "FTP Server", "FTP Server Quota Controller" })
 			{
 				Assert.StartsWith("showing", t.Host.Execute("about " + name));
-				Form about = WaitForm("About " + name);
+				Form about = TestHost.WaitForm("About " + name);
 				about.Invoke((Action)about.Close);
 				WaitGone("About " + name);
 			}

@@ -192,20 +192,6 @@ public class NewUserControllerTests
 		}
 	}
 
-	private static Form WaitForm(string text)
-	{
-		Form form = null;
-		for (int i = 0; i < 100 && form == null; i++)
-		{
-			Thread.Sleep(100);
-			form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text);
-		}
-		Assert.NotNull(form);
-		// Let the window finish showing before the test closes it.
-		Thread.Sleep(500);
-		return form;
-	}
-
 	[Fact]
 	public void TheSettingsWindowEditsTheSettingsARestartReadsThemAndAboutShows()
 	{
@@ -213,11 +199,11 @@ public class NewUserControllerTests
 		using (var t = Start(out smtp, out pop3))
 		{
 			Assert.StartsWith("showing", t.Host.Execute("about " + Name));
-			Form about = WaitForm("About " + Name);
+			Form about = TestHost.WaitForm("About " + Name);
 			about.Invoke((Action)about.Close);
 
 			Assert.StartsWith("showing", t.Host.Execute("setting " + Name));
-			var editor = (WB.Utility.ConfigEditor)WaitForm("NewUserController.wbmsg");
+			var editor = (WB.Utility.ConfigEditor)TestHost.WaitForm("NewUserController.wbmsg");
 			editor.Invoke((Action)(() =>
 			{
 				TextBox text = editor.Controls.OfType<TextBox>().Single();

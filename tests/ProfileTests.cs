@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -29,21 +28,6 @@ public class ProfileTests
 		return t;
 	}
 
-	private static string Http(int port, string head, byte[] body = null)
-	{
-		using (var tcp = new TcpClient("127.0.0.1", port))
-		{
-			tcp.ReceiveTimeout = 10000;
-			NetworkStream s = tcp.GetStream();
-			byte[] data = Encoding.UTF8.GetBytes(head);
-			s.Write(data, 0, data.Length);
-			if (body != null) s.Write(body, 0, body.Length);
-			var answer = new MemoryStream();
-			s.CopyTo(answer);
-			return Encoding.UTF8.GetString(answer.ToArray());
-		}
-	}
-
 	private static string Auth(string user)
 	{
 		return user == null ? "" : "Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(user + ":pw")) + "\r\n";
@@ -51,13 +35,13 @@ public class ProfileTests
 
 	private static string Get(int port, string user, string path)
 	{
-		return Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + Auth(user) + "\r\n");
+		return TestHost.Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + Auth(user) + "\r\n");
 	}
 
 	private static string Post(int port, string user, string path, string form)
 	{
 		byte[] body = Encoding.UTF8.GetBytes(form);
-		return Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " +
+		return TestHost.Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " +
 			body.Length + "\r\n" + Auth(user) + "\r\n", body);
 	}
 
@@ -75,7 +59,7 @@ public class ProfileTests
 			w("\r\n");
 		}
 		w("--XyZ--\r\n");
-		return Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: multipart/form-data; boundary=XyZ\r\nContent-Length: " +
+		return TestHost.Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: multipart/form-data; boundary=XyZ\r\nContent-Length: " +
 			body.Length + "\r\n" + Auth(user) + "\r\n", body.ToArray());
 	}
 

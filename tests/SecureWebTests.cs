@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -53,17 +52,8 @@ public class SecureWebTests
 
 	private static string Answer(int port, string path, string user = null, string pw = null)
 	{
-		using (var tcp = new TcpClient("127.0.0.1", port))
-		{
-			tcp.ReceiveTimeout = 10000;
-			NetworkStream s = tcp.GetStream();
-			string cookie = user == null ? "" : "Cookie: WebLiteAuth=" + Convert.ToBase64String(Encoding.ASCII.GetBytes(user + ":" + pw)) + "\r\n";
-			byte[] data = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + cookie + "\r\n");
-			s.Write(data, 0, data.Length);
-			var answer = new MemoryStream();
-			s.CopyTo(answer);
-			return Encoding.UTF8.GetString(answer.ToArray());
-		}
+		string cookie = user == null ? "" : "Cookie: WebLiteAuth=" + Convert.ToBase64String(Encoding.ASCII.GetBytes(user + ":" + pw)) + "\r\n";
+		return TestHost.Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + cookie + "\r\n");
 	}
 
 	private static string Audit(TestHost t)
@@ -197,18 +187,6 @@ public class SecureWebTests
 		}
 	}
 
-	private static Form WaitForm(string text)
-	{
-		Form form = null;
-		for (int i = 0; i < 100 && form == null; i++)
-		{
-			Thread.Sleep(100);
-			form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text);
-		}
-		Assert.NotNull(form);
-		return form;
-	}
-
 	[Fact]
 	public void InstallUninstallAboutAndSettings()
 	{
@@ -220,10 +198,10 @@ public class SecureWebTests
 			Assert.Contains("Secure Web", File.ReadAllLines(Path.Combine(t.DomainPath("example.com"), "installed.txt")));
 
 			Assert.StartsWith("showing", t.Host.Execute("about Secure Web"));
-			Form about = WaitForm("About Secure Web");
+			Form about = TestHost.WaitForm("About Secure Web");
 			about.Invoke((Action)about.Close);
 			Assert.StartsWith("showing", t.Host.Execute("setting secureweb example.com"));
-			Form admin = WaitForm("Web Secure Administration");
+			Form admin = TestHost.WaitForm("Web Secure Administration");
 			admin.Invoke((Action)admin.Close);
 
 			new SecureWeb.CSecureWebDB("example.com").AddUrl(true, "off", "DISABLED", "");

@@ -1,9 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Windows.Forms;
 using WBService;
+using Xunit;
 
 /// <summary>A host stand-in started on a fresh data root, as the start command starts it.</summary>
 public sealed class TestHost : IDisposable
@@ -44,6 +48,38 @@ public sealed class TestHost : IDisposable
 			l.Stop();
 			lock (given) if (given.Add(port)) return port;
 		}
+	}
+
+	/// <summary>Sends an HTTP request (head, then body) from a loopback address and reads the answer until the server closes the connection.</summary>
+	public static string Http(int port, string head, byte[] body = null, string clientIP = "127.0.0.1")
+	{
+		using (var tcp = new TcpClient(new IPEndPoint(IPAddress.Parse(clientIP), 0)))
+		{
+			tcp.ReceiveTimeout = 10000;
+			tcp.Connect(IPAddress.Loopback, port);
+			NetworkStream s = tcp.GetStream();
+			byte[] data = Encoding.UTF8.GetBytes(head);
+			s.Write(data, 0, data.Length);
+			if (body != null) s.Write(body, 0, body.Length);
+			var answer = new MemoryStream();
+			s.CopyTo(answer);
+			return Encoding.UTF8.GetString(answer.ToArray());
+		}
+	}
+
+	/// <summary>Waits for the host's window with the title to open.</summary>
+	public static Form WaitForm(string text)
+	{
+		Form form = null;
+		for (int i = 0; i < 100 && form == null; i++)
+		{
+			Thread.Sleep(100);
+			form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text);
+		}
+		Assert.NotNull(form);
+		// Let the window finish showing before the test closes it.
+		Thread.Sleep(500);
+		return form;
 	}
 
 	public void Dispose()

@@ -57,19 +57,10 @@ public class WebMailTests
 			string head = method + " " + path + " HTTP/1.1\r\nHost: example.com\r\nCookie: WebLiteAuth=" +
 				Convert.ToBase64String(Encoding.ASCII.GetBytes("bob:secret")) + session + "\r\n" +
 				(type == null ? "" : "Content-Type: " + type + "\r\nContent-Length: " + body.Length + "\r\n") + "\r\n";
-			using (var tcp = new TcpClient("127.0.0.1", Web))
-			{
-				tcp.ReceiveTimeout = 10000;
-				NetworkStream s = tcp.GetStream();
-				s.Write(Encoding.ASCII.GetBytes(head), 0, head.Length);
-				s.Write(body, 0, body.Length);
-				var answer = new MemoryStream();
-				s.CopyTo(answer);
-				string text = Encoding.UTF8.GetString(answer.ToArray());
-				Match m = Regex.Match(text, "Set-Cookie: (WBSESSIONID=[0-9a-f]+)");
-				if (m.Success) session = "; " + m.Groups[1].Value;
-				return text;
-			}
+			string text = TestHost.Http(Web, head, body);
+			Match m = Regex.Match(text, "Set-Cookie: (WBSESSIONID=[0-9a-f]+)");
+			if (m.Success) session = "; " + m.Groups[1].Value;
+			return text;
 		}
 
 		public string Get(string path) { return Http("GET", path); }

@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using OBDATEC;
@@ -75,29 +74,14 @@ namespace VDir { public class Global : WebApplicationGlobal {
 		Assert.True(new VDirConfigurationFile("example.com").RegisterDLL(Dom(t, "WebApp", "testapp.dll"), "t", out urls));
 	}
 
-	/// <summary>Sends a request and reads the answer until the server closes the connection.</summary>
-	private static string Http(int port, string request)
-	{
-		using (var tcp = new TcpClient("127.0.0.1", port))
-		{
-			tcp.ReceiveTimeout = 10000;
-			NetworkStream s = tcp.GetStream();
-			byte[] data = Encoding.ASCII.GetBytes(request);
-			s.Write(data, 0, data.Length);
-			var answer = new MemoryStream();
-			s.CopyTo(answer);
-			return Encoding.UTF8.GetString(answer.ToArray());
-		}
-	}
-
 	private static string Get(int port, string path, string headers = "")
 	{
-		return Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + headers + "\r\n");
+		return TestHost.Http(port, "GET " + path + " HTTP/1.1\r\nHost: example.com\r\n" + headers + "\r\n");
 	}
 
 	private static string Post(int port, string path, string body, string headers = "", string type = "application/x-www-form-urlencoded")
 	{
-		return Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: " + type + "\r\nContent-Length: " +
+		return TestHost.Http(port, "POST " + path + " HTTP/1.1\r\nHost: example.com\r\nContent-Type: " + type + "\r\nContent-Length: " +
 			Encoding.UTF8.GetByteCount(body) + "\r\n" + headers + "\r\n" + body);
 	}
 
