@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using OBDATEC.Console.Library;
 using WB.Library;
+using WB.Library.Service;
 using WBService;
 using Xunit;
 
@@ -26,6 +27,61 @@ public class InstallScriptTests
 			using (var c = new LineClient(port))
 				Assert.StartsWith("220", c.Read());
 			Assert.Contains("plugin=", File.ReadAllText(t.SettingsFile).Split(new[] { "[domain second.example]" }, 0)[1]);
+		}
+	}
+
+	[Fact]
+	public void WhatTheScriptSetIsHandedToThePluginAfterARestart()
+	{
+		using (var t = new TestHost("smtpserver.dll 127.0.0.1 " + TestHost.FreePort()))
+		{
+			new Accounting("example.com").AddUser(new UserAccount { UserID = "bob", Password = "pw" });
+			new Accounting("example.com").AddUser(new UserAccount { UserID = "alice", Password = "pw", Keys = new[] { "RELAY" } });
+			string script = Path.Combine(t.Folder, "relay.script");
+			File.WriteAllLines(script, new[] { "#NAME Message Service", "WB_0 x RELAY", "WB_5 x 3", "WB_1 messageservice.dll!OBDATEC.CMessageService" });
+			Assert.Contains("installed: Message Service", t.Host.Execute("script " + script + " example.com"));
+			t.Host.Stop();
+
+			var again = new Host(t.SettingsFile);
+			try
+			{
+				again.Start();
+				WBPluginBase service = again.Plugins.Single(p => p.Info.Name == "Message Service");
+				Assert.Equal(3, service.Settings.Connections);
+				Assert.False(service.WB.Management.User.HasAccess(service, "bob", "example.com"));
+				Assert.True(service.WB.Management.User.HasAccess(service, "alice", "example.com"));
+			}
+			finally
+			{
+				again.Stop();
+			}
+		}
+	}
+
+	[Fact]
+	public void AnUninstalledPluginStaysGoneAfterARestart()
+	{
+		using (var t = new TestHost("pop3server.dll 127.0.0.1 " + TestHost.FreePort()))
+		{
+			int port = TestHost.FreePort();
+			string script = Path.Combine(t.Folder, "smtp.script");
+			File.WriteAllLines(script, new[] { "#NAME SMTP Server", "#DEFPORT " + port, "WB_1 smtpserver.dll!OBDATEC.SMTPModule", "WB_2 x 127.0.0.1" });
+			t.Host.Execute("script " + script + " second.example");
+			Assert.Equal("uninstalled SMTP Server from second.example", t.Host.Execute("uninstall SMTP Server second.example"));
+			Assert.Equal("uninstalled POP3 Server from example.com", t.Host.Execute("uninstall POP3 Server example.com"));
+			t.Host.Stop();
+
+			var again = new Host(t.SettingsFile);
+			try
+			{
+				again.Start();
+				Assert.Empty(again.Plugins);
+				Assert.Throws<System.Net.Sockets.SocketException>(() => new LineClient(port));
+			}
+			finally
+			{
+				again.Stop();
+			}
 		}
 	}
 

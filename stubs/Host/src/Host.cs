@@ -82,14 +82,23 @@ namespace WBService
 			{
 				string[] words = p[1].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 				string[] dll = words[0].Split('!');
-				var ipPorts = new List<string>();
-				for (int i = 1; i + 1 < words.Length; i += 2)
-					ipPorts.Add(words[i] + ":" + words[i + 1]);
+				// After the DLL: "ip port" pairs, then what an install script set (key=KEY..., connections=N).
+				var ms = new ModuleSettings();
+				var ipPort = new List<string>();
+				foreach (string word in words.Skip(1))
+				{
+					if (word.StartsWith("key=")) ms.SettingsManager.AddKey(word.Substring(4));
+					else if (word.StartsWith("connections=")) ms.Connections = int.Parse(word.Substring(12));
+					else ipPort.Add(word);
+				}
+				for (int i = 0; i + 1 < ipPort.Count; i += 2)
+					ms.SettingsManager.AddIP(ipPort[i] + ":" + ipPort[i + 1]);
 				try
 				{
 					PluginServer s = Load(p[0], Path.GetFullPath(dll[0]), dll.Length > 1 ? dll[1] : null, p[1]);
+					s.Plugin.Settings = ms;
 					Prepare(s);
-					Run(s, ipPorts);
+					Run(s, ms.SettingsManager.IPs);
 				}
 				catch (Exception e)
 				{
@@ -195,15 +204,21 @@ namespace WBService
 			}
 		}
 
-		// The window thread: shows the queued windows and, while a window shown with Show (the web
-		// server's settings window) is open, keeps its messages going between them.
+		// The window thread: shows the queued windows and keeps the messages going between them, both
+		// for a window shown with Show (the web server's settings window) and for taking a closed one off the screen.
 		private static void PumpWindows()
 		{
+			bool display = true;
 			while (true)
 			{
 				Action show;
 				if (windows.TryTake(out show, 20)) show();
-				else if (System.Windows.Forms.Application.OpenForms.Count > 0) System.Windows.Forms.Application.DoEvents();
+				else if (display)
+				{
+					// Without a display there is nothing to pump: each window's own call fails and says so.
+					try { System.Windows.Forms.Application.DoEvents(); }
+					catch (TypeInitializationException) { display = false; }
+				}
 			}
 		}
 
@@ -309,7 +324,7 @@ namespace WBService
 				{
 					s.Plugin.Settings = ms;
 					Run(s, ms.SettingsManager.IPs);
-					AddSettingsLine(s.Domain, s.Line + " " + string.Join(" ", ms.SettingsManager.IPs.Select(a => a.Replace(':', ' '))));
+					AddSettingsLine(s);
 				}
 				return result + ", installed: " + string.Join(", ", scriptInstalled.Select(s => s.Name));
 			}
@@ -391,7 +406,7 @@ namespace WBService
 					return true;
 				}
 				Run(s, s.Plugin.Settings.SettingsManager.IPs);
-				AddSettingsLine(domain, s.Line + " " + string.Join(" ", s.Plugin.Settings.SettingsManager.IPs.Select(a => a.Replace(':', ' '))));
+				AddSettingsLine(s);
 				return true;
 			}
 			catch (Exception e)
@@ -429,8 +444,17 @@ namespace WBService
 			return last + 1;
 		}
 
-		private void AddSettingsLine(string domain, string value)
+		// Writes the settings line of an installed plug-in: its DLL and type, its "ip port" pairs and what
+		// its install script set that is read later (account keys, connections), as Start reads them.
+		private void AddSettingsLine(PluginServer s)
 		{
+			ModuleSettings ms = s.Plugin.Settings;
+			string value = string.Join(" ", new[] { s.Line }
+				.Concat(ms.SettingsManager.IPs.Select(a => a.Replace(':', ' ')))
+				.Concat(ms.SettingsManager.Keys.Select(k => "key=" + k))
+				.Concat(ms.Connections != new ModuleSettings().Connections ? new[] { "connections=" + ms.Connections } : new string[0]));
+			string domain = s.Domain;
+			s.Line = value;
 			lock (sync)
 			{
 				var lines = File.ReadAllLines(settingsFile).ToList();
@@ -525,7 +549,7 @@ namespace WBService
 		public WBPluginBase Plugin { get; }
 		public string Dll { get; }
 		/// <summary>The plug-in's value in the settings file (after "plugin=").</summary>
-		public string Line { get; }
+		public string Line { get; set; }
 		public string Name
 		{
 			get { return Plugin == null ? "" : string.IsNullOrEmpty(Plugin.Info.Name) ? Plugin.GetType().FullName : Plugin.Info.Name; }
