@@ -122,6 +122,25 @@ namespace VDir { public class Global : WebApplicationGlobal {
 	}
 
 	[Fact]
+	public void APathLeadingOutOfWebHomeGets404()
+	{
+		int port;
+		using (var t = Start(out port))
+		{
+			Directory.CreateDirectory(Dom(t, "WebHome", "pics"));
+			File.WriteAllText(Dom(t, "WebHome", "index.htm"), "home");
+
+			foreach (string path in new[] { "/%2e%2e/accounts.xml", "/../accounts.xml", "/pics/..%5c..%5caccounts.xml" })
+			{
+				string answer = Get(port, path);
+				Assert.StartsWith("HTTP/1.1 404", answer);
+				Assert.DoesNotContain("secret", answer);
+			}
+			Assert.EndsWith("\r\n\r\nhome", Get(port, "/pics/../index.htm"));
+		}
+	}
+
+	[Fact]
 	public void AHandlerOfSendingStaticsThatAnswersStopsTheFile()
 	{
 		int port;

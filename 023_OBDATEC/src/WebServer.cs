@@ -235,6 +235,13 @@ namespace OBDATEC
 			string path = root + Request.Path.Replace('/', '\\');
 			if (Directory.Exists(path))
 				path = path.TrimEnd('\\') + "\\" + config.DefaultPage;
+			// A path that ".." leads out of WebHome names no static file of the site.
+			string sep = Path.DirectorySeparatorChar.ToString();
+			if (!Path.GetFullPath(path.Replace("\\", sep)).StartsWith(Path.GetFullPath(root.Replace("\\", sep)) + sep, StringComparison.Ordinal))
+			{
+				Response.SendError404();
+				return;
+			}
 			Request.ServerRoot = root;
 			Request.PhysicalFilePath = path;
 			CheckPermission();
