@@ -365,6 +365,27 @@ public class ForumTests
 	}
 
 	[Fact]
+	public void ANewReplyNeverGetsTheIdAndAttachmentsOfADeletedOne()
+	{
+		using (var t = Start())
+		{
+			int f = MakeForum("Lobby");
+			NewThread(f, "start", "bob");
+			int th = Threads(Get("/forum/thread/list?forumid=" + f))[0];
+			Reply(f, th, 1, "Re: with file", "bob");
+			string file = Path.Combine(t.Folder, "notes.txt");
+			File.WriteAllText(file, "bob's file");
+			var attachments = new CAttachmentManager("example.com", f);
+			Assert.True(attachments.Upload(2, file));
+			Get("/forum/message/action?cmd=delete&mid=2&fid=" + f, "bob");
+
+			Reply(f, th, 1, "Re: dave's", "dave");
+			Assert.Equal("1:0 3:1", Messages(Show(f, th)));
+			Assert.Null(attachments.GetAttachments(3));
+		}
+	}
+
+	[Fact]
 	public void CodeHtmlerStylesTheMatchesOfALanguage()
 	{
 		var keyword = new CodeElement { Name = "keyword", Pattern = @"\b(int|return)\b", Color = "#0000FF", Bold = true };

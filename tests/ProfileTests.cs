@@ -248,6 +248,26 @@ public class ProfileTests
 	}
 
 	[Fact]
+	public void ANewQuestionNeverGetsTheIdAndAnswersOfADeletedOne()
+	{
+		int port;
+		using (var t = Start(out port))
+		{
+			Post(port, "admin", "/profile/management/category/action", "cmd=add&name=About&desc=d&access=&noaccess=&sysop=&priority=1");
+			Post(port, "admin", "/profile/management/question/action", "cmd=add&question=Nick&subc=&quesType=Text&min=0&max=20");
+			Get(port, "admin", "/profile/management/question/action?cmd=sendto&cid=1&quesType=Text&id=1");
+			Assert.Equal("/profile", Location(PostParts(port, "bob", "/profile/fill/update", "id", "1", "question_Text_1", "Bobby")));
+			Get(port, "admin", "/profile/management/question/action?cmd=remove&quesType=Text&id=1");
+
+			Post(port, "admin", "/profile/management/question/action", "cmd=add&question=Town&subc=&quesType=Text&min=0&max=20");
+			Get(port, "admin", "/profile/management/question/action?cmd=sendto&cid=1&quesType=Text&id=2");
+			string form = Get(port, "bob", "/profile/fill?id=1");
+			Assert.Contains("name=\"question_Text_2\"", form);
+			Assert.DoesNotContain("Bobby", form);
+		}
+	}
+
+	[Fact]
 	public void SearchMatchesTheSearchableAnswers()
 	{
 		int port;
