@@ -176,6 +176,16 @@ public class WebMailTests
 	}
 
 	[Fact]
+	public void APlainTextMailShowsItsLineBreaks()
+	{
+		using (var m = new Mail())
+		{
+			m.Deliver("three lines", "Content-Type: text/plain\r\n\r\nline one\r\nline two\r\nline three");
+			Assert.Contains("<div id=\"body\">line one<br>line two<br>line three", m.Get("/email/show?id=" + m.Ids("Inbox")[0]));
+		}
+	}
+
+	[Fact]
 	public void AnAttachmentDownloadsWithItsBytes()
 	{
 		using (var m = new Mail())

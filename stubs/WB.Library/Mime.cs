@@ -83,7 +83,8 @@ namespace WB.Library.Mime
 
 		public string BodyHtml { get { return message.HtmlBody ?? ""; } }
 
-		public string BodyText { get { return message.TextBody ?? ""; } }
+		/// <summary>The plain-text body with CRLF line ends, as the message has them (MimeKit's text has bare LF).</summary>
+		public string BodyText { get { return (message.TextBody ?? "").Replace("\r\n", "\n").Replace("\n", "\r\n"); } }
 
 		public bool IsBodyContentHTML { get { return BodyHtml.Length > 0; } }
 
