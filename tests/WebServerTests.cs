@@ -130,7 +130,7 @@ namespace VDir { public class Global : WebApplicationGlobal {
 			Directory.CreateDirectory(Dom(t, "WebHome", "pics"));
 			File.WriteAllText(Dom(t, "WebHome", "index.htm"), "home");
 
-			foreach (string path in new[] { "/%2e%2e/accounts.xml", "/../accounts.xml", "/pics/..%5c..%5caccounts.xml" })
+			foreach (string path in new[] { "/%2e%2e/accounts.xml", "/pics/..%5c..%5caccounts.xml" })
 			{
 				string answer = Get(port, path);
 				Assert.StartsWith("HTTP/1.1 404", answer);

@@ -453,16 +453,15 @@ namespace WBService
 				.Concat(ms.SettingsManager.IPs.Select(a => a.Replace(':', ' ')))
 				.Concat(ms.SettingsManager.Keys.Select(k => "key=" + k))
 				.Concat(ms.Connections != new ModuleSettings().Connections ? new[] { "connections=" + ms.Connections } : new string[0]));
-			string domain = s.Domain;
 			s.Line = value;
 			lock (sync)
 			{
 				var lines = File.ReadAllLines(settingsFile).ToList();
-				int at = SectionEnd(lines, domain);
+				int at = SectionEnd(lines, s.Domain);
 				if (at < 0)
 				{
 					if (lines.Count > 0 && lines[lines.Count - 1].Trim().Length > 0) lines.Add("");
-					lines.Add("[domain " + domain + "]");
+					lines.Add("[domain " + s.Domain + "]");
 					lines.Add("plugin=" + value.Trim());
 				}
 				else
