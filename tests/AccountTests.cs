@@ -128,6 +128,7 @@ public class AccountTests
 
 			Assert.Contains("error 200", Post(port, "/account", "name=Alicia", "alice", "a1"));
 			string all = "name=Alicia&family=Smith&sex=1&bday=1990-05-17&comp=ACME&adr=Main+1&coun=NL&zip=1234&phone=555&email=a@mail.org";
+			Assert.Contains("error 300", Post(port, "/account", all.Replace("1990-05-17", "soon"), "alice", "a1"));
 			Assert.Contains("Account updated", Post(port, "/account", all, "alice", "a1"));
 			Assert.Equal("Alicia", User("alice").FirstName);
 			Assert.Equal("ACME", User("alice").Company);
@@ -157,6 +158,10 @@ public class AccountTests
 			Assert.Contains("update: 0", Get(port, "/account", "bob", "b1"));
 			Assert.DoesNotContain("Account updated", Post(port, "/account", "name=Bobby", "bob", "b1"));
 			Assert.DoesNotContain("<form", Get(port, "/account/pw", "bob", "b1"));
+			Post(port, "/account/pw", "cpw=b1&pw=b2&vpw=b2", "bob", "b1");
+			Post(port, "/account/hint", "hq=Pet&ha=Max", "bob", "b1");
+			Assert.Equal("b1", User("bob").Password);
+			Assert.NotEqual("Max", User("bob").HintAnswer);
 			new Accounting("example.com").AddKey("bob", new[] { "ACCOUNT" });
 			Assert.Contains("<form", Get(port, "/account/pw", "bob", "b1"));
 		}

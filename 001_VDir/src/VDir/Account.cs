@@ -67,6 +67,7 @@ namespace VDir
       var["Account_CanUpdate"] = opt.Update(base.UserID) ? "1" : "0";
 
       WebParam wp;
+      DateTime bday;
 
       if (!WebRequest.IsPostBack)
         WebResponse.Write(dnf.ResolvePage());
@@ -79,7 +80,7 @@ namespace VDir
           sendError(100, "Name field needed");
         else if (opt.HasFamily(base.UserID) && wp["family"] == null)
           sendError(200, "Family field needed");
-        else if (opt.HasBirthday(base.UserID) && wp["bday"] == null)
+        else if (opt.HasBirthday(base.UserID) && (wp["bday"] == null || !DateTime.TryParse(wp["bday"], out bday)))
           sendError(300, "Birthday field needed");
         else if (opt.HasSex(base.UserID) && wp["sex"] == null)
           sendError(400, "Sex field needed");

@@ -54,6 +54,8 @@ namespace VDir.Hint
       }
       else
       {
+        if (!opt.HasHint(base.UserID))
+          return -1;
         WebParam wp = new WebParam(WebRequest);
         if (wp["hq"] == null || wp["hq"].Trim().Length == 0)
           sendError(100, "Hint Question field needed");

@@ -53,6 +53,8 @@ namespace VDir.PW
       }
       else
       {
+        if (!opt.HasPassword(base.UserID))
+          return -1;
         WebParam wp = new WebParam(WebRequest);
         if (wp["cpw"] == null || wp["cpw"].Trim().Length == 0)
           sendError(100, "Current Password field needed");
