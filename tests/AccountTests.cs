@@ -89,6 +89,7 @@ public class AccountTests
 			Assert.Contains("error 3000", noMail);
 			Assert.Contains("The field Email is required.", noMail);
 			Assert.Contains("error 9000", Post(port, "/signup", Alice.Replace("bday=1990-05-17", "")));
+			Assert.Contains("error 9000", Post(port, "/signup", Alice.Replace("1990-05-17", "soon")));
 			Assert.Null(User("alice"));
 			Post(port, "/signup", Alice);
 			Assert.Contains("This user ID is taken.", Post(port, "/signup", Alice));

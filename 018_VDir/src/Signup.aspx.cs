@@ -158,7 +158,8 @@ namespace VDir
                 return 0;
             }
 
-            if (option.BDay && !par.IsValid("bday"))
+            DateTime bday;
+            if (option.BDay && (!par.IsValid("bday") || !DateTime.TryParse(par["bday"], out bday)))
             {
                 sendError(9000, String.Format(option.GetError(3), "Birthday"));
                 return 0;
