@@ -546,7 +546,7 @@ public class CMessageService : WBPluginBase, IMessageService
                   RelayMail rm = new RelayMail(eml, Session.Domain, WB, this, _relayMailDictionary);
                   rm.SentError += new EventHandler(relMail_SentError);
                   rm.SentSuccessful += new EventHandler(relMail_SentSuccessful);
-                  _relayMailDictionary.Add(rm.Mail.FileInfo.Name, rm);
+                  lock (_relayMailDictionary) _relayMailDictionary.Add(rm.Mail.FileInfo.Name, rm);
 
                   #region Add To CurrentList
                   addToCurrent(rm);

@@ -97,7 +97,7 @@ namespace MessageRelay
                         {
                             // Uses the same key as MailRelay, so the entry is removed only once by
                             // whichever path runs. A failed removal is ignored.
-                            _relayMailDic.Remove(_mail.FileInfo.Name);
+                            lock (_relayMailDic) _relayMailDic.Remove(_mail.FileInfo.Name);
                         }
                         catch
                         {
@@ -171,7 +171,7 @@ namespace MessageRelay
             }
             // Runs even when the block above failed, so a failed mail never stays marked as in
             // progress.
-            _relayMailDic.Remove(_mail.FileInfo.Name);
+            lock (_relayMailDic) _relayMailDic.Remove(_mail.FileInfo.Name);
             // When Errors is null, neither SentError nor SentSuccessful is raised.
             if (_sc.Errors != null)
             {
