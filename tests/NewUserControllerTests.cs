@@ -164,6 +164,12 @@ public class NewUserControllerTests
 			Reply(smtp, "cat@outside.test", "-- Account Reg# " + id, "friend@outside.test");
 			Assert.Equal("INACTIVE", User("cat").CurrentClass);
 
+			// A switch the host refuses (no such class) keeps the code for a later reply.
+			string classes = Path.Combine(t.DomainPath("example.com"), "classes.xml"), all = File.ReadAllText(classes);
+			File.WriteAllText(classes, all.Replace("USERS", "GOLD"));
+			Reply(smtp, "cat@outside.test", "-- Account Reg# " + id);
+			Assert.Equal("INACTIVE", User("cat").CurrentClass);
+			File.WriteAllText(classes, all);
 			Reply(smtp, "cat@outside.test", "-- Account Reg# " + id);
 			Assert.Equal("USERS", User("cat").CurrentClass);
 

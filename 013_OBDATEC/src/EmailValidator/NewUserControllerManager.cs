@@ -57,6 +57,8 @@ namespace OBDATEC.EmailValidator
                 bool rec = acnt.SwitchUser(newUser.UserID, cls, paied, false, true); //Paid credit must come first!!!!
                 bool rec2 = acnt.SwitchUser(newUser.UserID, cls, free, true, true);
                 bool rec3 = acnt.AddKey(newUser.UserID, lstKeys.ToArray());
+                if (!(rec && rec2 && rec3))
+                    return false;
 
                 acnts.DeleteUserID(newUser.UserID);
                 keys.DeleteUserID(newUser.UserID);

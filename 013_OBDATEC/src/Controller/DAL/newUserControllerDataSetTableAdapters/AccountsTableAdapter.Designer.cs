@@ -21,7 +21,7 @@ namespace OBDATEC.Controller.DAL.newUserControllerDataSetTableAdapters {
         
         private bool m_clearBeforeFill;
 
-        public AccountsTableAdapter(string domain)
+        public AccountsTableAdapter(string domain) : this()
         {
             Connection.ConnectionString=getCnn(domain);
         }
