@@ -78,7 +78,9 @@ namespace POP3
 		private void WB_ChannelReseted(ServerChannel sender)
 		{
 			// Sign-out runs before Dispose because it reads UserID from the session. The slot is
-			// then cleared, so bytes arriving later for this channel are dropped.
+			// then cleared, so bytes arriving later for this channel are dropped. A channel with no
+			// session, before connect or after a reset, has nothing to clean up.
+			if (pop3[sender.Index]==null) return;
 			if(this.pop3[sender.Index].Authenticated)
 			{
 				this.WB.Management.User.SignOut(this.pop3[sender.Index].UserID,sender.ServerName.Domain,this.Info.Name);
