@@ -58,9 +58,9 @@ namespace VDir
 
 			int count = GetCount(url);
 
-			// When false, a hit counts only if this ip has no row for this url dated today. When
-			// true, every hit counts.
-			if(!_once)
+			// When true, a hit counts only if this ip has no row for this url dated today. When
+			// false, every hit counts.
+			if(_once)
 			{
 				// If the ip already has a row for today, the method falls through to the final
 				// Close and returns the stored count unchanged.

@@ -76,10 +76,10 @@ namespace VDir
 			var = new TextVariables(true);
 
 			dnf = new PageTemplate(@"WebCounter\Count.htm", var, this);
-			// The "multi-hit" setting is passed as oncePerDay, and true means every hit is
+			// The "multi-hit" setting, negated, is passed as oncePerDay: true means every hit is
 			// counted. The count, or -1 if the database cannot be opened, fills the template
 			// variable.
-			var["Counter_Number"] = new CCounterDB(DBSource, msg.GetBoolean(OptionType.Exception, "multi-hit")).Add(base.WebRequest.Uri, base.WebRequest.ClientIP);
+			var["Counter_Number"] = new CCounterDB(DBSource, !msg.GetBoolean(OptionType.Exception, "multi-hit")).Add(base.WebRequest.Uri, base.WebRequest.ClientIP);
 			base.WebResponse.BufferStream.Write(dnf.ResolvePage());
 			// The template is reset after its output has been written.
 			dnf.Reset();
