@@ -277,11 +277,37 @@ public class ForumTests
 	}
 
 	[Fact]
+	public void RightsInOneForumReachNoThreadOfAnother()
+	{
+		using (Start())
+		{
+			int staff = MakeForum("Staff", "HaveForumAccess=MOD", "ViewForum=MOD");
+			int lobby = MakeForum("Lobby");
+			NewThread(staff, "plans", "carol", "secret plan");
+			Reply(staff, 1, 1, "Re: plans", "carol");
+			NewThread(lobby, "hello", "bob");
+			// Thread 1 (messages 1, 2) is in Staff, thread 2 (message 3) in Lobby, where bob may delete and edit every message.
+			Assert.DoesNotContain("secret", Show(lobby, 1, "bob"));
+			Assert.DoesNotContain("secret", Get("/forum/message/write?forumid=" + lobby + "&threadid=2&msgid=1", "bob"));
+			Post("/forum/message/write", "forumid=" + lobby + "&threadid=2&repto=&msgid=2&tick=1&subject=mine&richeditor:text=gone", "bob");
+			Assert.DoesNotContain("gone", Show(staff, 1, "carol"));
+			Get("/forum/message/action?cmd=delete&mid=2&fid=" + lobby, "bob");
+			Assert.Equal("1:0 2:1", Messages(Show(staff, 1, "carol")));
+
+			// An unknown thread or forum is a wrong id, not a crash.
+			Assert.StartsWith("/forum?errmsg=A field is missing", Location(Show(lobby, 99)));
+			Assert.Equal("/forum?errmsg=The forum or its permission profile was not found.", Location(Get("/forum/message/write?forumid=99&threadid=2&repto=3", "bob")));
+		}
+	}
+
+	[Fact]
 	public void AFrozenForumTakesNoNewThreadsExceptFromTheSysop()
 	{
 		using (Start())
 		{
 			int f = MakeForum("Lobby");
+			Assert.Equal("/forum/?errmsg=You have no access to this.", Location(Get("/forum/status/action?cmd=freeze&fid=" + f, "bob")));
+			Assert.Contains("frozen: false", Get("/forum"));
 			Assert.Equal("/forum", Location(Get("/forum/status/action?cmd=freeze&fid=" + f, "carol")));
 			Assert.Contains("frozen: true", Get("/forum"));
 			Assert.Equal("/forum?errmsg=The forum is frozen.", Location(Get("/forum/thread/write?forumid=" + f, "bob")));
@@ -313,6 +339,7 @@ public class ForumTests
 
 			Assert.Contains("errmsg=A forum of this name exists.", Location(Post("/forum/config/forum/action", "cmd=add&name=Lobby&desc=d&category=1&permission=1", "admin")));
 			Post("/forum/config/forum/action", "cmd=update&id=" + f + "&name=Hall&desc=big&category=1&permission=1", "admin");
+			Assert.Contains("errmsg=The forum was not found.", Location(Post("/forum/config/forum/action", "cmd=update&id=99&name=X&desc=d&category=1&permission=1", "admin")));
 			string detail = Get("/forum/config/forum/detail?id=" + f, "admin");
 			Assert.Contains("<h1>Hall</h1>", detail);
 			Assert.Contains("<a href=\"/forum/config/category/edit?id=1\">Main</a>", detail);

@@ -58,7 +58,15 @@ namespace CodeHtmler
 		{
 			if (val != null)
 			{
-				val = ColorTranslator.FromHtml(val.ToString());
+				// A string that does not parse opens the picker on Color.Empty, as PaintValue does.
+				try
+				{
+					val = ColorTranslator.FromHtml(val.ToString());
+				}
+				catch
+				{
+					val = Color.Empty;
+				}
 			}
 
 			object o = base.EditValue (context, provider, val);

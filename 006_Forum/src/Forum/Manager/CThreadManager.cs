@@ -96,7 +96,7 @@ namespace Forum.Manager
 							// All posts except the starter are removed; e.g. TotalPost 6 takes 5
 							// off the forum and leaves the thread at 1.
 							f.PostCount -= (t.TotalPost-1);
-							f.LastActiveThread = -1;
+							if (f.LastActiveThread == t.ThreadID) f.LastActiveThread = -1;
 							s = forum.Update(f);
 							if (s)
 							{

@@ -101,6 +101,7 @@ namespace VDir.Message.Action
 						{
 							Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 							Forum.Data.CMessage msg = messageManager.Read(par.GetInt("mid"));
+							if (msg == null || !InForum(msg.ThreadID)) break;
 							Forum.Security.CForumUserPermission permission = new Forum.Security.CForumUserPermission(this, par.GetInt("fid"), false);
 							if (!permission.CanDelete(msg, new Forum.Manager.CThreadManager(Domain, par.GetInt("fid")).GetThread(msg.ThreadID).TotalPost)) 
 							{
@@ -133,6 +134,7 @@ namespace VDir.Message.Action
 						{
 							Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 							Forum.Data.CMessage msg = messageManager.Read(par.GetInt("mid"));
+							if (msg == null || !InForum(msg.ThreadID)) break;
 							if (msg.InReplyTo == -1) 
 							{
 								Forum.Security.CForumUserPermission permission = new Forum.Security.CForumUserPermission(this, par.GetInt("fid"), false);
@@ -169,7 +171,7 @@ namespace VDir.Message.Action
 						}
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, par.GetInt("mid"));
-						if (msg != null) 
+						if (msg != null && InForum(msg.ThreadID)) 
 						{
 							int status = Forum.Data.CForum.GetForumStatus(msg.IsSticky, true);
 							retval = messageManager.Update(msg.MessageID, status);
@@ -197,7 +199,7 @@ namespace VDir.Message.Action
 						}
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, par.GetInt("mid"));
-						if (msg != null) 
+						if (msg != null && InForum(msg.ThreadID)) 
 						{
 							int status = Forum.Data.CForum.GetForumStatus(msg.IsSticky, false);
 							retval = messageManager.Update(msg.MessageID, status);
@@ -225,7 +227,7 @@ namespace VDir.Message.Action
 						}
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, par.GetInt("mid"));
-						if (msg != null) 
+						if (msg != null && InForum(msg.ThreadID)) 
 						{
 							int status = Forum.Data.CForum.GetForumStatus(true, msg.IsFreezed);
 							retval = messageManager.Update(msg.MessageID, status);
@@ -253,7 +255,7 @@ namespace VDir.Message.Action
 						}
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						Forum.Data.CMessage msg = messageManager.ReadThreadOfMessage(-1, par.GetInt("mid"));
-						if (msg != null) 
+						if (msg != null && InForum(msg.ThreadID)) 
 						{
 							int status = Forum.Data.CForum.GetForumStatus(false, msg.IsFreezed);
 							retval = messageManager.Update(msg.MessageID, status);
@@ -269,6 +271,18 @@ namespace VDir.Message.Action
 			}
 			err = "ERR1000";
 			return false;
+		}
+
+		/// <summary>
+		/// true when the thread belongs to the forum fid, whose rights the commands check; a message
+		/// or thread of another forum is a wrong id
+		/// </summary>
+		/// <param name="threadID">thread id</param>
+		/// <returns>true if the thread is in forum fid</returns>
+		private bool InForum(int threadID)
+		{
+			Forum.Data.CThread thread = new Forum.Manager.CThreadManager(Domain, par.GetInt("fid")).GetThread(threadID);
+			return thread != null && thread.ForumID == par.GetInt("fid");
 		}
 	}
 }

@@ -109,6 +109,13 @@ namespace VDir.Message.Show
 			//read messages
 			msgs = new Forum.Manager.CMessageManager(Domain).ReadAll(threadid);
 			main = GetTheTheadMessage();
+			// A thread without a starter, or of another forum than the one whose rights were checked, is a wrong id.
+			Forum.Data.CThread thread = new Forum.Manager.CThreadManager(Domain, forumid).GetThread(threadid);
+			if (main == null || thread == null || thread.ForumID != forumid)
+			{
+				SendError("ERR1000");
+				return;
+			}
 			var["THREAD_FREEZED"] = main.IsFreezed.ToString().ToLower();
 			var["THREAD_STICKY"] = main.IsSticky.ToString().ToLower();
 			var["MESSAGE_THREAD_ID"] = GetMessageIDofThread();

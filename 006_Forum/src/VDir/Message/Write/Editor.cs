@@ -50,14 +50,24 @@ namespace VDir.Message.Write
 				//get forum
 				Forum.Manager.CForumManager forumMan = new Forum.Manager.CForumManager(Domain, -1, -1);
 				Forum.Data.CForum forum = forumMan.GetForum(id);
+				// A missing forum or permission profile ends the page with ERR21.
+				Forum.Security.CForumUserPermission security = new Forum.Security.CForumUserPermission(this, id, false);
+				if (WebResponse.Ended) return;
 
 				bool isSysop = Forum.CForumCommon.IsSysop(UserID, Domain);
 				if (forum.IsFreezed && !isSysop) {
 					SendError("ERR68");
 					return;
 				}
+				// A thread of another forum than the one whose rights are checked is a wrong id.
+				Forum.Data.CThread thread = new Forum.Manager.CThreadManager(Domain, id).GetThread(par.GetInt("threadid"));
+				if (thread == null || thread.ForumID != id)
+				{
+					SendError("ERR1000");
+					return;
+				}
 				Forum.Data.CMessage threadInfo = new Forum.Manager.CMessageManager(Domain).ReadThreadOfMessage(-1, par.GetInt("threadid"));
-				bool isModerator = new Forum.Security.CForumUserPermission(this, forum.ForumID, false).CheckPermission(Forum.Security.ForumPermission.Moderator);
+				bool isModerator = security.CheckPermission(Forum.Security.ForumPermission.Moderator);
 				if (threadInfo.IsFreezed && !isSysop && !isModerator) 
 				{
 					SendError("ERR69");
@@ -79,6 +89,12 @@ namespace VDir.Message.Write
 					var["MSGID_ID"] = par.GetInt("msgid");
 					var["REPLYTO_ID"] = "";
 					Forum.Data.CMessage msg = new Forum.Manager.CMessageManager(Domain).Read(par.GetInt("msgid"));
+					// The form shows a message only to those who may edit it.
+					if (msg != null && (msg.ThreadID != thread.ThreadID || !security.CanEdit(msg, thread.TotalPost)))
+					{
+						security.SendNoAccess();
+						return;
+					}
 					if (msg != null) 
 					{
 						var["EDITOR_TEXT", false] = Web.quotEncode(msg.Body);
@@ -162,6 +178,8 @@ namespace VDir.Message.Write
 						body = par["richeditor:text"];
 						Forum.Security.CForumUserPermission security = new Forum.Security.CForumUserPermission(this, forumid, false);
 						if (WebResponse.Ended) return;
+						Forum.Data.CThread thread = new Forum.Manager.CThreadManager(Domain, forumid).GetThread(threadid);
+						if (thread == null || thread.ForumID != forumid) { SendError("ERR1000"); return; }
 						Forum.Manager.CMessageManager messageManager = new Forum.Manager.CMessageManager(Domain);
 						// The freeze checks of the form hold for its post too.
 						bool isSysop = Forum.CForumCommon.IsSysop(UserID, Domain);
@@ -172,7 +190,7 @@ namespace VDir.Message.Write
 						if (isEditor) 
 						{
 							Forum.Data.CMessage msg = messageManager.Read(msgid);
-							if (!security.CanEdit(msg, new Forum.Manager.CThreadManager(Domain, forumid).GetThread(threadid).TotalPost)) 
+							if ((msg != null && msg.ThreadID != threadid) || !security.CanEdit(msg, thread.TotalPost)) 
 							{
 								security.SendNoAccess();
 								return;

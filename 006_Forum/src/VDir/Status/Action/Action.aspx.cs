@@ -47,6 +47,13 @@ namespace VDir.Status.Action
                 var f = fm.GetForum(forumID);
 				if(null != f)
 				{
+					// Only the forum's moderators (the list shows them these commands) change its state.
+					Forum.Security.CForumSecurity security = new Forum.Security.CForumSecurity(UserID, Domain);
+					if(!security.Read(forumID) || !security.CheckPermission(Forum.Security.ForumPermission.Moderator))
+					{
+						err = "ERR22";
+						return false;
+					}
 					switch(cmd)
 					{
 						case "freeze":

@@ -159,6 +159,11 @@ namespace VDir.Config.Forum.Action
 					// The stored board is loaded and its editable fields replaced, so its counters
 					// are kept as they are.
 					CForum forum = mngr.GetForum(int.Parse(id));
+					if (forum == null)
+					{
+						err = "ERR20"; // no such forum!
+						return false;
+					}
 					forum.Description  = par["desc"];
 					forum.PermissionID = int.Parse(par["permission"]);
 					forum.CategoryID   = int.Parse(par["category"]);
