@@ -166,6 +166,9 @@ public class ProfileTests
 			string again = Get(port, "bob", Follow(back));
 			Assert.Contains("<li>Invalid type: on 'Your Number': Number only</li><li>Required: Your Text</li>", again);
 			Assert.Contains("value=\"abc\"", again);
+			string typed = Get(port, "bob", "/profile/fill?id=1&question_DateTime_1=5/17/90%22&question_Number_1=6%22&question_Object_1=me%22.png");
+			foreach (string value in new[] { "value=\"5/17/90&quot;\"", "value=\"6&quot;\"", "value=\"me&quot;.png\"", "remove?id=me&quot;.png&" })
+				Assert.Contains(value, typed);
 			Assert.DoesNotContain("picture/get", Get(port, "bob", "/profile/fill?id=1"));
 
 			Assert.Equal("/profile", Location(PostParts(port, "bob", "/profile/fill/update", BobsAnswers())));
@@ -184,6 +187,15 @@ public class ProfileTests
 			Assert.Equal("/profile", Location(PostParts(port, "bob", "/profile/fill/update", "id", "1", "question_Text_1", "Robert", "question_Object_1", guid)));
 			Assert.Contains("value=\"Robert\"", Get(port, "bob", "/profile/fill?id=1"));
 			Assert.True(File.Exists(file));
+			byte[] other = new byte[Picture.Length + 1];
+			Picture.CopyTo(other, 0);
+			Assert.Equal("/profile", Location(PostParts(port, "bob", "/profile/fill/update", "id", "1", "question_Object_1", other)));
+			Assert.Equal(other, File.ReadAllBytes(file));
+
+			// An id naming a file outside the pictures' folder is neither sent nor deleted.
+			Assert.DoesNotContain("<UserID>", Get(port, null, "/profile/picture/get?id=..%5C..%5Caccounts.xml&w=0&h=0"));
+			Get(port, "bob", "/profile/picture/remove?id=..%5C..%5Caccounts.xml&qid=1");
+			Assert.True(File.Exists(Path.Combine(t.DomainPath("example.com"), "accounts.xml")));
 
 			Assert.Equal("/profile", Location(Get(port, "bob", "/profile/picture/remove?id=" + guid + "&qid=1")));
 			Assert.False(File.Exists(file));
@@ -317,8 +329,14 @@ public class ProfileTests
 			foreach (string page in new[] { "/profile/management/category/list", "/profile/management/category/add", "/profile/management/category/edit?id=1",
 				"/profile/management/question/list", "/profile/management/question/add?type=Text", "/profile/management/question/edit?type=Text&id=1",
 				"/profile/management/question/list/items?id=1", "/profile/management/question/sendto?type=Text&id=1&to=category",
-				"/profile/management/question/action?cmd=remove&quesType=Text&id=1" })
+				"/profile/management/question/action?cmd=remove&quesType=Text&id=1", "/profile/management/category/action?cmd=remove&id=2" })
 				Assert.StartsWith("HTTP/1.1 403", Get(port, "bob", page));
+			Assert.StartsWith("HTTP/1.1 401", Get(port, null, "/profile/management/category/action?cmd=remove&id=3"));
+			Assert.Contains("<td>Club</td>", Get(port, "admin", "/profile/management/category/list"));
+			Assert.Contains("<td>Open</td>", Get(port, "admin", "/profile/management/category/list"));
+			Directory.CreateDirectory(Path.Combine(t.DomainPath("example.com"), "WebHome"));
+			File.WriteAllText(Path.Combine(t.DomainPath("example.com"), "WebHome", "home.htm"), "home page");
+			Assert.DoesNotContain("home page", Get(port, "admin", "/profile/management/question/add?type=..%5C..%5C..%5C..%5C..%5CWebHome%5Chome"));
 			Assert.StartsWith("HTTP/1.1 403", Get(port, "bob", "/profile/management/question/sendto?type=Object&id=1&to=find&value=x"));
 			Assert.DoesNotContain("Object 1", Get(port, "admin", "/profile/management/search/list"));
 			Assert.Contains("<td>Your Text</td>", Get(port, "admin", "/profile/management/category/question/list?id=1"));

@@ -18,8 +18,7 @@ namespace Profile.DAL
 		}
 
 		/// <summary>
-		/// Returns null when no row matches. Unlike List, a null key column here throws, and the
-		/// exception is swallowed, so the method then returns null.
+		/// Returns null when no row matches. As in List, null key columns become empty strings.
 		/// </summary>
 		public Data.Category Read(int index)
 		{
@@ -35,9 +34,9 @@ namespace Profile.DAL
 				{
 					cat = new Profile.DAL.Data.Category(r.GetString(0));
 					cat.Description = r.GetString(1);
-					cat.AccessKey = r.GetString(2);
-					cat.DeniedKey = r.GetString(3);
-					cat.SysopKey = r.GetString(4);
+					cat.AccessKey = r.IsDBNull(2) ? "" : r.GetString(2);
+					cat.DeniedKey = r.IsDBNull(3) ? "" : r.GetString(3);
+					cat.SysopKey = r.IsDBNull(4) ? "" : r.GetString(4);
 					cat.Priority = r.GetInt16(5);
 					cat.ID = index;
 				}

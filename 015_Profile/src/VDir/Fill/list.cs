@@ -318,7 +318,7 @@ namespace VDir.Fill {
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
       string x = string.Format("question_{0}_{1}", q.Type, q.ID);
       if (_par.Exist(x)) {
-        _var["PROFILE_QUESTION_ASK", false] = GetAnswerObject(q, _par[x], WebRequest.VDir);
+        _var["PROFILE_QUESTION_ASK", false] = GetAnswerObject(q, Web.quotEncode(_par[x]), WebRequest.VDir);
       }
       else {
         ProfileAnswerManager am = new ProfileAnswerManager(Domain);
@@ -340,13 +340,13 @@ namespace VDir.Fill {
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
       string x = string.Format("question_{0}_{1}", q.Type, q.ID);
       if (_par.Exist(x)) {
-        _var["PROFILE_QUESTION_ASK", false] = GetAnswerDateTime(q, _par[x]);
+        _var["PROFILE_QUESTION_ASK", false] = GetAnswerDateTime(q, Web.quotEncode(_par[x]));
       }
       else {
         ProfileAnswerManager am = new ProfileAnswerManager(Domain);
         QuestionAnswer a = am.Read(UserID, q.ID, q.Type);
         if (a != null) {
-          _var["PROFILE_QUESTION_ASK", false] = GetAnswerDateTime(q, a.Answer);
+          _var["PROFILE_QUESTION_ASK", false] = GetAnswerDateTime(q, Web.quotEncode(a.Answer));
         }
         else {
            _var["PROFILE_QUESTION_ASK", false] = GetAnswerDateTime(q);
@@ -362,13 +362,13 @@ namespace VDir.Fill {
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
       string x = string.Format("question_{0}_{1}", q.Type, q.ID);
       if (_par.Exist(x)) {
-        _var["PROFILE_QUESTION_ASK", false] = GetAnswerNumber(q, _par[x]);
+        _var["PROFILE_QUESTION_ASK", false] = GetAnswerNumber(q, Web.quotEncode(_par[x]));
       }
       else {
         ProfileAnswerManager am = new ProfileAnswerManager(Domain);
         QuestionAnswer a = am.Read(UserID, q.ID, q.Type);
         if (a != null) {
-          _var["PROFILE_QUESTION_ASK", false] = GetAnswerNumber(q, a.Answer);
+          _var["PROFILE_QUESTION_ASK", false] = GetAnswerNumber(q, Web.quotEncode(a.Answer));
         }
         else {
            _var["PROFILE_QUESTION_ASK", false] = GetAnswerNumber(q);

@@ -113,8 +113,13 @@ namespace Profile.DAL.Manager
               //update
               if (answer.Type == QAType.Object)
               {
-                // On update the stored file name is kept and no new data is written to disk.
+                // On update the stored file name is kept and the new data is written over its file.
                 answer.Filename = db.GetFilename(index);
+                if (answer.Filename == Guid.Empty)
+                  answer.Filename = Guid.NewGuid();
+                string path = DomainUtility.GetDomainPath(Domain) + "\\Profile\\Objects";
+                Directory.CreateDirectory(path);
+                File.WriteAllBytes(path + "\\" + answer.Filename.ToString(), answer.Data);
               }
               answer.ID = index;
               if (db.Update(answer))

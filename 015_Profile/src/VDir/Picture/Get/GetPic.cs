@@ -31,15 +31,15 @@ namespace VDir.Picture.Get {
     
     private byte[] getImage(string id, int w, int h) {
       byte[] data = null;
-      string filename = global::WB.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + _par["id"];
+      string filename = global::WB.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + Path.GetFileName(_par["id"]);
       if (File.Exists(filename)) {
         if (w != 0 && h != 0) {
           MemoryStream ms = null;
           try {
             ms = new MemoryStream();
-            var Bitmap = new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(filename)));
-            var resizedBitmap = Bitmap.GetThumbnailImage(w, h, null, IntPtr.Zero);
-            resizedBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+            using (var Bitmap = new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(filename))))
+            using (var resizedBitmap = Bitmap.GetThumbnailImage(w, h, null, IntPtr.Zero))
+              resizedBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
             data = ms.ToArray();
           } catch {
           }

@@ -18,7 +18,7 @@ namespace VDir.Picture.Remove {
     
       _par = new WebParam(WebRequest);
       if (_par.IsValid("id") && _par.IsValid("qid")) {
-        string filename = global::WB.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + _par["id"];
+        string filename = global::WB.Library.DomainUtility.GetDomainPath(Domain) + @"\Profile\Objects\" + Path.GetFileName(_par["id"]);
         if (File.Exists(filename)) {
           global::WB.Utility.HelperUtility.FileDelete(filename);
           ProfileAnswerManager am = new ProfileAnswerManager(Domain);

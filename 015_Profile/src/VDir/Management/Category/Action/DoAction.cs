@@ -11,6 +11,15 @@ namespace VDir.Management.Category.Action
 
         public override void ProcessBegin()
         {
+            if (!WebResponse.Authenticate())
+                return;
+
+            if (!new global::WB.Library.Accounting(Domain).HasMasterKey(UserID))
+            {
+                WebResponse.SendError403();
+                return;
+            }
+
             _par = new WebParam(WebRequest);
             if (!_par.IsValid("cmd"))
             {

@@ -31,8 +31,11 @@ namespace VDir.Management.Question.Add
             }
 
             par = new WebParam(WebRequest);
-            if(!par.IsValid("type"))
+            if(!par.IsValid("type") || par["type"].IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0 || par["type"].Contains(".."))
+            {
                 ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR1");
+                return;
+            }
             var = new TextVariables();
             var.AutoEncodeDecode = true;
             dnf = new PageTemplate("profile\\admin\\question\\add\\" + par["type"] + ".htm", var, this);
