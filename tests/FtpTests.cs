@@ -370,10 +370,30 @@ public class FtpTests
 				Assert.Equal(0, access.GetSize("pub"));
 				Assert.StartsWith("221", c.Send("QUIT"));
 			}
-			// A new sign-on starts from the stored sizes: 1000 bytes used of 1 M.
+			// Signed on before the quota plug-in started: no session, the sizes are still kept.
+			WBPluginBase quota = t.Host.Plugins.Single(p => p.Info.Name == "FTP Server Quota Controller");
+			quota.OnStop();
 			using (var c = SignIn(port))
+			{
+				quota.OnStart();
+				Assert.StartsWith("226", Put(c, "STOR other/late.bin", new byte[1000]));
+				Assert.Equal(2000, access.GetSize("other"));
+				Assert.StartsWith("250", c.Send("DELE other/late.bin"));
+				Assert.Equal(1000, access.GetSize("other"));
+			}
+			// A new sign-on starts from the stored sizes: 1000 bytes used of 1 M; a second
+			// connection's sign-off leaves the session to the first.
+			using (var c = SignIn(port))
+			{
+				using (var d = SignIn(port))
+				{
+					Assert.StartsWith("221", d.Send("QUIT"));
+					Assert.Null(d.Read());
+				}
 				Assert.StartsWith("226", Put(c, "STOR pub/three.bin", part));
-			Assert.Equal(part.Length, access.GetSize("pub"));
+				Assert.Equal(part.Length, access.GetSize("pub"));
+				Assert.StartsWith("552", Put(c, "STOR pub/four.bin", part));
+			}
 		}
 	}
 

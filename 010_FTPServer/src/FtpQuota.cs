@@ -20,8 +20,8 @@ namespace FTPServer
 	public class FtpQuota : WBPluginBase
 	{
 		/// <summary>
-		/// One session per user name, created at sign-on and dropped at sign-off; the upload and
-		/// delete handlers index it by user name.
+		/// One session per user name, created at the first sign-on and dropped when the user's last
+		/// connection signs off; the upload and delete handlers look it up by user name.
 		/// </summary>
 		private System.Collections.Generic.Dictionary < string, CQuotaSession > sizes = new System.Collections.Generic.Dictionary < string, CQuotaSession > ( );
 		private string		LimKey;	
@@ -128,7 +128,7 @@ namespace FTPServer
 		/// </summary>
 		private void obj_Uploading(object sender, UploadingEventArgs e)
 		{
-			if (!sizes[e.User].IsLimited)
+			if (!sizes.ContainsKey(e.User) || !sizes[e.User].IsLimited)
 			{
 				return;
 			}
@@ -155,7 +155,7 @@ namespace FTPServer
 		/// </summary>
 		private void obj_Uploaded(object sender, UploadedEventArgs e)
 		{
-			if (!sizes[e.User].IsLimited)
+			if (sizes.ContainsKey(e.User) && !sizes[e.User].IsLimited)
 			{
 				return;
 			}
@@ -240,7 +240,7 @@ namespace FTPServer
 
 		/// <summary>
 		/// Builds the session only on the first sign-on of a user name; repeat sign-ons keep the
-		/// existing counters.
+		/// existing counters and count one more connection.
 		/// </summary>
 		private void obj_SignedOn(object sender, SignedOnEventArgs e)
 		{
@@ -252,6 +252,7 @@ namespace FTPServer
                 lock (handler)
 				{
                     handler.First = true;
+                    handler.Connections = 1;
 
 
 					//get the user key
@@ -310,7 +311,7 @@ namespace FTPServer
 
 								// With no keys the filter is an empty string, and Select with an
 								// empty filter returns every row.
-								string _condition	= String.Join(" OR ", _strList);
+								string _condition	= String.Join(" OR ", _strList ?? new string[0]);
 								
 								System.Data.DataTable _tblKeys		= qManag.KeysQuota;
 								System.Data.DataRow[] _arKeys		= _tblKeys.Select(_condition);
@@ -349,14 +350,19 @@ namespace FTPServer
 					}
 				}
 			}
+			else
+			{
+				sizes[e.User].Connections++;
+			}
 		}
 
 		/// <summary>
-		/// Dropping the session means the next sign-on reloads quota and used size from storage.
+		/// Dropping the session at the last connection's sign-off means the next sign-on reloads
+		/// quota and used size from storage.
 		/// </summary>
 		private void obj_SignedOff(object sender, SignedOffEventArgs cmd)
 		{
-			if (sizes.ContainsKey(cmd.User))
+			if (sizes.ContainsKey(cmd.User) && --sizes[cmd.User].Connections == 0)
 			{
 				sizes.Remove(cmd.User);
 			}
@@ -364,14 +370,17 @@ namespace FTPServer
 
 		private void obj_FileDeleted(object sender, DeletedEventArgs e)
 		{
-			if (!sizes[e.User].IsLimited)
+			if (sizes.ContainsKey(e.User) && !sizes[e.User].IsLimited)
 			{
 				return;
 			}
-			if (sizes.ContainsKey(e.User) && e.Size != 0)
+			if (e.Size != 0)
 			{
 				// Convert.ToInt32 throws above 2147483647.
-				sizes[e.User].Size -= e.Size;
+				if (sizes.ContainsKey(e.User))
+				{
+					sizes[e.User].Size -= e.Size;
+				}
 				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,false);
 
 				if(!_acManag.UpdateDirectoryAlias(e.VDir,Convert.ToInt32(_acManag.GetSize(e.VDir) - e.Size)))
