@@ -1,7 +1,12 @@
+using System;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using OBDATEC;
 using WB.Library;
+using WB.Library.Control;
 using WB.Library.Web;
 using Xunit;
 
@@ -78,6 +83,61 @@ namespace VDir.Parts { public class Part : WebApplication { } public class Deepe
 			Assert.Empty(config.GetUrlsOfVDir("store"));
 			Assert.Null(config.GetInstalledWebPlugins());
 			Assert.False(File.Exists(Path.Combine(t.DomainPath("example.com"), "registered.txt")));
+		}
+	}
+
+	[Fact]
+	public void TheWebPluginManagerShowsAFileThatIsNoAssemblyAndItsWizardsGoOnOrTellAFailure()
+	{
+		string installers = CustomPluginInstaller.InstallerFolder;
+		using (var t = new TestHost("webserver.dll 127.0.0.1 " + TestHost.FreePort()))
+		{
+			BuildShop(t);
+			string webApp = Path.Combine(t.DomainPath("example.com"), "WebApp");
+			File.WriteAllText(Path.Combine(webApp, "broken.dll"), "no assembly");
+			File.WriteAllText(Path.Combine(webApp, "native.dll"), "no assembly");
+			new VDirConfigurationFile("example.com").Save("broken", "broken.dll", "broken", "VDir.Home");
+			CustomPluginInstaller.InstallerFolder = t.Folder;
+			File.WriteAllText(Path.Combine(t.Folder, "lost.install"), "name=Lost\nmother=webserver.dll\nfile=lost.htm|WebHome\\lost.htm\n");
+			Func<Form, string, object> field = (f, name) => f.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+			try
+			{
+				Assert.StartsWith("showing", t.Host.Execute("setting webserver.dll example.com"));
+				Form manager = TestHost.WaitForm("Web Plugin Manager - example.com");
+				manager.Invoke((Action)(() => Assert.Equal("Error", ((ListView)field(manager, "listWebPlugin")).Items[0].SubItems[3].Text)));
+
+				// Registration > Register: the installer lists the web plugins and skips what is no assembly.
+				manager.BeginInvoke((Action)(() => ((MenuItem)field(manager, "menuWebPluginReg")).PerformClick()));
+				var install = (frmInstall)TestHost.WaitForm("Web Plugin Installer - example.com");
+				install.Invoke((Action)(() =>
+				{
+					((WizardPage)field(install, "wizardPage1")).NextButton.PerformClick();
+					Assert.Equal(new object[] { "shop.dll" }, install.listWebPlugin.Items.Cast<object>().ToArray());
+					Assert.Equal(Cursors.Default, install.Cursor);
+					install.Close();
+				}));
+
+				// The set-up wizard tells of a file that could not be copied.
+				manager.BeginInvoke((Action)(() => ((MenuItem)field(manager, "menuWizardInstaller")).PerformClick()));
+				Form wizard = TestHost.WaitForm("Web server wizard...");
+				var page = (WizardPage)field(wizard, "wizardPage1");
+				wizard.Invoke((Action)(() =>
+				{
+					page.NextButton.PerformClick();
+					((ListView)field(wizard, "listCustomPlugins")).Items[0].Checked = true;
+					page.NextButton.PerformClick();
+				}));
+				wizard.BeginInvoke((Action)page.NextButton.PerformClick);
+				Form error = TestHost.WaitForm("Installation failed");
+				error.Invoke((Action)error.Close);
+				wizard.Invoke((Action)(() => Assert.Contains("Installation failed: ", ((TextBox)field(wizard, "txtLog")).Text)));
+				wizard.Invoke((Action)wizard.Close);
+				manager.Invoke((Action)manager.Close);
+			}
+			finally
+			{
+				CustomPluginInstaller.InstallerFolder = installers;
+			}
 		}
 	}
 }

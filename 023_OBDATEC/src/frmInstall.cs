@@ -386,8 +386,17 @@ namespace OBDATEC
 
         private bool isValidWebPlugin(string fileName)
         {
-            Assembly assembly = Assembly.LoadFile(fileName);
-            Type[] types = assembly.GetTypes();
+            // A native DLL or one whose types fail to load is no web plugin; the other DLLs are
+            // still listed.
+            Type[] types;
+            try
+            {
+                types = Assembly.LoadFile(fileName).GetTypes();
+            }
+            catch
+            {
+                return false;
+            }
             if (types != null)
             {
                 foreach (Type type in types)
@@ -395,8 +404,17 @@ namespace OBDATEC
                     if (type.BaseType == typeof(WebApplication))
                     {
                         // Only the first direct subclass decides, through its parameterless
-                        // constructor. A Component plugin is rejected.
-                        WebApplication app = Activator.CreateInstance(type) as WebApplication;
+                        // constructor. A Component plugin is rejected, and so is one that cannot
+                        // be created.
+                        WebApplication app;
+                        try
+                        {
+                            app = Activator.CreateInstance(type) as WebApplication;
+                        }
+                        catch
+                        {
+                            return false;
+                        }
                         return !app.Component;
                     }
                 }

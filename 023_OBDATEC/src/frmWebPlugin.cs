@@ -322,10 +322,19 @@ namespace OBDATEC
           {
             // An assembly loaded this way stays in the process until it exits, so each refresh or
             // domain switch can keep plugin files loaded.
-            Assembly asm = Assembly.LoadFile(DomainUtility.GetDomainPath(dom) + "\\WebApp\\" + file);
+            Assembly asm = null;
+            try
+            {
+              asm = Assembly.LoadFile(DomainUtility.GetDomainPath(dom) + "\\WebApp\\" + file);
+            }
+            catch
+            {
+              description = "Error in getting WebPlugin";
+              version = "Error";
+            }
 
             // Missing attributes are expected: indexing [0] on an empty attribute array throws and
-            // the placeholder text stays.
+            // the placeholder text stays (as does the error text of a file that is no assembly).
             try
             {
               description = ((AssemblyDescriptionAttribute)asm.GetCustomAttributes(typeof(AssemblyDescriptionAttribute), true)[0]).Description;
@@ -455,8 +464,9 @@ namespace OBDATEC
             vdirCfg.Save(frm.txtWebAppURL.Text, filename, url, frm.FullTypeAddress[i].ToString());
           }
         }
-        catch
+        catch (Exception ex)
         {
+          MessageBox.Show(this, ex.Message, "Registration error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
         finally
         {

@@ -372,8 +372,8 @@ namespace OBDATEC
 					this.Cursor = Cursors.Default;
 					this.wizardPage1.NextButton.Enabled = this.hasAnyChecked();
 					break;
-				// Installation runs synchronously on the UI thread. Exceptions are swallowed and
-				// _installed is still set, so a failed install also moves to "Finished" and is
+				// Installation runs synchronously on the UI thread. A failure is logged and shown,
+				// and _installed is still set, so a failed install also moves to "Finished" and is
 				// never retried.
 				case 3:
 					wizardPage1.Refresh();
@@ -385,8 +385,11 @@ namespace OBDATEC
 						{
 							installAll();
 						}
-						catch
-						{}
+						catch (Exception ex)
+						{
+							setDesc("Installation failed: " + ex.Message);
+							showError("Installation failed", ex.Message);
+						}
 						_installed = true;
 						this.Cursor = Cursors.Default;
 					}
