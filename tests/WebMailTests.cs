@@ -118,10 +118,13 @@ public class WebMailTests
 		{
 			m.Deliver("one");
 			m.Deliver("two");
+			m.Deliver("three");
+			m.Get("/email/fldrmng?cmd=add&folder=My%20Work");
+			m.Post("/email/list", "email_" + m.Ids("Inbox")[2] + "=on&destBox=My+Work&btnMoveOk=Move");
 			string page = m.Get("/email");
 			Assert.Contains("Welcome Bob", page);
-			Assert.Equal("2", Text(page, "unread"));
-			Assert.Contains("<a href=/email/list/?view=0&mailbox=Inbox>Inbox(2)</a>", page);
+			Assert.Equal("3", Text(page, "unread"));
+			Assert.Contains("<a href=\"/email/list/?view=0&mailbox=Inbox\">Inbox(2)</a> <a href=\"/email/list/?view=0&mailbox=My%20Work\">My Work(1)</a>", page);
 			Assert.Equal("10", Text(page, "limit"));
 			Assert.Equal("0.0%", Text(page, "used"));
 		}
@@ -165,8 +168,8 @@ public class WebMailTests
 			Assert.Equal("alice@remote.test", Text(page, "from"));
 			Assert.Equal("bob@example.com", Text(page, "to"));
 			Assert.Equal("with file", Text(page, "subject"));
-			Assert.Contains("<div id=\"body\"><p>Hello <b>Bob</b></p>", page);
-			Assert.Contains("<a href=/email/viewatt/*/data%20file.bin?id=" + ids[1] + "&file=data%20file.bin>data file.bin</a>", page);
+			Assert.Contains("<div id=\"body\"><iframe sandbox srcdoc=\"&lt;p&gt;Hello &lt;b&gt;Bob&lt;/b&gt;&lt;/p&gt;", page);
+			Assert.Contains("<a href=\"/email/viewatt/*/data%20file.bin?id=" + ids[1] + "&file=data%20file.bin\">data file.bin</a>", page);
 			Assert.Contains("Message 2 of 2", page);
 			Assert.Contains("<a class=\"true\" href=\"/email/show?id=" + ids[0] + "\">previous</a>", page);
 			Assert.Equal(new[] { ids[0] }, m.Ids("Inbox", "&view=0"));
@@ -180,8 +183,42 @@ public class WebMailTests
 	{
 		using (var m = new Mail())
 		{
-			m.Deliver("three lines", "Content-Type: text/plain\r\n\r\nline one\r\nline two\r\nline three");
-			Assert.Contains("<div id=\"body\">line one<br>line two<br>line three", m.Get("/email/show?id=" + m.Ids("Inbox")[0]));
+			m.Deliver("three lines", "Content-Type: text/plain\r\n\r\nline <b>one</b>\r\nline two\r\nline three");
+			Assert.Contains("<div id=\"body\"><iframe sandbox srcdoc=\"line &amp;lt;b&amp;gt;one&amp;lt;/b&amp;gt;&lt;br&gt;line two&lt;br&gt;line three", m.Get("/email/show?id=" + m.Ids("Inbox")[0]));
+		}
+	}
+
+	[Fact]
+	public void MarkupInTheAddressOrAnAttachmentNameShowsAsText()
+	{
+		using (var m = new Mail())
+		{
+			m.Deliver("tagged", WithAttachment.Replace("data file.bin", "<b>data</b>.bin"));
+			string show = m.Get("/email/show?id=" + m.Ids("Inbox")[0] + "&view=%3Cb%3E1%3C%2Fb%3E");
+			Assert.Contains("view=&lt;b&gt;1&lt;/b&gt;&mailbox=Inbox\">Back to Inbox", show);
+			Assert.Contains("\">&lt;b&gt;data&lt;/b&gt;.bin</a>", show);
+			string list = m.Get("/email/list?view=%3Cb%3E1%3C%2Fb%3E&mailbox=%3Cb%3EWork%3C%2Fb%3E");
+			Assert.Contains("<h1>&lt;b&gt;Work&lt;/b&gt;</h1>", list);
+			Assert.Contains("href=\"/email/list/?view=%3Cb%3E1%3C%2Fb%3E&mailbox=%3Cb%3EWork%3C%2Fb%3E&page=0&pagesize=15\">first</a>", list);
+			string compose = m.Get("/email/compose?to=a%3Cb%3E&subject=say+%22hi%22&body=%3Cb%3Ex%3C%2Fb%3E");
+			Assert.Contains("name=\"to\" size=\"60\" value=\"a&lt;b&gt;\"", compose);
+			Assert.Contains("value=\"say &quot;hi&quot;\"", compose);
+			Assert.Contains(">&lt;b&gt;x&lt;/b&gt;</textarea>", compose);
+		}
+	}
+
+	[Fact]
+	public void AnAttachmentIdNamesAFileOfTheTempFolderOnly()
+	{
+		using (var m = new Mail())
+		{
+			string outside = Path.Combine(m.T.DomainPath("example.com"), "notes.webatt");
+			File.WriteAllText(outside, "notes");
+			m.Post("/email/compose", "to=carol&subject=s&attid=..%2Fnotes&btndeattach.x=1");
+			Assert.True(File.Exists(outside));
+			Assert.Equal("carol@example.com", Text(m.Post("/email/compose", "to=carol&subject=s&richeditor%3Atext=x&attid=..%2Fnotes&attname=n.txt"), "sent"));
+			Assert.True(File.Exists(outside));
+			Assert.Null(m.Fetch("carol", "pw2").GetAttachment("n.txt"));
 		}
 	}
 

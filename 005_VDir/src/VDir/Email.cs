@@ -63,10 +63,10 @@ namespace VDir
             StringBuilder sb = new StringBuilder();
             if (unreadinfo.Count > 0)
             {
-                string temp = "<a href=/email/list/?view=0&mailbox={0}>{0}({1})</a> ";
+                string temp = "<a href=\"/email/list/?view=0&mailbox={0}\">{1}({2})</a> ";
                 for (int i = 0; i < da.Count; ++i)
                 {
-                    sb.Append(string.Format(temp, da.Keys[i], da.Values[i]));
+                    sb.Append(string.Format(temp, Web.txtEncode(da.Keys[i]), System.Net.WebUtility.HtmlEncode(da.Keys[i]), da.Values[i]));
                 }
             }
           

@@ -56,7 +56,7 @@ namespace VDir.Compose
                 if (File.Exists(path))
                 {
                     var["EMAIL_ATTACHMENT_ID"] = id;
-                    var["EMAIL_ATTACHMENT_FILENAME"] = info.Split(';')[1];
+                    var["EMAIL_ATTACHMENT_FILENAME", true] = info.Split(';')[1];
                     ClientSession.Remove("/email/attachinfo");
                 }
                 else
@@ -93,7 +93,7 @@ namespace VDir.Compose
                     {
                         var["EMAIL_ATTACHMENT_ID"] = "";
                         var["EMAIL_ATTACHMENT_FILENAME"] = "";
-                        File.Delete(DomainUtility.GetDomainTempPath(this.WebDomain) + "\\" + attid + ".webatt");
+                        File.Delete(DomainUtility.GetDomainTempPath(this.WebDomain) + "\\" + Path.GetFileName(attid) + ".webatt");
                         ClientSession.Remove("/email/attachinfo");
                     }
                     catch
@@ -106,7 +106,7 @@ namespace VDir.Compose
                 {
                     if (par.IsValid("attid") && par.IsValid("attname"))
                     {
-                        string srcFile = DomainUtility.GetDomainTempPath(this.WebDomain) + "\\" + par["attid"] + ".webatt";
+                        string srcFile = DomainUtility.GetDomainTempPath(this.WebDomain) + "\\" + Path.GetFileName(par["attid"]) + ".webatt";
                         sendMail(to, bc, bcc, subject, body, par["attname"], global::WB.Utility.HelperUtility.ReadFile(srcFile));
                         try
                         {
@@ -121,7 +121,7 @@ namespace VDir.Compose
                     if (sent != null && sent.Length > 0)
                     {
                         SetupSentListPage();
-                        var["EMAIL_SENT_LIST"] = String.Join(";<BR>", sent);
+                        var["EMAIL_SENT_LIST"] = String.Join(";<BR>", Array.ConvertAll(sent, System.Net.WebUtility.HtmlEncode));
                     }
                     else
                     {
@@ -294,8 +294,8 @@ namespace VDir.Compose
             MessageSystem email = new MessageSystem(UserID, Domain);
             byte[] bMsg = email.MailManager.ReadMessage(id);
             MimeParser mimeParser = new MimeParser(bMsg, EMimeContent.OnlyHtml);
-            var["EMAIL_EDITOR_SUBJECT"] = "Re:" + mimeParser.Subject.Replace("<", "&lt;").Replace(">", "&gt;");
-            var["EMAIL_EDITOR_TO"] = GetEmail(mimeParser.From);
+            var["EMAIL_EDITOR_SUBJECT", true] = "Re:" + mimeParser.Subject;
+            var["EMAIL_EDITOR_TO", true] = GetEmail(mimeParser.From);
             if (mimeParser.BodyHtml.Length > 0)
             {
                 var["EMAIL_EDITOR_TEXT"] = GetCorrectedBody(mimeParser.From, mimeParser.BodyHtml);
@@ -312,6 +312,7 @@ namespace VDir.Compose
             StringBuilder sb = new StringBuilder();
             string strFormat = "<div><b><i>{0}</b></i> wrote:<BLOCKQUOTE style=\"PADDING-LEFT: 5px; MARGIN-LEFT: 5px; BORDER-LEFT: #1010ff 2px solid\">{1}</BLOCKQUOTE></div>";
             sb.Append(string.Format(strFormat, from.Replace("<", "(").Replace(">", ")"), body));
+            sb.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
             sb.Replace("\"", "&quot;");
             sb.Replace("'", "&#39;");
             return sb.ToString();
@@ -361,11 +362,11 @@ namespace VDir.Compose
             if (ClientSession["/email/compose"] == null)
             {
 
-                var["EMAIL_EDITOR_TEXT"] = par.IsValid("body") ? par["body"] : "";
-                var["EMAIL_EDITOR_TO"] = par.IsValid("to") ? par["to"] : "";
-                var["EMAIL_EDITOR_BC"] = par.IsValid("bc") ? par["bc"] : "";
-                var["EMAIL_EDITOR_BCC"] = par.IsValid("bcc") ? par["bcc"] : "";
-                var["EMAIL_EDITOR_SUBJECT"] = par.IsValid("subject") ? par["subject"] : "";
+                var["EMAIL_EDITOR_TEXT", true] = par.IsValid("body") ? par["body"] : "";
+                var["EMAIL_EDITOR_TO", true] = par.IsValid("to") ? par["to"] : "";
+                var["EMAIL_EDITOR_BC", true] = par.IsValid("bc") ? par["bc"] : "";
+                var["EMAIL_EDITOR_BCC", true] = par.IsValid("bcc") ? par["bcc"] : "";
+                var["EMAIL_EDITOR_SUBJECT", true] = par.IsValid("subject") ? par["subject"] : "";
             }
             else
             {
@@ -382,11 +383,11 @@ namespace VDir.Compose
                 }
                 else
                 {
-                    var["EMAIL_EDITOR_TO"] = bodies[0];
-                    var["EMAIL_EDITOR_BC"] = bodies[1];
-                    var["EMAIL_EDITOR_BCC"] = bodies[2];
-                    var["EMAIL_EDITOR_SUBJECT"] = bodies[3];
-                    var["EMAIL_EDITOR_TEXT"] = bodies[4].Replace("\"", "&quot;").Replace("'", "&#39;");
+                    var["EMAIL_EDITOR_TO", true] = bodies[0];
+                    var["EMAIL_EDITOR_BC", true] = bodies[1];
+                    var["EMAIL_EDITOR_BCC", true] = bodies[2];
+                    var["EMAIL_EDITOR_SUBJECT", true] = bodies[3];
+                    var["EMAIL_EDITOR_TEXT", true] = bodies[4];
                 }
                 ClientSession.Remove("/email/compose");
             }

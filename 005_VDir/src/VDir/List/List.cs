@@ -113,8 +113,8 @@ namespace VDir.List{
             
             setPagingVars();
 
-            var["Email_Current_View"] = what;
-            var["Email_Current_Mailbox"] = mailbox;
+            var["Email_Current_View", true] = what;
+            var["Email_Current_Mailbox", true] = mailbox;
 
             if (msgs.Length > 0) {
                 List<Guid> msgIDs = new List<Guid>();
@@ -133,10 +133,10 @@ namespace VDir.List{
             String urlformat = "/" + WebRequest.VDir + "/list/?view={0}&mailbox={1}&page={2}&pagesize={3}";
             int pagesize = getRequestPage();
             pagesize = getRequestPageSize();
-            var["Email_Current_UrlPrev"] = string.Format(urlformat, what, mailbox, pd.Position - 1, pagesize);
-            var["Email_Current_UrlNext"] = string.Format(urlformat, what, mailbox, pd.Position + 1, pagesize);
-            var["Email_Current_UrlFirst"] = string.Format(urlformat, what, mailbox, 0, pagesize);
-            var["Email_Current_UrlLast"] = string.Format(urlformat, what, mailbox, pd.PageCount - 1, pagesize);
+            var["Email_Current_UrlPrev"] = string.Format(urlformat, Web.txtEncode(what), Web.txtEncode(mailbox), pd.Position - 1, pagesize);
+            var["Email_Current_UrlNext"] = string.Format(urlformat, Web.txtEncode(what), Web.txtEncode(mailbox), pd.Position + 1, pagesize);
+            var["Email_Current_UrlFirst"] = string.Format(urlformat, Web.txtEncode(what), Web.txtEncode(mailbox), 0, pagesize);
+            var["Email_Current_UrlLast"] = string.Format(urlformat, Web.txtEncode(what), Web.txtEncode(mailbox), pd.PageCount - 1, pagesize);
         }
 
         private void GetFolders() {

@@ -52,16 +52,16 @@ namespace VDir.Show {
             folders.Clear();
             folders.AddRange(fs);
             if (deleted) WebResponse.Redirect(String.Format("/email/list?view=1&mailbox={0}",
-                mailbox), false);
+                Web.txtEncode(mailbox)), false);
             else {
                 var.Register("Email_Folder_List");
-                var["Email_Current_Mailbox"] = mailbox == null ? "Inbox" : mailbox;
+                var["Email_Current_Mailbox", true] = mailbox == null ? "Inbox" : mailbox;
                 SetNavigationBar(new Guid(id));
                 SetEmailVariable(msgData, id);
                 if (par["view"] == null || par["view"].Length == 0)
                     var["Email_Current_View"] = "";
                 else
-                    var["Email_Current_View"] = par["view"];
+                    var["Email_Current_View", true] = par["view"];
                 List<String> foldersCopy = new List<string>();
                 foldersCopy.AddRange(folders.ToArray());
                 foldersCopy.Remove(var["Email_Current_Mailbox"].ToString());
@@ -103,15 +103,15 @@ namespace VDir.Show {
             else
                 content = msgParser.BodyText.Replace("cid:", "");
             if (!msgParser.IsBodyContentHTML)
-                content = content.Replace("\r\n", "<br>");
-            var["Email_Body"] = content;
+                content = System.Net.WebUtility.HtmlEncode(content).Replace("\r\n", "<br>");
+            var["Email_Body", true] = content;
 
             StringBuilder attachments = new StringBuilder();
 
             if (msgParser.MimeEntries != null) {
                 foreach (MimeEntry entry in msgParser.MimeEntries) {
                     if (entry.FileName != "")
-                        attachments.Append(String.Format(@"<a href=/email/viewatt/*/{1}?id={0}&file={1}>{2}</a>", id, Web.txtEncode(entry.FileName), entry.FileName)+"; ");
+                        attachments.Append(String.Format(@"<a href=""/email/viewatt/*/{1}?id={0}&file={1}"">{2}</a>", id, Web.txtEncode(entry.FileName), System.Net.WebUtility.HtmlEncode(entry.FileName))+"; ");
                 }
             }
             if (attachments.Length > 0)

@@ -37,17 +37,18 @@ namespace VDir.ViewAtt {
                     || tempFile.IndexOf(Path.DirectorySeparatorChar, tempRoot.Length) >= 0)
                     return;
                 if (!Directory.Exists(tempPath)) Directory.CreateDirectory(tempPath);
-                FileStream fs = File.Create(tempFile);
-                fs.Write(att, 0, att.Length);
-                fs.Close();
-                WebResponse.setStatus("200 OK");
-                WebResponse.addHeader(WebRequest.Version, "application/octet-stream", att.Length.ToString());
-                WebResponse.addHeader();
-                WebResponse.SendFile(fs.Name, 0, false);
-
                 try {
-                    Directory.Delete(tempPath, true);
-                } catch { }
+                    using (FileStream fs = File.Create(tempFile))
+                        fs.Write(att, 0, att.Length);
+                    WebResponse.setStatus("200 OK");
+                    WebResponse.addHeader(WebRequest.Version, "application/octet-stream", att.Length.ToString());
+                    WebResponse.addHeader();
+                    WebResponse.SendFile(tempFile, 0, false);
+                } finally {
+                    try {
+                        Directory.Delete(tempPath, true);
+                    } catch { }
+                }
             }
         }
     }
