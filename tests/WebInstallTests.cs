@@ -95,7 +95,6 @@ namespace VDir.Parts { public class Part : WebApplication { } public class Deepe
 			BuildShop(t);
 			string webApp = Path.Combine(t.DomainPath("example.com"), "WebApp");
 			File.WriteAllText(Path.Combine(webApp, "broken.dll"), "no assembly");
-			File.WriteAllText(Path.Combine(webApp, "native.dll"), "no assembly");
 			new VDirConfigurationFile("example.com").Save("broken", "broken.dll", "broken", "VDir.Home");
 			CustomPluginInstaller.InstallerFolder = t.Folder;
 			File.WriteAllText(Path.Combine(t.Folder, "lost.install"), "name=Lost\nmother=webserver.dll\nfile=lost.htm|WebHome\\lost.htm\n");
