@@ -5,7 +5,7 @@ namespace IMServer.DB
     /// <summary>
     /// Column names and types for the Colors table, which maps a userid to a color string.
     /// </summary>
-    public class UserColor_Offlines
+    public class TableSchema_Colors
     {
         public const string TABLE_NAME = "[Colors]";
 
