@@ -92,7 +92,7 @@ namespace VDir.Buddy
 
 					if(loopidx==0 && dnf.ContinueCount<buddies.Length)
 					{
-						string buddy = buddies[dnf.ContinueCount].ToString();
+						string buddy = buddies[dnf.ContinueCount];
 
 						var["BUDDY_USERID"] = buddy;
 						var["BUDDY_IGNORED"] = (Array.IndexOf(ignored,buddy)!=-1).ToString().ToLower();
