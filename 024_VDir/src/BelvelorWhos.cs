@@ -32,7 +32,7 @@ namespace VDir
             OnlineUserCollection ouc = theDomain.Onlines;
             // Rows are built once per request in list order; the template loop then indexes this
             // list directly.
-            for (int i = 0; i < (int)ouc.Count; i++)
+            for (int i = 0; i < ouc.Count; i++)
              {
                  // When the session's UserID is an IP address it is used as given; otherwise the
                  // account's UserID is taken from the session user.
