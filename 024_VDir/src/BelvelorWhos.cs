@@ -45,8 +45,7 @@ namespace VDir
 
         public override int Process()
         {
-            PageTemplateState entercode = dnf.Process();
-            switch (entercode)
+            switch (dnf.Process())
             {
                 case PageTemplateState.Continue:
                     int idx = dnf.LoopIndex;
