@@ -258,8 +258,7 @@ namespace VDir
 			{
 				// For an unknown url, ExecuteScalar returns null, the cast throws, and 0 is
 				// returned.
-				object obj = cmd.ExecuteScalar();
-				count = (int)obj;
+				count = (int)cmd.ExecuteScalar();
 			}
 			catch{}
 			return count;
