@@ -65,7 +65,7 @@ namespace Forum.DB
             base.SetParameter(ref comm, TABLE_FIELD_TYPE_NUMBER, thread.TotalPost);
             // The subject is bound as a fixed-size Char of 100 (TABLE_FIELD_SIZE_SUBJECT), so a
             // longer subject does not fit this parameter.
-            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, (object)thread.Subject);
+            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, thread.Subject);
 
             return base.ExeCommand(comm);
         }//eom
@@ -95,7 +95,7 @@ namespace Forum.DB
             string where = base.GetWhere(null, TABLE_FIELD_SUBJECT);
             OleDbCommand comm = base.GetSelect(TABLE_NAME, where,
                 TABLE_FIELD_SUBJECT);
-            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, (object)subject);
+            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, subject);
 
             return base.Exist(comm);
         }//eom
@@ -110,7 +110,7 @@ namespace Forum.DB
             string where = base.GetWhere(null, TABLE_FIELD_THREADID);
             //do delete
             OleDbCommand comm = base.GetDelete(TABLE_NAME, where);
-            base.SetParameter(ref comm, TABLE_FIELD_TYPE_NUMBER, (object)threadid);
+            base.SetParameter(ref comm, TABLE_FIELD_TYPE_NUMBER, threadid);
 
             return base.ExeCommand(comm);
         }//eom
@@ -129,7 +129,7 @@ namespace Forum.DB
             // tests the same column as TABLE_FIELD_SUBJECT.
             OleDbCommand comm = base.GetSelect(TABLE_NAME, "[subject]=?",
                 TABLE_FIELD_THREADID);
-            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, (object)subject);
+            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, subject);
 
             OleDbDataReader reader = comm.ExecuteReader();
             if (reader.Read())
@@ -155,7 +155,7 @@ namespace Forum.DB
             string where = base.GetWhere(null, TABLE_FIELD_SUBJECT);
             //do delete
             OleDbCommand comm = base.GetDelete(TABLE_NAME, where);
-            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, (object)subject);
+            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, subject);
             
 
             return base.ExeCommand(comm);
@@ -334,7 +334,7 @@ namespace Forum.DB
             base.SetParameter(ref comm, TABLE_FIELD_TYPE_DATE, thread.CreatedDate);
             base.SetParameter(ref comm, TABLE_FIELD_TYPE_DATE, thread.LastActivity);
             base.SetParameter(ref comm, TABLE_FIELD_TYPE_NUMBER, thread.TotalPost);
-            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, (object)thread.Subject);
+            base.SetParameter(ref comm, TABLE_FIELD_TYPE_TEXT, TABLE_FIELD_SIZE_SUBJECT, thread.Subject);
 
             // This binds the threadid for the WHERE clause.
             base.SetParameter(ref comm, TABLE_FIELD_TYPE_NUMBER, thread.ThreadID);
@@ -356,7 +356,7 @@ namespace Forum.DB
 
             OleDbCommand comm = base.GetSelect(TABLE_NAME, where,
                 TABLE_FIELD_VIEW);
-            base.SetParameter(ref comm, TABLE_FIELD_TYPE_NUMBER, (object)threadid);
+            base.SetParameter(ref comm, TABLE_FIELD_TYPE_NUMBER, threadid);
 
             OleDbDataReader reader = comm.ExecuteReader();
             if (reader.Read())
