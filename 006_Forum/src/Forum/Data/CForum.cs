@@ -62,8 +62,7 @@ namespace Forum.Data
 				status = status & ~ForumStatus.Freeze;
 			}
 
-			int flag = (int)status;
-			return flag;
+			return (int)status;
 		}
 
 		/// <summary>

@@ -273,9 +273,8 @@ public class List : WebApplication
 
     public override int Process()
     {
-        PageTemplateState dnfState = dnf.Process(); 
 		
-		switch (dnfState)
+		switch (dnf.Process())
 		{
 			case PageTemplateState.Continue: 
 
