@@ -37,8 +37,7 @@ namespace Forum.Data
         
 		/// <summary>
 		/// Packs sticky and freeze into the int stored in Flags. The value starts at 0, so the
-		/// clearing branches change nothing. IsFreezed and IsSticky test bits 1 and 2, so they
-		/// agree only while ForumStatus.Freeze is 1 and Stick is 2.
+		/// clearing branches change nothing.
 		/// </summary>
 		public static int GetForumStatus(bool sticky, bool freeze)
 		{
@@ -68,7 +67,7 @@ namespace Forum.Data
 		/// <summary>
 		/// Bit 1 means frozen and bit 2 means sticky, the same layout CMessage and CThread use.
 		/// </summary>
-		public bool IsFreezed{get{return (Flags & 1) > 0;}}
-		public bool IsSticky{get{return (Flags & 2) > 0;}}
+		public bool IsFreezed{get{return (Flags & (int)ForumStatus.Freeze) > 0;}}
+		public bool IsSticky{get{return (Flags & (int)ForumStatus.Stick) > 0;}}
 	}
 }

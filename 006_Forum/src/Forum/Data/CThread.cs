@@ -67,7 +67,7 @@ namespace Forum.Data
 		/// <summary>
 		/// Bit 1 means frozen and bit 2 means sticky, the same layout as CForum and CMessage.
 		/// </summary>
-		public bool IsFreezed{get{return (Flags & 1) > 0;}}
-		public bool IsSticky{get{return (Flags & 2) > 0;}}
+		public bool IsFreezed{get{return (Flags & (int)ForumStatus.Freeze) > 0;}}
+		public bool IsSticky{get{return (Flags & (int)ForumStatus.Stick) > 0;}}
 	}
 }
