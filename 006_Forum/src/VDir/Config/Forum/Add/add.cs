@@ -44,16 +44,16 @@ namespace VDir.Config.Forum.Add
 
 			// With no categories an empty string is returned, so the select list has no options.
 			if (cats.Length == 0) return "";
-			string[] vals = new string[cats.Length];
-			string[] vls  = new string[cats.Length];
+			string[] text = new string[cats.Length];
+			string[] value = new string[cats.Length];
 			for (int i=0; i<cats.Length; i++)
 			{
-				vals[i] = cats[i].Name;
-				vls[i]  = cats[i].CategoryID.ToString();
+				text[i] = cats[i].Name;
+				value[i] = cats[i].CategoryID.ToString();
 			}
 
 			// Option labels are names and values are IDs; -1 selects no default.
-			return HTMLCreator.CreateComboOptions(vals, vls, -1);
+			return HTMLCreator.CreateComboOptions(text, value, -1);
 		} // GetCategories
 
 		public string GetPermissions()
@@ -63,15 +63,15 @@ namespace VDir.Config.Forum.Add
 
 			// With no permissions an empty string is returned, so the select list has no options.
 			if (perms.Length == 0) return "";
-			string[] vals = new string[perms.Length];
-			string[] vls  = new string[perms.Length];
+			string[] text = new string[perms.Length];
+			string[] value = new string[perms.Length];
 			for (int i=0; i<perms.Length; i++)
 			{
-				vals[i] = perms[i].Name;
-				vls[i]  = perms[i].PermissionID.ToString();
+				text[i] = perms[i].Name;
+				value[i] = perms[i].PermissionID.ToString();
 			}
 
-			return HTMLCreator.CreateComboOptions(vals, vls, -1);
+			return HTMLCreator.CreateComboOptions(text, value, -1);
 		} // GetPermissions
 
 		

@@ -88,10 +88,10 @@ namespace VDir.Config.Permission.Action
 
 				case "delete":					
 					if (!par.IsValid("id")) break;
-                    var els = par["id"];
-					if (!HelperUtility.IsNumber(els)) break;
+                    var id = par["id"];
+					if (!HelperUtility.IsNumber(id)) break;
 					cfm = new CForumPermissionManager(Domain);
-					result = cfm.Delete(int.Parse(els));
+					result = cfm.Delete(int.Parse(id));
 					if (!result) err = "ERR14";
 					else err = "";
 					return result;
@@ -99,8 +99,8 @@ namespace VDir.Config.Permission.Action
 				
 				case "update":
 					if (!par.IsValid("id") || !par.IsValid("name") || !par.IsValid("desc")) break;
-					els = par["id"];
-					if (!HelperUtility.IsNumber(els)) break;
+					id = par["id"];
+					if (!HelperUtility.IsNumber(id)) break;
 					cfm = new CForumPermissionManager(Domain);
 					fp = GetPermission();
 					fp.PermissionID = int.Parse(par["id"]);
@@ -111,8 +111,8 @@ namespace VDir.Config.Permission.Action
 
 				case "copy":
 					if (!par.IsValid("id") || !par.IsValid("name") || !par.IsValid("desc")) break;
-					els = par["id"];
-					if (!HelperUtility.IsNumber(els)) break;
+					id = par["id"];
+					if (!HelperUtility.IsNumber(id)) break;
 					cfm = new CForumPermissionManager(Domain);
 
 					if (cfm.GetID(par["name"]) != -1) 
@@ -121,7 +121,7 @@ namespace VDir.Config.Permission.Action
 						return false;
 					}
 
-					fp = cfm.Read(int.Parse(els));
+					fp = cfm.Read(int.Parse(id));
 
 					if (fp == null) 
 					{

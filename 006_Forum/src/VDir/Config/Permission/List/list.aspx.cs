@@ -34,8 +34,8 @@ namespace VDir.Config.Permission.List
 			var = new TextVariables();
 			dnf = new PageTemplate("forum\\admin\\permission\\list.htm", var, this);
 			par = new WebParam(WebRequest);
-			CForumPermissionManager forumManager = new CForumPermissionManager(Domain);
-			pers = forumManager.GetPermissions();
+			CForumPermissionManager permissionManager = new CForumPermissionManager(Domain);
+			pers = permissionManager.GetPermissions();
 			
 			if (par.IsValid("errmsg"))
 				var["FORUM_LIST_ERROR"] = par["errmsg"];
