@@ -288,7 +288,7 @@ namespace VDir.Message.Show
 			for (int i = 0; i < msgs.Length; i++) 
 			{
 				Forum.Data.CMessage current = msgs[i];
-				Forum.Data.CMessage[] replies = GetAllRepsToFrom(current);
+				Forum.Data.CMessage[] replies = GetRepliesTo(current);
 				for (int j = 0; j < replies.Length; j++) 
 				{
 					Forum.Data.CMessage parent = GetMessage(replies[j].InReplyTo);
@@ -322,7 +322,7 @@ namespace VDir.Message.Show
 			return null;
 		}
 
-		private Forum.Data.CMessage[] GetAllRepsToFrom(Forum.Data.CMessage msg) 
+		private Forum.Data.CMessage[] GetRepliesTo(Forum.Data.CMessage msg) 
 		{
 			List<Forum.Data.CMessage> replies = new List<Forum.Data.CMessage>();
 			foreach (Forum.Data.CMessage message in this.msgs) 
