@@ -99,7 +99,7 @@ namespace VDir.Fill.Update
                                 else
                                     if (qa.Type == QAType.YesNo)
                                     {
-                                        YesNo(result, qm, qa);
+                                        GetErrorsOnYesNo(result, qm, qa);
                                     }
             }
             return result.ToArray();
@@ -115,7 +115,7 @@ namespace VDir.Fill.Update
             return string.Format("<li>{0}: {1}</li>", title, msg);
         }
 
-        private void YesNo(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
+        private void GetErrorsOnYesNo(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
         {
             QuestionYesNo qyn = qm.GetYesNo(qa.QuestionID);
             if (qyn.Obligatory)
