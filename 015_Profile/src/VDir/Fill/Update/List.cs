@@ -257,17 +257,17 @@ namespace VDir.Fill.Update
             }
         }
 
-        private void GetErrorsOnDateTime(List<string> result, ProfileQuestionManager qm, QuestionAnswer all)
+        private void GetErrorsOnDateTime(List<string> result, ProfileQuestionManager qm, QuestionAnswer qa)
         {
-            QuestionDateTime dt = qm.GetDateTime(all.QuestionID);
+            QuestionDateTime dt = qm.GetDateTime(qa.QuestionID);
             if (dt.Obligatory)
             {
-                if (all.Answer.Length == 0)
+                if (qa.Answer.Length == 0)
                 {
                     result.Add(getErrorDescription("Required", dt.Question));
                     return;
                 }
-                string[] parts = all.Answer.Split('/');
+                string[] parts = qa.Answer.Split('/');
                 if (parts.Length != 3 ||
                     !global::WB.Utility.HelperUtility.IsNumber(parts[0]) ||
                     !global::WB.Utility.HelperUtility.IsNumber(parts[1]) ||
@@ -291,9 +291,9 @@ namespace VDir.Fill.Update
             }
             else
             {
-                if (all.Answer.Length != 0)
+                if (qa.Answer.Length != 0)
                 {
-                    string[] parts = all.Answer.Split('/');
+                    string[] parts = qa.Answer.Split('/');
                     if (parts.Length != 3 ||
                         !global::WB.Utility.HelperUtility.IsNumber(parts[0]) ||
                         !global::WB.Utility.HelperUtility.IsNumber(parts[1]) ||
