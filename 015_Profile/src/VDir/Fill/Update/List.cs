@@ -129,19 +129,19 @@ namespace VDir.Fill.Update
 
         private void GetErrorsOnText(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
         {
-            QuestionText qyn = qm.GetText(qa.QuestionID);
-            if (qyn.Obligatory)
+            QuestionText qt = qm.GetText(qa.QuestionID);
+            if (qt.Obligatory)
             {
                 if (qa.Answer.Length == 0)
                 {
-                    lst.Add(getErrorDescription("Required", qyn.Question));
+                    lst.Add(getErrorDescription("Required", qt.Question));
                     return;
                 }
-                if (qyn.Obligatory && qa.Answer.Length > qyn.MaxLength || qa.Answer.Length < qyn.MinLength)
+                if (qt.Obligatory && qa.Answer.Length > qt.MaxLength || qa.Answer.Length < qt.MinLength)
                 {
                     lst.Add(getErrorDescription("Not a valid length"
-                                                , string.Format("Min:{0} Max:{1}", qyn.MinLength, qyn.MaxLength)
-                                                , qyn.Question));
+                                                , string.Format("Min:{0} Max:{1}", qt.MinLength, qt.MaxLength)
+                                                , qt.Question));
                     return;
                 }
             }
@@ -150,11 +150,11 @@ namespace VDir.Fill.Update
                 if (qa.Answer.Length != 0)
                 {
 
-                    if (qa.Answer.Length > qyn.MaxLength || qa.Answer.Length < qyn.MinLength)
+                    if (qa.Answer.Length > qt.MaxLength || qa.Answer.Length < qt.MinLength)
                     {
                         lst.Add(getErrorDescription("Not a valid length"
-                                                    , string.Format("Min:{0} Max:{1}", qyn.MinLength, qyn.MaxLength)
-                                                    , qyn.Question));
+                                                    , string.Format("Min:{0} Max:{1}", qt.MinLength, qt.MaxLength)
+                                                    , qt.Question));
                     }
                 }
             }
