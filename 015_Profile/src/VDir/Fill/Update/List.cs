@@ -179,25 +179,25 @@ namespace VDir.Fill.Update
 
         private void GetErrorsOnNumber(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
         {
-            QuestionNumber qo = qm.GetNumber(qa.QuestionID);
-            if (qo.Obligatory)
+            QuestionNumber qn = qm.GetNumber(qa.QuestionID);
+            if (qn.Obligatory)
             {
                 if (qa.Answer.Length == 0)
                 {
-                    lst.Add(getErrorDescription("Required", qo.Question));
+                    lst.Add(getErrorDescription("Required", qn.Question));
                     return;
                 }
 
                 if (!global::WB.Utility.HelperUtility.IsNumber(qa.Answer))
                 {
-                    lst.Add(getErrorDescription("Invalid type:", "Number only", qo.Question));
+                    lst.Add(getErrorDescription("Invalid type:", "Number only", qn.Question));
                     return;
                 }
-                if (int.Parse(qa.Answer) > qo.Maximum || int.Parse(qa.Answer) < qo.Minimum)
+                if (int.Parse(qa.Answer) > qn.Maximum || int.Parse(qa.Answer) < qn.Minimum)
                 {
                     lst.Add(getErrorDescription("Invalid range"
-                                                , string.Format("Min:{0} Max:{1}", qo.Minimum, qo.Maximum)
-                                                , qo.Question));
+                                                , string.Format("Min:{0} Max:{1}", qn.Minimum, qn.Maximum)
+                                                , qn.Question));
                     return;
                 }
             }
@@ -207,14 +207,14 @@ namespace VDir.Fill.Update
                 {
                     if (!global::WB.Utility.HelperUtility.IsNumber(qa.Answer))
                     {
-                        lst.Add(getErrorDescription("Invalid type:", "Number only", qo.Question));
+                        lst.Add(getErrorDescription("Invalid type:", "Number only", qn.Question));
                         return;
                     }
-                    if (int.Parse(qa.Answer) > qo.Maximum || int.Parse(qa.Answer) < qo.Minimum)
+                    if (int.Parse(qa.Answer) > qn.Maximum || int.Parse(qa.Answer) < qn.Minimum)
                     {
                         lst.Add(getErrorDescription("Invalid range"
-                                                    , string.Format("Min:{0} Max:{1}", qo.Minimum, qo.Maximum)
-                                                    , qo.Question));
+                                                    , string.Format("Min:{0} Max:{1}", qn.Minimum, qn.Maximum)
+                                                    , qn.Question));
                     }
                 }
             }
@@ -222,7 +222,7 @@ namespace VDir.Fill.Update
 
         private void GetErrorsOnList(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
         {
-            QuestionList qo = qm.GetList(qa.QuestionID);
+            QuestionList ql = qm.GetList(qa.QuestionID);
 
             if (qa.ItemID == -1 &&
                 qa.Answer == "")
@@ -231,27 +231,27 @@ namespace VDir.Fill.Update
                 bool hasValue = false;
                 for (int i = 0; i < names.Length; i++)
                 {
-                    if (names[i].StartsWith("question_listitem_" + qo.ID + "."))
+                    if (names[i].StartsWith("question_listitem_" + ql.ID + "."))
                     {
                         hasValue = true;
                         break;
                     }
                 }
 
-                if (qo.Obligatory && !hasValue)
+                if (ql.Obligatory && !hasValue)
                 {
-                    lst.Add("<li>Required: " + qo.Question + "</li>");
+                    lst.Add("<li>Required: " + ql.Question + "</li>");
                     return;
                 }
             }
             else
             {
-                qo = qm.GetList(qa.QuestionID);
-                if (qo.Obligatory)
+                ql = qm.GetList(qa.QuestionID);
+                if (ql.Obligatory)
                 {
                     if (qa.Answer.Length == 0)
                     {
-                        lst.Add("<li>Required: " + qo.Question + "</li>");
+                        lst.Add("<li>Required: " + ql.Question + "</li>");
                     }
                 }
             }
