@@ -398,10 +398,10 @@ namespace VDir.Management.Question.Action
                 ProfileError.RedirectErrorTo(this, "/management/question/list", "ERR3");
         }
 
-        private string getRedirect(string type)
+        private string getRedirect(string cmd)
         {
             string red = "/" + WebRequest.VDir + "/management/question/{0}";
-            if (type.ToLower() == "more")
+            if (cmd.ToLower() == "more")
                 red = String.Format(red, "add?type=" + _par["quesType"]);
             else
                 red = String.Format(red, "list?type=" + _par["quesType"]);
