@@ -234,8 +234,8 @@ namespace VDir.View
             QuestionObject q = new ProfileQuestionManager(Domain).GetObject(cq.QuestionID);
             _var["PROFILE_QUESTION"] = q.Question;
             _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-            ProfileAnswerManager amnager = new ProfileAnswerManager(Domain);
-            QuestionAnswer ans = amnager.Read(_userid, q.ID, q.Type);
+            ProfileAnswerManager manager = new ProfileAnswerManager(Domain);
+            QuestionAnswer ans = manager.Read(_userid, q.ID, q.Type);
             if (ans != null)
             {
                 _var["PROFILE_QUESTION_ASK", false] = GetAnswerObject(q, ans.Filename.ToString(), WebRequest.VDir);
@@ -250,8 +250,8 @@ namespace VDir.View
             QuestionDateTime q = new ProfileQuestionManager(Domain).GetDateTime(cq.QuestionID);
             _var["PROFILE_QUESTION"] = q.Question;
             _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-            ProfileAnswerManager amnager = new ProfileAnswerManager(Domain);
-            QuestionAnswer ans = amnager.Read(_userid, q.ID, q.Type);
+            ProfileAnswerManager manager = new ProfileAnswerManager(Domain);
+            QuestionAnswer ans = manager.Read(_userid, q.ID, q.Type);
             if (ans != null && ans.Answer.Length > 0)
             {
                 _var["PROFILE_QUESTION_ASK", false] = GetAnswerDateTime(q, System.Net.WebUtility.HtmlEncode(ans.Answer));
@@ -266,8 +266,8 @@ namespace VDir.View
             QuestionNumber q = new ProfileQuestionManager(Domain).GetNumber(cq.QuestionID);
             _var["PROFILE_QUESTION"] = q.Question;
             _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-            ProfileAnswerManager amnager = new ProfileAnswerManager(Domain);
-            QuestionAnswer ans = amnager.Read(_userid, q.ID, q.Type);
+            ProfileAnswerManager manager = new ProfileAnswerManager(Domain);
+            QuestionAnswer ans = manager.Read(_userid, q.ID, q.Type);
             if (ans != null && ans.Answer.Length > 0)
             {
                 _var["PROFILE_QUESTION_ASK", false] = GetAnswerNumber(q, System.Net.WebUtility.HtmlEncode(ans.Answer));
@@ -283,16 +283,16 @@ namespace VDir.View
             _var["PROFILE_QUESTION"] = q.Question;
             _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
 
-            ProfileAnswerManager amnager;
+            ProfileAnswerManager manager;
             QuestionAnswer ans;
             if (NeedsCombo(q))
             {
-                amnager = new ProfileAnswerManager(Domain);
-                ans = amnager.Read(_userid, q.ID, q.Type);
+                manager = new ProfileAnswerManager(Domain);
+                ans = manager.Read(_userid, q.ID, q.Type);
                 if (ans != null && ans.Answer != "-1")
                 {
                     if (global::WB.Utility.HelperUtility.IsNumber(ans.Answer) == false)
-                        amnager.Remove(ans.ID);
+                        manager.Remove(ans.ID);
                     else
                     {
                         _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCombo(q, int.Parse(ans.Answer));
@@ -302,8 +302,8 @@ namespace VDir.View
             }
             else
             {
-                amnager = new ProfileAnswerManager(Domain);
-                ans = amnager.Read(_userid, q.ID, q.Type);
+                manager = new ProfileAnswerManager(Domain);
+                ans = manager.Read(_userid, q.ID, q.Type);
                 if (ans != null && ans.Answer != "-1")
                 {
                     string answer = ans.Answer;
@@ -321,8 +321,8 @@ namespace VDir.View
             QuestionYesNo q = new ProfileQuestionManager(Domain).GetYesNo(cq.QuestionID);
             _var["PROFILE_QUESTION"] = q.Question;
             _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-            ProfileAnswerManager amnager = new ProfileAnswerManager(Domain);
-            QuestionAnswer ans = amnager.Read(_userid, q.ID, q.Type);
+            ProfileAnswerManager manager = new ProfileAnswerManager(Domain);
+            QuestionAnswer ans = manager.Read(_userid, q.ID, q.Type);
             if (ans != null && ans.Answer != "0")
             {
                 if (global::WB.Utility.HelperUtility.IsNumber(ans.Answer) == true)
@@ -340,8 +340,8 @@ namespace VDir.View
             QuestionText q = new ProfileQuestionManager(Domain).GetText(cq.QuestionID);
             _var["PROFILE_QUESTION"] = q.Question;
             _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-            ProfileAnswerManager amnager = new ProfileAnswerManager(Domain);
-            QuestionAnswer ans = amnager.Read(_userid, q.ID, q.Type);
+            ProfileAnswerManager manager = new ProfileAnswerManager(Domain);
+            QuestionAnswer ans = manager.Read(_userid, q.ID, q.Type);
             if (ans != null && ans.Answer.Length > 0)
             {
                 _var["PROFILE_QUESTION_ASK", false] = GetAnswerText(q, System.Net.WebUtility.HtmlEncode(ans.Answer) );

@@ -82,9 +82,9 @@ namespace VDir.Management.Question.List
                                 var["PROFILE_QUESTION_ID"] = ((QuestionBase)_ques[dnf.ContinueCount]).ID;
                                 var["PROFILE_QUESTION_TYPE"] = _type.ToString();
 
-                                bool registerEnalbe = (_type == QAType.List || _type == QAType.Text || _type == QAType.YesNo || _type == QAType.Number) && 
+                                bool registerEnable = (_type == QAType.List || _type == QAType.Text || _type == QAType.YesNo || _type == QAType.Number) && 
                                     !new ProfileSearchingManager(Domain).IsRegistered(((QuestionBase)_ques[dnf.ContinueCount]).ID, _type);
-                                var["PROFILE_QUESTION_SENDTO_FIND"] =  registerEnalbe.ToString().ToLower();
+                                var["PROFILE_QUESTION_SENDTO_FIND"] =  registerEnable.ToString().ToLower();
                             }
                             else
                                 dnf.EndTable();
