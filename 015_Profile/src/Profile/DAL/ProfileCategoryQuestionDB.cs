@@ -156,7 +156,7 @@ namespace Profile.DAL
 				while (r.Read())
 				{
 					// [type] is read as Int32 here, while [Answers] stores type as a byte.
-					cq = new Profile.DAL.Data.CategoryQuestion(catId, r.GetInt32(0), (Profile.DAL.QAType)r.GetInt32(1), (int)r.GetInt16(2));
+					cq = new Profile.DAL.Data.CategoryQuestion(catId, r.GetInt32(0), (Profile.DAL.QAType)r.GetInt32(1), r.GetInt16(2));
 					cq.ID = r.GetInt32(3);
 					all.Add(cq);
 				}

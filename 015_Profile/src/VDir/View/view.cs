@@ -86,7 +86,7 @@ namespace VDir.View
             {
                 if (i < itemList.Count)
                 {
-                    k = (string)itemList[i];
+                    k = itemList[i];
                     ch.Append("<tr>");
                     ch.Append("<td nowarp width=\"50%\">");
                     ch.Append(k);
