@@ -312,7 +312,6 @@ namespace Profile.DAL
 		/// </summary>
 		public Data.UserAnswer[] GetAnswersList()
 		{
-			Data.UserAnswer[] ret;
 			List<Data.UserAnswer> list = new List<Profile.DAL.Data.UserAnswer>();
 			string sql = "SELECT DISTINCT Answers.userid, Categories.name, Categories.description, Categories.id "
 				+ "FROM         ((Answers INNER JOIN Categories_Questions ON "
@@ -342,8 +341,7 @@ namespace Profile.DAL
 				if (r != null)
 					r.Close();
 			}
-			ret = list.ToArray();
-			return ret;
+			return list.ToArray();
 		}
 	}
 }

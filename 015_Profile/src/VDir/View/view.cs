@@ -306,8 +306,7 @@ namespace VDir.View
                 ans = manager.Read(_userid, q.ID, q.Type);
                 if (ans != null && ans.Answer != "-1")
                 {
-                    string answer = ans.Answer;
-                    string[] selecteds = answer.Split(';');
+                    string[] selecteds = ans.Answer.Split(';');
                     _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCheckedBox(q, selecteds);
                     ret = true;
                 }

@@ -143,15 +143,13 @@ namespace Profile.DAL.Manager
 
         public QuestionListItem GetItem(int index)
         {
-            QuestionListItem res = null;
             using (ProfileConnectionManager mgr = new ProfileConnectionManager(_domain))
             {
                 using (ProfileQuestionDB db = new ProfileQuestionDB(mgr))
                 {
                     if (!mgr.Open())
                         return null;
-                    res = db.GetItem(index);
-                    return res;
+                    return db.GetItem(index);
                 }
             }
         }

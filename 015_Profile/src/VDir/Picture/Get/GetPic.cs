@@ -19,12 +19,11 @@ namespace VDir.Picture.Get {
         int h = _par.GetInt("h");
         byte[] data = getImage(_par["id"],w,h);
         if (data != null) {
-          byte[] temp = data;
     			WebResponse.setStatus("200 OK");
-    			WebResponse.addHeader(WebRequest.Version, "image/jpeg", temp.Length.ToString());
+    			WebResponse.addHeader(WebRequest.Version, "image/jpeg", data.Length.ToString());
     			WebResponse.addHeader();
     			/* Write the file */ 
-    			WebResponse.Write(temp);    
+    			WebResponse.Write(data);    
         }
       }
     }
