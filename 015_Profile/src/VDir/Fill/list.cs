@@ -73,11 +73,11 @@ namespace VDir.Fill {
         text.Add(items[j].Item);
         ids.Add(items[j].ID.ToString());
       }
-      string text1 = string.Format("question_{0}_{1}", q.Type, q.ID);
+      string name = string.Format("question_{0}_{1}", q.Type, q.ID);
       return
         HTMLCreator.CreateCombo(
-          text1,
-          text1,
+          name,
+          name,
           "bbsdropdownbox",
           text.ToArray(),
           ids.ToArray()
@@ -98,11 +98,11 @@ namespace VDir.Fill {
         ids.Add(items[j].ID.ToString());
       }
       selected = ids.IndexOf(selected.ToString());
-      string text1 = string.Format("question_{0}_{1}", q.Type, q.ID);
+      string name = string.Format("question_{0}_{1}", q.Type, q.ID);
       return
         HTMLCreator.CreateCombo(
-          text1,
-          text1,
+          name,
+          name,
           "bbsdropdownbox",
           text.ToArray(),
           ids.ToArray(),
@@ -316,9 +316,9 @@ namespace VDir.Fill {
       QuestionObject q = new ProfileQuestionManager(Domain).GetObject(cq.QuestionID);
       _var["PROFILE_QUESTION"] = q.Question;
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-      string x = string.Format("question_{0}_{1}", q.Type, q.ID);
-      if (_par.Exist(x)) {
-        _var["PROFILE_QUESTION_ASK", false] = GetAnswerObject(q, Web.quotEncode(_par[x]), WebRequest.VDir);
+      string name = string.Format("question_{0}_{1}", q.Type, q.ID);
+      if (_par.Exist(name)) {
+        _var["PROFILE_QUESTION_ASK", false] = GetAnswerObject(q, Web.quotEncode(_par[name]), WebRequest.VDir);
       }
       else {
         ProfileAnswerManager am = new ProfileAnswerManager(Domain);
@@ -338,9 +338,9 @@ namespace VDir.Fill {
       QuestionDateTime q = new ProfileQuestionManager(Domain).GetDateTime(cq.QuestionID);
       _var["PROFILE_QUESTION"] = q.Question;
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-      string x = string.Format("question_{0}_{1}", q.Type, q.ID);
-      if (_par.Exist(x)) {
-        _var["PROFILE_QUESTION_ASK", false] = GetAnswerDateTime(q, Web.quotEncode(_par[x]));
+      string name = string.Format("question_{0}_{1}", q.Type, q.ID);
+      if (_par.Exist(name)) {
+        _var["PROFILE_QUESTION_ASK", false] = GetAnswerDateTime(q, Web.quotEncode(_par[name]));
       }
       else {
         ProfileAnswerManager am = new ProfileAnswerManager(Domain);
@@ -360,9 +360,9 @@ namespace VDir.Fill {
       QuestionNumber q = new ProfileQuestionManager(Domain).GetNumber(cq.QuestionID);
       _var["PROFILE_QUESTION"] = q.Question;
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-      string x = string.Format("question_{0}_{1}", q.Type, q.ID);
-      if (_par.Exist(x)) {
-        _var["PROFILE_QUESTION_ASK", false] = GetAnswerNumber(q, Web.quotEncode(_par[x]));
+      string name = string.Format("question_{0}_{1}", q.Type, q.ID);
+      if (_par.Exist(name)) {
+        _var["PROFILE_QUESTION_ASK", false] = GetAnswerNumber(q, Web.quotEncode(_par[name]));
       }
       else {
         ProfileAnswerManager am = new ProfileAnswerManager(Domain);
@@ -383,10 +383,10 @@ namespace VDir.Fill {
       _var["PROFILE_QUESTION"] = q.Question;
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
       if (NeedsCombo(q)) {
-        string x = string.Format("question_{0}_{1}", q.Type, q.ID);
-        bool selected = _par.Exist(x);
+        string name = string.Format("question_{0}_{1}", q.Type, q.ID);
+        bool selected = _par.Exist(name);
         if (selected) {
-          _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCombo(q,_par.GetInt(x));
+          _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCombo(q,_par.GetInt(name));
         }
         else {
           ProfileAnswerManager am = new ProfileAnswerManager(Domain); 
@@ -440,9 +440,9 @@ namespace VDir.Fill {
       QuestionYesNo q = new ProfileQuestionManager(Domain).GetYesNo(cq.QuestionID);
       _var["PROFILE_QUESTION"] = q.Question;
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-      string x = string.Format("question_{0}_{1}", q.Type, q.ID);
-      if (_par.Exist(x)) {
-        _var["PROFILE_QUESTION_ASK", false] = GetAnswerYesNo(q,_par.GetInt(x));
+      string name = string.Format("question_{0}_{1}", q.Type, q.ID);
+      if (_par.Exist(name)) {
+        _var["PROFILE_QUESTION_ASK", false] = GetAnswerYesNo(q,_par.GetInt(name));
       }
       else {
         ProfileAnswerManager am = new ProfileAnswerManager(Domain); 
@@ -467,9 +467,9 @@ namespace VDir.Fill {
       QuestionText q = new ProfileQuestionManager(Domain).GetText(cq.QuestionID);
       _var["PROFILE_QUESTION"] = q.Question;
       _var["PROFILE_QUESTION_TITLE"] = q.SubCategory;
-      string x = string.Format("question_{0}_{1}", q.Type, q.ID);
-      if (_par.Exist(x)) {
-        _var["PROFILE_QUESTION_ASK", false] = GetAnswerText(q,Web.quotEncode(_par[x]));
+      string name = string.Format("question_{0}_{1}", q.Type, q.ID);
+      if (_par.Exist(name)) {
+        _var["PROFILE_QUESTION_ASK", false] = GetAnswerText(q,Web.quotEncode(_par[name]));
       }
       else {
         ProfileAnswerManager am = new ProfileAnswerManager(Domain);
