@@ -36,8 +36,8 @@ namespace VDir.Picture.Get {
           MemoryStream ms = null;
           try {
             ms = new MemoryStream();
-            using (var Bitmap = new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(filename))))
-            using (var resizedBitmap = Bitmap.GetThumbnailImage(w, h, null, IntPtr.Zero))
+            using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(filename))))
+            using (var resizedBitmap = bitmap.GetThumbnailImage(w, h, null, IntPtr.Zero))
               resizedBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
             data = ms.ToArray();
           } catch {
