@@ -73,7 +73,7 @@ namespace Profile.DAL
 						// "a;b" against the stored answer "b;c" yields one result for "b".
 						string[] items = search.Split(';');
 						string[] collection = str.Split(';');
-						string[] arr = isAnyOf(items, collection);
+						string[] arr = itemsFoundIn(items, collection);
 						if (arr.Length > 0)
 						{
 							for (int i = 0; i < arr.Length; i++)
@@ -112,7 +112,7 @@ namespace Profile.DAL
 		/// Returns the entries of items found in collection, keeping their order and any
 		/// duplicates.
 		/// </summary>
-		private string[] isAnyOf(string[] items, string[] collection)
+		private string[] itemsFoundIn(string[] items, string[] collection)
 		{
 			List<string> ret = new List<string>();
 			for (int i = 0; i < items.Length; i++)

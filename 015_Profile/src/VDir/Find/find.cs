@@ -27,8 +27,8 @@ namespace VDir.Find {
         QAType qatype = Profile.Common.ParseQAType(items[1]);
         int id = int.Parse(items[2]);
         string value = _par["value"];
-        ProfileFindManager am = new ProfileFindManager(Domain);
-        _answers = am.Search(id, qatype, value);
+        ProfileFindManager fm = new ProfileFindManager(Domain);
+        _answers = fm.Search(id, qatype, value);
         _var["PROFILE_SEARCH_TITLE"] = new ProfileQuestionManager(Domain).GetQuestion(qatype,id).Question;
       }
       else {
