@@ -411,10 +411,10 @@ namespace VDir.Fill {
         for (int j = 0; j < names.Length; j++) {
           if (names[j].StartsWith("question_listitem_")) {
             string temp = names[j];
-            string st = temp.Split('_')[2].Split('.')[1];
+            string itemId = temp.Split('_')[2].Split('.')[1];
             int id = int.Parse(temp.Split('_')[2].Split('.')[0]);
             if (id == q.ID) {
-              selected.Add(st);
+              selected.Add(itemId);
             }
           }
         }
@@ -425,8 +425,8 @@ namespace VDir.Fill {
           ProfileAnswerManager am = new ProfileAnswerManager(Domain); 
           QuestionAnswer a = am.Read(UserID,q.ID,q.Type);
           if (a != null) {
-            string[] items1 = a.Answer.Split(';');
-            _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCheckedBox(q, items1);
+            string[] items = a.Answer.Split(';');
+            _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCheckedBox(q, items);
           }
           else {
             _var["PROFILE_QUESTION_ASK", false] = GetAnswerListAsCheckedBox(q);
