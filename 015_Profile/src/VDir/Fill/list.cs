@@ -410,9 +410,8 @@ namespace VDir.Fill {
         List<string> selected = new List<string>();
         for (int j = 0; j < names.Length; j++) {
           if (names[j].StartsWith("question_listitem_")) {
-            string temp = names[j];
-            string itemId = temp.Split('_')[2].Split('.')[1];
-            int id = int.Parse(temp.Split('_')[2].Split('.')[0]);
+            string itemId = names[j].Split('_')[2].Split('.')[1];
+            int id = int.Parse(names[j].Split('_')[2].Split('.')[0]);
             if (id == q.ID) {
               selected.Add(itemId);
             }
