@@ -142,13 +142,13 @@ namespace VDir.Management.Question.List
             return Array.IndexOf<string>(values, type.ToString());
         }
 
-        private string getTDFormatedRow(params object[] names)
+        private string getTDFormatedRow(params object[] values)
         {
             string pattern = "<td class=\"messagecellbody\">{0}</td>";
             StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < names.Length; i++)
+            for (int i = 0; i < values.Length; i++)
             {
-                sb.Append(string.Format(pattern, names[i].ToString()));
+                sb.Append(string.Format(pattern, values[i].ToString()));
             }
             return sb.ToString();
         }
