@@ -99,7 +99,7 @@ namespace VDir.Fill.Update
                                 else
                                     if (qa.Type == QAType.YesNo)
                                     {
-                                        YesNo(result, qm, qa);
+                                        GetErrorsOnYesNo(result, qm, qa);
                                     }
             }
             return result.ToArray();
@@ -115,7 +115,7 @@ namespace VDir.Fill.Update
             return string.Format("<li>{0}: {1}</li>", title, msg);
         }
 
-        private void YesNo(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
+        private void GetErrorsOnYesNo(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
         {
             QuestionYesNo qyn = qm.GetYesNo(qa.QuestionID);
             if (qyn.Obligatory)
@@ -129,19 +129,19 @@ namespace VDir.Fill.Update
 
         private void GetErrorsOnText(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
         {
-            QuestionText qyn = qm.GetText(qa.QuestionID);
-            if (qyn.Obligatory)
+            QuestionText qt = qm.GetText(qa.QuestionID);
+            if (qt.Obligatory)
             {
                 if (qa.Answer.Length == 0)
                 {
-                    lst.Add(getErrorDescription("Required", qyn.Question));
+                    lst.Add(getErrorDescription("Required", qt.Question));
                     return;
                 }
-                if (qyn.Obligatory && qa.Answer.Length > qyn.MaxLength || qa.Answer.Length < qyn.MinLength)
+                if (qt.Obligatory && qa.Answer.Length > qt.MaxLength || qa.Answer.Length < qt.MinLength)
                 {
                     lst.Add(getErrorDescription("Not a valid length"
-                                                , string.Format("Min:{0} Max:{1}", qyn.MinLength, qyn.MaxLength)
-                                                , qyn.Question));
+                                                , string.Format("Min:{0} Max:{1}", qt.MinLength, qt.MaxLength)
+                                                , qt.Question));
                     return;
                 }
             }
@@ -150,11 +150,11 @@ namespace VDir.Fill.Update
                 if (qa.Answer.Length != 0)
                 {
 
-                    if (qa.Answer.Length > qyn.MaxLength || qa.Answer.Length < qyn.MinLength)
+                    if (qa.Answer.Length > qt.MaxLength || qa.Answer.Length < qt.MinLength)
                     {
                         lst.Add(getErrorDescription("Not a valid length"
-                                                    , string.Format("Min:{0} Max:{1}", qyn.MinLength, qyn.MaxLength)
-                                                    , qyn.Question));
+                                                    , string.Format("Min:{0} Max:{1}", qt.MinLength, qt.MaxLength)
+                                                    , qt.Question));
                     }
                 }
             }
@@ -179,25 +179,25 @@ namespace VDir.Fill.Update
 
         private void GetErrorsOnNumber(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
         {
-            QuestionNumber qo = qm.GetNumber(qa.QuestionID);
-            if (qo.Obligatory)
+            QuestionNumber qn = qm.GetNumber(qa.QuestionID);
+            if (qn.Obligatory)
             {
                 if (qa.Answer.Length == 0)
                 {
-                    lst.Add(getErrorDescription("Required", qo.Question));
+                    lst.Add(getErrorDescription("Required", qn.Question));
                     return;
                 }
 
                 if (!global::WB.Utility.HelperUtility.IsNumber(qa.Answer))
                 {
-                    lst.Add(getErrorDescription("Invalid type:", "Number only", qo.Question));
+                    lst.Add(getErrorDescription("Invalid type:", "Number only", qn.Question));
                     return;
                 }
-                if (int.Parse(qa.Answer) > qo.Maximum || int.Parse(qa.Answer) < qo.Minimum)
+                if (int.Parse(qa.Answer) > qn.Maximum || int.Parse(qa.Answer) < qn.Minimum)
                 {
                     lst.Add(getErrorDescription("Invalid range"
-                                                , string.Format("Min:{0} Max:{1}", qo.Minimum, qo.Maximum)
-                                                , qo.Question));
+                                                , string.Format("Min:{0} Max:{1}", qn.Minimum, qn.Maximum)
+                                                , qn.Question));
                     return;
                 }
             }
@@ -207,14 +207,14 @@ namespace VDir.Fill.Update
                 {
                     if (!global::WB.Utility.HelperUtility.IsNumber(qa.Answer))
                     {
-                        lst.Add(getErrorDescription("Invalid type:", "Number only", qo.Question));
+                        lst.Add(getErrorDescription("Invalid type:", "Number only", qn.Question));
                         return;
                     }
-                    if (int.Parse(qa.Answer) > qo.Maximum || int.Parse(qa.Answer) < qo.Minimum)
+                    if (int.Parse(qa.Answer) > qn.Maximum || int.Parse(qa.Answer) < qn.Minimum)
                     {
                         lst.Add(getErrorDescription("Invalid range"
-                                                    , string.Format("Min:{0} Max:{1}", qo.Minimum, qo.Maximum)
-                                                    , qo.Question));
+                                                    , string.Format("Min:{0} Max:{1}", qn.Minimum, qn.Maximum)
+                                                    , qn.Question));
                     }
                 }
             }
@@ -222,7 +222,7 @@ namespace VDir.Fill.Update
 
         private void GetErrorsOnList(List<string> lst, ProfileQuestionManager qm, QuestionAnswer qa)
         {
-            QuestionList qo = qm.GetList(qa.QuestionID);
+            QuestionList ql = qm.GetList(qa.QuestionID);
 
             if (qa.ItemID == -1 &&
                 qa.Answer == "")
@@ -231,43 +231,43 @@ namespace VDir.Fill.Update
                 bool hasValue = false;
                 for (int i = 0; i < names.Length; i++)
                 {
-                    if (names[i].StartsWith("question_listitem_" + qo.ID + "."))
+                    if (names[i].StartsWith("question_listitem_" + ql.ID + "."))
                     {
                         hasValue = true;
                         break;
                     }
                 }
 
-                if (qo.Obligatory && !hasValue)
+                if (ql.Obligatory && !hasValue)
                 {
-                    lst.Add("<li>Required: " + qo.Question + "</li>");
+                    lst.Add("<li>Required: " + ql.Question + "</li>");
                     return;
                 }
             }
             else
             {
-                qo = qm.GetList(qa.QuestionID);
-                if (qo.Obligatory)
+                ql = qm.GetList(qa.QuestionID);
+                if (ql.Obligatory)
                 {
                     if (qa.Answer.Length == 0)
                     {
-                        lst.Add("<li>Required: " + qo.Question + "</li>");
+                        lst.Add("<li>Required: " + ql.Question + "</li>");
                     }
                 }
             }
         }
 
-        private void GetErrorsOnDateTime(List<string> result, ProfileQuestionManager qm, QuestionAnswer all)
+        private void GetErrorsOnDateTime(List<string> result, ProfileQuestionManager qm, QuestionAnswer qa)
         {
-            QuestionDateTime dt = qm.GetDateTime(all.QuestionID);
+            QuestionDateTime dt = qm.GetDateTime(qa.QuestionID);
             if (dt.Obligatory)
             {
-                if (all.Answer.Length == 0)
+                if (qa.Answer.Length == 0)
                 {
                     result.Add(getErrorDescription("Required", dt.Question));
                     return;
                 }
-                string[] parts = all.Answer.Split('/');
+                string[] parts = qa.Answer.Split('/');
                 if (parts.Length != 3 ||
                     !global::WB.Utility.HelperUtility.IsNumber(parts[0]) ||
                     !global::WB.Utility.HelperUtility.IsNumber(parts[1]) ||
@@ -291,9 +291,9 @@ namespace VDir.Fill.Update
             }
             else
             {
-                if (all.Answer.Length != 0)
+                if (qa.Answer.Length != 0)
                 {
-                    string[] parts = all.Answer.Split('/');
+                    string[] parts = qa.Answer.Split('/');
                     if (parts.Length != 3 ||
                         !global::WB.Utility.HelperUtility.IsNumber(parts[0]) ||
                         !global::WB.Utility.HelperUtility.IsNumber(parts[1]) ||

@@ -19,12 +19,11 @@ namespace VDir.Picture.Get {
         int h = _par.GetInt("h");
         byte[] data = getImage(_par["id"],w,h);
         if (data != null) {
-          byte[] temp = data;
     			WebResponse.setStatus("200 OK");
-    			WebResponse.addHeader(WebRequest.Version, "image/jpeg", temp.Length.ToString());
+    			WebResponse.addHeader(WebRequest.Version, "image/jpeg", data.Length.ToString());
     			WebResponse.addHeader();
     			/* Write the file */ 
-    			WebResponse.Write(temp);    
+    			WebResponse.Write(data);    
         }
       }
     }
@@ -37,8 +36,8 @@ namespace VDir.Picture.Get {
           MemoryStream ms = null;
           try {
             ms = new MemoryStream();
-            using (var Bitmap = new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(filename))))
-            using (var resizedBitmap = Bitmap.GetThumbnailImage(w, h, null, IntPtr.Zero))
+            using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(filename))))
+            using (var resizedBitmap = bitmap.GetThumbnailImage(w, h, null, IntPtr.Zero))
               resizedBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
             data = ms.ToArray();
           } catch {

@@ -82,9 +82,9 @@ namespace VDir.Management.Question.List
                                 var["PROFILE_QUESTION_ID"] = ((QuestionBase)_ques[dnf.ContinueCount]).ID;
                                 var["PROFILE_QUESTION_TYPE"] = _type.ToString();
 
-                                bool registerEnalbe = (_type == QAType.List || _type == QAType.Text || _type == QAType.YesNo || _type == QAType.Number) && 
+                                bool registerEnable = (_type == QAType.List || _type == QAType.Text || _type == QAType.YesNo || _type == QAType.Number) && 
                                     !new ProfileSearchingManager(Domain).IsRegistered(((QuestionBase)_ques[dnf.ContinueCount]).ID, _type);
-                                var["PROFILE_QUESTION_SENDTO_FIND"] =  registerEnalbe.ToString().ToLower();
+                                var["PROFILE_QUESTION_SENDTO_FIND"] =  registerEnable.ToString().ToLower();
                             }
                             else
                                 dnf.EndTable();
@@ -142,13 +142,13 @@ namespace VDir.Management.Question.List
             return Array.IndexOf<string>(values, type.ToString());
         }
 
-        private string getTDFormatedRow(params object[] names)
+        private string getTDFormatedRow(params object[] values)
         {
             string pattern = "<td class=\"messagecellbody\">{0}</td>";
             StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < names.Length; i++)
+            for (int i = 0; i < values.Length; i++)
             {
-                sb.Append(string.Format(pattern, names[i].ToString()));
+                sb.Append(string.Format(pattern, values[i].ToString()));
             }
             return sb.ToString();
         }
