@@ -75,11 +75,11 @@ namespace VDir.List{
 
             switch (what) {
                 case "0":
-                    MailMessage[] readed = system.MailManager.GetMails(MessageStatus.NotSeen
+                    MailMessage[] unreadFlagged = system.MailManager.GetMails(MessageStatus.NotSeen
                         | MessageStatus.Flagged, mailbox);
-                    MailMessage[] unReaded = system.MailManager.GetMails(MessageStatus.NotSeen, mailbox);
+                    MailMessage[] unread = system.MailManager.GetMails(MessageStatus.NotSeen, mailbox);
                     List<MailMessage> both = new List<MailMessage>();
-                    both.AddRange(readed); both.AddRange(unReaded);
+                    both.AddRange(unreadFlagged); both.AddRange(unread);
                     msgs = both.ToArray();
                     break;
 
@@ -88,13 +88,13 @@ namespace VDir.List{
                     break;
 
                 case "2":
-                    readed = system.MailManager.GetMails(MessageStatus.NotSeen
+                    unreadFlagged = system.MailManager.GetMails(MessageStatus.NotSeen
                         | MessageStatus.Flagged, mailbox);
-                    MailMessage[] unanswered = system.MailManager.GetMails(MessageStatus.SeenMask
+                    MailMessage[] readFlagged = system.MailManager.GetMails(MessageStatus.SeenMask
                         | MessageStatus.Flagged, mailbox);
-                    List<MailMessage> unansweredOnly = new List<MailMessage>();
-                    unansweredOnly.AddRange(readed); unansweredOnly.AddRange(unanswered);
-                    msgs = unansweredOnly.ToArray();
+                    List<MailMessage> flagged = new List<MailMessage>();
+                    flagged.AddRange(unreadFlagged); flagged.AddRange(readFlagged);
+                    msgs = flagged.ToArray();
                     break;
 
                 default:
@@ -298,19 +298,19 @@ namespace VDir.List{
         }
 
         private int getRequestPage() {
-            int pagesize;
+            int page;
 
             if (!par.IsValid("page")) {
-                pagesize = 0;
+                page = 0;
             } else {
-                String sSize = par["page"];
-                if (HelperUtility.IsNumber(sSize))
-                    pagesize = int.Parse(sSize);
+                String sPage = par["page"];
+                if (HelperUtility.IsNumber(sPage))
+                    page = int.Parse(sPage);
                 else
-                    pagesize = 0;
-                if (pagesize >= pd.PageCount || pagesize < 0) pagesize = 0;
+                    page = 0;
+                if (page >= pd.PageCount || page < 0) page = 0;
             }
-            return pagesize;
+            return page;
         }
     }
 }
