@@ -3,6 +3,7 @@ using System.Text;
 using System.Data.SqlTypes;
 using WB.Library;
 using WB.Library.Web;
+using WB.Utility;
 
 namespace VDir
 {
@@ -43,7 +44,7 @@ namespace VDir
             var["Email_User_FirstName"] = firstName;
             var["Email_Usedspace_Limit"] = (totalQuota/1024).ToString("D");
             double usedPart = (double)usedsize / totalQuota * 100;
-            var["Email_Usedspace_Percent"] = (usedPart).ToString("F1");
+            var["Email_Usedspace_Percent"] = usedPart.ToString("F1");
             string color;
             if (usedPart < 60)
                 color = "GREEN";
@@ -54,7 +55,7 @@ namespace VDir
             var["Email_Usedspace_Notification_Color"] = color;
             int totalUnread = 0;
 
-            global::WB.Utility.DictionaryAnalyzer<string, int> da = new global::WB.Utility.DictionaryAnalyzer<string, int>(unreadinfo);
+            DictionaryAnalyzer<string, int> da = new DictionaryAnalyzer<string, int>(unreadinfo);
 
             for (int i = 0; i < da.Count; ++i)
                 totalUnread += da.Values[i];
@@ -86,7 +87,7 @@ namespace VDir
             MessageSystem email = new MessageSystem(UserID, Domain);
 
             long quota = email.QuotaManager.GetMailboxSize();
-            global::WB.Library.Accounting accounting = new global::WB.Library.Accounting(Domain);
+            Accounting accounting = new Accounting(Domain);
             firstName = accounting.GetUser(UserID).FirstName;
             return quota;
 
@@ -117,7 +118,7 @@ namespace VDir
                         end = folders.Count;
                         if (dnf.ContinueCount < end)
                         {
-                            var["Email_Folder"] = folders[dnf.ContinueCount].ToString();
+                            var["Email_Folder"] = folders[dnf.ContinueCount];
                         }
                     }
                     if (dnf.ContinueCount == end)

@@ -107,7 +107,7 @@ namespace VDir.Compose
                     if (par.IsValid("attid") && par.IsValid("attname"))
                     {
                         string srcFile = DomainUtility.GetDomainTempPath(this.WebDomain) + "\\" + Path.GetFileName(par["attid"]) + ".webatt";
-                        sendMail(to, bc, bcc, subject, body, par["attname"], global::WB.Utility.HelperUtility.ReadFile(srcFile));
+                        sendMail(to, bc, bcc, subject, body, par["attname"], HelperUtility.ReadFile(srcFile));
                         try
                         {
                             File.Delete(srcFile);
@@ -345,7 +345,7 @@ namespace VDir.Compose
                     int loopIndex = dnf.LoopIndex;
                     if (loopIndex == 0 && dnf.ContinueCount < folders.Count)
                     {
-                        var["Email_Folder"] = folders[dnf.ContinueCount].ToString();
+                        var["Email_Folder"] = folders[dnf.ContinueCount];
                     }
                     if (dnf.ContinueCount == folders.Count)
                         dnf.EndTable();

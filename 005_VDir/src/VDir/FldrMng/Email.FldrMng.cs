@@ -189,7 +189,7 @@ namespace VDir.FldrMng
                     int loopIndex = dnf.LoopIndex;
                     if (loopIndex == 0 && dnf.ContinueCount < folders.Count)
                     {
-                        string folder = folders[dnf.ContinueCount].ToString();
+                        string folder = folders[dnf.ContinueCount];
                         var["Email_Folder"] = folder;
                         CFolderInfo info = GetFolderInfo(folder);
                         var["Email_All_Mails"] = info.Messages;

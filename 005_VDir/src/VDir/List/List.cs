@@ -157,7 +157,7 @@ namespace VDir.List{
                         case 0: //folder list
                             end = folders.Count;
                             if (dnf.ContinueCount < end) {
-                                var["Email_Folder"] = folders[dnf.ContinueCount].ToString();
+                                var["Email_Folder"] = folders[dnf.ContinueCount];
                             }
                             break;
 
@@ -177,7 +177,7 @@ namespace VDir.List{
                                     string subject = msg.Topic.Trim();
                                     var["Email_Subject", true] = (subject.Length == 0) ? "[None]" : subject;
                                     var["Email_Date"] = msg.Date.ToShortDateString();
-                                    var["Email_Size"] = (msg.Size / (decimal)1024).ToString("F1");
+                                    var["Email_Size"] = (msg.Size / 1024m).ToString("F1");
 
                                     MessageStatus status = msg.Status;
                                     var["Email_Read"] = ((status & MessageStatus.SeenMask) > 0) ? "TR_READ" : "TR_UNREAD";

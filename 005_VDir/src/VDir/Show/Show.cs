@@ -179,7 +179,7 @@ namespace VDir.Show {
                         case 0: //folder list
                             end = folders.Count;
                             if (dnf.ContinueCount < end) {
-                                var["Email_Folder"] = folders[dnf.ContinueCount].ToString();
+                                var["Email_Folder"] = folders[dnf.ContinueCount];
                             }
                             break;
                     }

@@ -24,7 +24,7 @@ namespace VDir.Upload {
                     WebMultiPartFormManager form = new WebMultiPartFormManager(WebRequest, true);
                     string path = DomainUtility.GetDomainTempPath(Domain);
                     for (int i = 0; i < form.Parts.Count; i++) {
-                        WebMultiPartFormPart part = (WebMultiPartFormPart)form.Parts[i];
+                        WebMultiPartFormPart part = form.Parts[i];
                         if (part.FileName != null && part.Data != null && part.Data.Length > 0) {
                             string filename = Guid.NewGuid().ToString();
                             HelperUtility.WriteFile(path + @"\" + filename + ".webatt", part.Data);
