@@ -112,8 +112,7 @@ namespace VDir
             switch (dnf.Process())
             {
                 case PageTemplateState.Continue:
-                    int loopIndex = dnf.LoopIndex;
-                    if (loopIndex == 0)
+                    if (dnf.LoopIndex == 0)
                     {
                         end = folders.Count;
                         if (dnf.ContinueCount < end)

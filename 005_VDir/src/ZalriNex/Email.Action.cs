@@ -64,7 +64,7 @@ namespace ZalriNex
         {
             string folderName = _par["destBox"];
             if(folderName == "Move to folder...")
-                return folderName = "";
+                return "";
             return folderName;
         }
     }

@@ -172,7 +172,6 @@ namespace VDir.Compose
                 MimeParser parser = new MimeParser(stream, false);
                 MailMessage eml = new MailMessage(parser);
                 eml.To = this.UserID + "@" + this.WebDomain;
-                string domain = eml.To.Split('@')[1];
 
                 MessageSystem email = new MessageSystem((this.UserID + "@" + this.WebDomain), this.Domain);
                 eml.Body = msgData;
@@ -342,8 +341,7 @@ namespace VDir.Compose
             switch (dnf.Process())
             {
                 case PageTemplateState.Continue:
-                    int loopIndex = dnf.LoopIndex;
-                    if (loopIndex == 0 && dnf.ContinueCount < folders.Count)
+                    if (dnf.LoopIndex == 0 && dnf.ContinueCount < folders.Count)
                     {
                         var["Email_Folder"] = folders[dnf.ContinueCount];
                     }

@@ -38,8 +38,7 @@ namespace VDir.FldrMng
             }
             var.Register("Email_Folder_List");
 
-            MessageSystem email;
-            email = new MessageSystem(UserID, Domain);
+            MessageSystem email = new MessageSystem(UserID, Domain);
             email.MakeSure();
 
             info = GetFoldersInfo();
@@ -186,8 +185,7 @@ namespace VDir.FldrMng
             {
                 case PageTemplateState.Continue:
 
-                    int loopIndex = dnf.LoopIndex;
-                    if (loopIndex == 0 && dnf.ContinueCount < folders.Count)
+                    if (dnf.LoopIndex == 0 && dnf.ContinueCount < folders.Count)
                     {
                         string folder = folders[dnf.ContinueCount];
                         var["Email_Folder"] = folder;

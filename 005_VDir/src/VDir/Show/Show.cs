@@ -172,8 +172,7 @@ namespace VDir.Show {
             if (!WebRequest.IsAuthenticatedOK) 
                 return -1;
             
-            PageTemplateState state = dnf.Process();
-            switch (state) {
+            switch (dnf.Process()) {
                 case PageTemplateState.Continue:
                     switch (dnf.LoopIndex) {
                         case 0: //folder list
