@@ -243,12 +243,12 @@ namespace VDir.Compose
         private void sendMail(string to, string bc, string bcc, string subject, string body, string attFileName, byte[] attFileData)
         {
             string[] recipents = GetRcpts(to);
-            string[] ben = GetRcpts(bc);
+            string[] ccs = GetRcpts(bc);
             string[] bces = GetRcpts(bcc);
 
             MimeConstructor constructor = new MimeConstructor();
             constructor.To = recipents;
-            constructor.Cc = ben;
+            constructor.Cc = ccs;
             constructor.BCc = bces;
             constructor.From = UserID + "@" + WebDomain;
             constructor.Subject = subject;
