@@ -45,7 +45,7 @@ namespace Account
 
     private bool HasKey(String key, String user)
     {
-      WB.Library.Accounting acc = new Accounting(domain);
+      Accounting acc = new Accounting(domain);
       return acc.HasKey(key, user);
     }
 

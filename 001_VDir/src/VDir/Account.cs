@@ -6,7 +6,7 @@ using Account;
 
 namespace VDir
 {
-  public class Account : WB.Library.Web.WebApplication
+  public class Account : WebApplication
   {
     private WebParam par;
 	  private TextVariables var;

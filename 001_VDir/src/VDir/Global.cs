@@ -1,12 +1,13 @@
 using System;
 using WB.Library;
+using WB.Library.Web;
 using WB.Utility;
 
 using Account;
 
 namespace VDir
 {
-  public class Global : WB.Library.Web.WebApplicationGlobal
+  public class Global : WebApplicationGlobal
   {
     public Global()
     { }
