@@ -40,7 +40,7 @@ namespace VDir.PW
 
       Accounting acc = new Accounting(base.Domain);
       UserAccount ua = acc.GetUser(WebRequest.UserID);
-      opt = opt = PluginSession["options"] as CAccountOption;
+      opt = PluginSession["options"] as CAccountOption;
       
       var["Account_UserID"] = ua.UserID;
 
