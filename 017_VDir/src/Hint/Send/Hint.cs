@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using WB.Library.Web;
 using WB.Library;
+using WB.Library.Mime;
 using WB.Library.Service;
 using WB.Utility;
 
@@ -100,7 +101,7 @@ namespace VDir.Hint.Send
 				"<br>" + 
 				"Password Recovery Agent";
 
-			WB.Library.Mime.MimeConstructor mime = new WB.Library.Mime.MimeConstructor();
+			MimeConstructor mime = new MimeConstructor();
 			mime.To = new string[]{usr.Email};
 			mime.From = "PasswordRecoveryAgent@" + this.Domain.ToLower();
 			mime.Subject = "Your request for password";
