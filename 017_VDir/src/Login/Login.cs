@@ -29,9 +29,7 @@ namespace VDir.Login
 		}
 		public override int Process()
 		{
-			Accounting acc = new Accounting(WebRequest.Session.Domain);
 			
-			int retval = 0;
 			// Get user input
 			WebParam param = new WebParam(WebRequest);
 			if(param["onsuccess"] != null && param["onsuccess"] != "[Session_Onsuccess]")
@@ -105,7 +103,7 @@ namespace VDir.Login
 					}
 				}
 			}
-			return retval;
+			return 0;
 		}
         /// <summary>
         /// Send error to browser.
