@@ -107,7 +107,7 @@ namespace VDir.Compose
                     if (par.IsValid("attid") && par.IsValid("attname"))
                     {
                         string srcFile = DomainUtility.GetDomainTempPath(this.WebDomain) + "\\" + Path.GetFileName(par["attid"]) + ".webatt";
-                        sendMail(to, bc, bcc, subject, body, par["attname"], global::WB.Utility.HelperUtility.ReadFile(srcFile));
+                        sendMail(to, bc, bcc, subject, body, par["attname"], HelperUtility.ReadFile(srcFile));
                         try
                         {
                             File.Delete(srcFile);
@@ -172,7 +172,6 @@ namespace VDir.Compose
                 MimeParser parser = new MimeParser(stream, false);
                 MailMessage eml = new MailMessage(parser);
                 eml.To = this.UserID + "@" + this.WebDomain;
-                string domain = eml.To.Split('@')[1];
 
                 MessageSystem email = new MessageSystem((this.UserID + "@" + this.WebDomain), this.Domain);
                 eml.Body = msgData;
@@ -244,12 +243,12 @@ namespace VDir.Compose
         private void sendMail(string to, string bc, string bcc, string subject, string body, string attFileName, byte[] attFileData)
         {
             string[] recipents = GetRcpts(to);
-            string[] ben = GetRcpts(bc);
+            string[] ccs = GetRcpts(bc);
             string[] bces = GetRcpts(bcc);
 
             MimeConstructor constructor = new MimeConstructor();
             constructor.To = recipents;
-            constructor.Cc = ben;
+            constructor.Cc = ccs;
             constructor.BCc = bces;
             constructor.From = UserID + "@" + WebDomain;
             constructor.Subject = subject;
@@ -342,10 +341,9 @@ namespace VDir.Compose
             switch (dnf.Process())
             {
                 case PageTemplateState.Continue:
-                    int loopIndex = dnf.LoopIndex;
-                    if (loopIndex == 0 && dnf.ContinueCount < folders.Count)
+                    if (dnf.LoopIndex == 0 && dnf.ContinueCount < folders.Count)
                     {
-                        var["Email_Folder"] = folders[dnf.ContinueCount].ToString();
+                        var["Email_Folder"] = folders[dnf.ContinueCount];
                     }
                     if (dnf.ContinueCount == folders.Count)
                         dnf.EndTable();

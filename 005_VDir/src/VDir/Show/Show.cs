@@ -172,14 +172,13 @@ namespace VDir.Show {
             if (!WebRequest.IsAuthenticatedOK) 
                 return -1;
             
-            PageTemplateState state = dnf.Process();
-            switch (state) {
+            switch (dnf.Process()) {
                 case PageTemplateState.Continue:
                     switch (dnf.LoopIndex) {
                         case 0: //folder list
                             end = folders.Count;
                             if (dnf.ContinueCount < end) {
-                                var["Email_Folder"] = folders[dnf.ContinueCount].ToString();
+                                var["Email_Folder"] = folders[dnf.ContinueCount];
                             }
                             break;
                     }
