@@ -287,7 +287,7 @@ namespace OBDATEC
 		public override MethodState OnRegister(string ip ,int port)
 		{
 			bool state = 
-				base.WB.Management.Module.CreateServer (ip ,port ,(WBPluginBase)this) ;
+				base.WB.Management.Module.CreateServer (ip ,port ,this) ;
 			if (state == true)
 			{
 				// Handlers are attached only after CreateServer succeeds. Calling OnRegister again
@@ -342,18 +342,16 @@ namespace OBDATEC
 			// Reads the config of the session's domain; the same name is used by install and
 			// uninstall.
 			global::WB.Library.MessageFile   f = new global::WB.Library.MessageFile (base.Session.Domain ,"smtpserver.wbmsg");
-			// The integer reads are cast to int, so a stored value outside the int range would not
-			// fit.
-			tmpOption.port = (int) f.GetInteger (global::WB.Library.OptionType.Service , "port");			
-			tmpOption.SessionTimeout = (int) f.GetInteger (global::WB.Library.OptionType.Service , "sesout");			
-			tmpOption.CommandTimeout = (int) f.GetInteger (global::WB.Library.OptionType.Service , "cmdout");			
+			tmpOption.port = f.GetInteger (global::WB.Library.OptionType.Service , "port");			
+			tmpOption.SessionTimeout = f.GetInteger (global::WB.Library.OptionType.Service , "sesout");			
+			tmpOption.CommandTimeout = f.GetInteger (global::WB.Library.OptionType.Service , "cmdout");			
 			tmpOption.AuthenticationNeed = f.GetBoolean (global::WB.Library.OptionType.Service , "auth");			
 			tmpOption.FullLog = f.GetBoolean (global::WB.Library.OptionType.Service , "full log");			
 			tmpOption.PostUserID = f.GetString (global::WB.Library.OptionType.Service , "postuser");			
 			tmpOption.PostPassword = f.GetString (global::WB.Library.OptionType.Service , "postpass");			
-			tmpOption.MaxMessageSize = (int) f.GetInteger (global::WB.Library.OptionType.Service , "maxmsgsize");									
-			tmpOption.MaxRcpt = (int)f.GetInteger (global::WB.Library.OptionType.Service , "maxrcpt");									
-			tmpOption.MaxBadCommand = (int)f.GetInteger (global::WB.Library.OptionType.Service , "maxbadcmd");
+			tmpOption.MaxMessageSize = f.GetInteger (global::WB.Library.OptionType.Service , "maxmsgsize");									
+			tmpOption.MaxRcpt = f.GetInteger (global::WB.Library.OptionType.Service , "maxrcpt");									
+			tmpOption.MaxBadCommand = f.GetInteger (global::WB.Library.OptionType.Service , "maxbadcmd");
 			// Unlike the Service options, this one is read from the Special section.
 			tmpOption.ValidateIncomingIP= f.GetBoolean (global::WB.Library.OptionType.Special , "valid incoming ip");			
 			return tmpOption;
