@@ -17,7 +17,7 @@ namespace MessageRelay
     /// </summary>
     public class RelayMail : IDisposable
     {
-        private System.Object _domain;
+        private string _domain;
         private WaitedMail _mail;
         private WB.Library.Service.WBPluginBase _plugin;
         private DateTime _startTime;
@@ -36,7 +36,7 @@ namespace MessageRelay
         {
             _wb = wb;
             _mail = msg;
-            _domain = (System.Object)dom;
+            _domain = dom;
             _plugin = plugin;
             _startTime = DateTime.Now;
             _relayMailDic = relayMailDic;
@@ -46,7 +46,7 @@ namespace MessageRelay
         {
             get
             {
-                return (string)_domain;
+                return _domain;
             }
         }
 
@@ -115,7 +115,7 @@ namespace MessageRelay
             th = new Thread(new ParameterizedThreadStart(MailRelay));
             th.IsBackground = true;
             th.Priority = ThreadPriority.Lowest;
-            th.Start((object)affecteds);
+            th.Start(affecteds);
           
                 
         }
@@ -186,7 +186,7 @@ namespace MessageRelay
         }
         private void MoveFileToProperFolder(bool hadError)
         {
-            string domainPath = DomainUtility.GetDomainPath((string)_domain);
+            string domainPath = DomainUtility.GetDomainPath(_domain);
             string retryFolder = domainPath + @"\Mailbox\Retry";
             if (hadError)
             {
@@ -264,7 +264,7 @@ namespace MessageRelay
                 sb.Append("\r\n");
                 sb.Append("\r\n");
                 sb.Append("Message Header:\r\n " + mp.Headers.Replace("<", "[").Replace(">", "]"));
-                bool bSent = ms.MailManager.PutMessageInMailBox("MessageDelivery@" + (string)_domain, "Undelivered Message", sb.ToString().Replace("\r\n", "<br>"));
+                bool bSent = ms.MailManager.PutMessageInMailBox("MessageDelivery@" + _domain, "Undelivered Message", sb.ToString().Replace("\r\n", "<br>"));
                 if (!bSent)
                     _wb.Audit.WriteError(_plugin, 5, "messageservice.library.dll", "Undelivery service: Error for " + fi.Name, "Could not send undelivery notification to " + mp.From);
             }
