@@ -122,8 +122,7 @@ namespace MessageRelay
         private string[] GetDNSOfSystem()
         {
             XmlMessageFile xf = new XmlMessageFile("WBMain.wbmsg");
-            string[] dns = new string[] { xf.GetString(OptionType.Server, "dns"), xf.GetString(OptionType.Server, "dns2")  };
-            return dns;
+            return new string[] { xf.GetString(OptionType.Server, "dns"), xf.GetString(OptionType.Server, "dns2")  };
         }
         private void MailRelay(System.Object affecteds)
         {
