@@ -24,7 +24,7 @@ namespace OBDATEC
 public class CMessageService : WBPluginBase, IMessageService
 {
   #region Global Variables
-  Thread smtpOutID;
+  Thread smtpOutThread;
   int _emptyTrashOlderThan = 10;
   Dictionary<String, RelayMail> _relayMailDictionary = new Dictionary<String, RelayMail>();
   SmtpServer.ISmtpEvents _smtpEvents = null;
@@ -211,11 +211,11 @@ public class CMessageService : WBPluginBase, IMessageService
       {
         #region Manage Send Rights
         global::WB.Library.MessageFile smtpSv = new MessageFile(e.Domain, "smtpserver.wbmsg");
-        string rightsFile = smtpSv.GetString(OptionType.Base, "smtp access send").Trim().ToUpper();
-        if (rightsFile != "")
+        string rightsKey = smtpSv.GetString(OptionType.Base, "smtp access send").Trim().ToUpper();
+        if (rightsKey != "")
         {
           global::WB.Library.Accounting _acc = new global::WB.Library.Accounting(e.Domain);
-          e.Allow = _acc.HasKey(rightsFile, e.Sender.Split('@')[0]);
+          e.Allow = _acc.HasKey(rightsKey, e.Sender.Split('@')[0]);
           return;
         }
         else
@@ -268,11 +268,11 @@ public class CMessageService : WBPluginBase, IMessageService
       {
         #region Manage Receive Rights
         global::WB.Library.MessageFile smtp = new MessageFile(e.Domain, "smtpserver.wbmsg");
-        string rightsFile = smtp.GetString(OptionType.Base, "smtp access rcv").Trim().ToUpper();
-        if (rightsFile != "")
+        string rightsKey = smtp.GetString(OptionType.Base, "smtp access rcv").Trim().ToUpper();
+        if (rightsKey != "")
         {
           global::WB.Library.Accounting _acc = new global::WB.Library.Accounting(e.Domain);
-          e.Allow = _acc.HasKey(rightsFile, e.RCPT.Split('@')[0]);
+          e.Allow = _acc.HasKey(rightsKey, e.RCPT.Split('@')[0]);
         }
         else
         {
@@ -406,9 +406,9 @@ public class CMessageService : WBPluginBase, IMessageService
       _emptyTrash = new EventHandler(EmptyTrashFolder);
       WB.Management.Reminder.RegisterReminder(_emptyTrash, 1440 * 60, false, true);
       ThreadStart smtpoutStart = new ThreadStart(MainLoop);
-      smtpOutID = new Thread(smtpoutStart);
-      smtpOutID.IsBackground = true;
-      smtpOutID.Start();
+      smtpOutThread = new Thread(smtpoutStart);
+      smtpOutThread.IsBackground = true;
+      smtpOutThread.Start();
       return MethodState.Success;
     }
     catch { return MethodState.Failure; }
@@ -426,7 +426,7 @@ public class CMessageService : WBPluginBase, IMessageService
         _emptyTrash = null;
         WB.Management.Module.UnregisterPluginEvent(this);
       }
-      smtpOutID.Abort();
+      smtpOutThread.Abort();
       return MethodState.Success;
     }
     catch { return MethodState.Failure; }
@@ -762,8 +762,8 @@ public class CMessageService : WBPluginBase, IMessageService
       DomainCollection dcol = WB.Management.Domain.AllDomains as DomainCollection;
       ArrayList alFiles = new ArrayList();
       string domainPath = DomainUtility.GetDomainPath(Session.Domain);
-      string smtpo = domainPath + @"\Mailbox\SmtpOut";
-      return Directory.GetFiles(smtpo, "*.msg");
+      string smtpOutFolder = domainPath + @"\Mailbox\SmtpOut";
+      return Directory.GetFiles(smtpOutFolder, "*.msg");
     }
     catch
     {
