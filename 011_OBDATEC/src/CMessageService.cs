@@ -405,8 +405,7 @@ public class CMessageService : WBPluginBase, IMessageService
       WB.Management.Module.RegisterPluginEvent(this);
       _emptyTrash = new EventHandler(EmptyTrashFolder);
       WB.Management.Reminder.RegisterReminder(_emptyTrash, 1440 * 60, false, true);
-      ThreadStart smtpoutStart = new ThreadStart(MainLoop);
-      smtpOutThread = new Thread(smtpoutStart);
+      smtpOutThread = new Thread(new ThreadStart(MainLoop));
       smtpOutThread.IsBackground = true;
       smtpOutThread.Start();
       return MethodState.Success;
@@ -745,8 +744,7 @@ public class CMessageService : WBPluginBase, IMessageService
   #region Misc
   private string GetEmail(string str)
   {
-    global::WB.Library.Mime.EAddress ea = new global::WB.Library.Mime.EAddress(str);
-    return ea.Email;
+    return new global::WB.Library.Mime.EAddress(str).Email;
   }
   private string GetStrings(string[] strs)
   {
