@@ -153,9 +153,6 @@ public class CMessageService : WBPluginBase, IMessageService
         }
       }
 
-      global::WB.Library.Accounting acc = new global::WB.Library.Accounting(domain);
-      global::WB.Library.MessageFile msgFile = new MessageFile(domain, "SmtpServer.wbmsg");
-
       string userFolders = global::WB.Library.MessageSystem.GetMailFolder(recipient, domain);
 
       if (!File.Exists(userFolders + "\\" + "Msgs.mdb"))
@@ -757,8 +754,6 @@ public class CMessageService : WBPluginBase, IMessageService
   {
     try
     {
-      DomainCollection dcol = WB.Management.Domain.AllDomains as DomainCollection;
-      ArrayList alFiles = new ArrayList();
       string domainPath = DomainUtility.GetDomainPath(Session.Domain);
       string smtpOutFolder = domainPath + @"\Mailbox\SmtpOut";
       return Directory.GetFiles(smtpOutFolder, "*.msg");
