@@ -107,9 +107,9 @@ public class CMessageService : WBPluginBase, IMessageService
       case "EHLO":
         #region IP
         string[] hostIPs = global::WB.Utility.IpRangeChecker.Filter(rejectionList, global::WB.Utility.IpRangeChecker.IPType.IP);
-        global::WB.Utility.IpRangeChecker icrejection = new global::WB.Utility.IpRangeChecker();
-        icrejection.Add(hostIPs);
-        if (icrejection.IsInList(serverChannel.ClientIP))
+        global::WB.Utility.IpRangeChecker rejectedIPs = new global::WB.Utility.IpRangeChecker();
+        rejectedIPs.Add(hostIPs);
+        if (rejectedIPs.IsInList(serverChannel.ClientIP))
         {
           e.Cancel = true;
         }
