@@ -54,10 +54,10 @@ namespace OBDATEC.EmailValidator
                     lstKeys.Add(keyx);
                 }
 
-                bool rec = acnt.SwitchUser(newUser.UserID, cls, paied, false, true); //Paid credit must come first!!!!
-                bool rec2 = acnt.SwitchUser(newUser.UserID, cls, free, true, true);
-                bool rec3 = acnt.AddKey(newUser.UserID, lstKeys.ToArray());
-                if (!(rec && rec2 && rec3))
+                bool paidSwitched = acnt.SwitchUser(newUser.UserID, cls, paied, false, true); //Paid credit must come first!!!!
+                bool freeSwitched = acnt.SwitchUser(newUser.UserID, cls, free, true, true);
+                bool keysAdded = acnt.AddKey(newUser.UserID, lstKeys.ToArray());
+                if (!(paidSwitched && freeSwitched && keysAdded))
                     return false;
 
                 acnts.DeleteUserID(newUser.UserID);
