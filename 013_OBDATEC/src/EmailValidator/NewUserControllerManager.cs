@@ -49,9 +49,7 @@ namespace OBDATEC.EmailValidator
 
                 for (int i = 0; i < tblKeys.Rows.Count; i++)
                 {
-                    String keyx = tblKeys.Rows[i]["key"].ToString();         
-
-                    lstKeys.Add(keyx);
+                    lstKeys.Add(tblKeys.Rows[i]["key"].ToString());
                 }
 
                 bool paidSwitched = acnt.SwitchUser(newUser.UserID, cls, paied, false, true); //Paid credit must come first!!!!

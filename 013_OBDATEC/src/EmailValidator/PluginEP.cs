@@ -228,7 +228,6 @@ namespace OBDATEC.EmailValidator
                         if( parser.BCc == null || parser.BCc.Length == 0)
                         {
                             //we got one
-                            EAddress addr = new EAddress(parser.From);
                             String sId = parser.Subject.Substring( idx + INSUBJECT.Length).Trim();
                             NewUserControllerManager manager = new NewUserControllerManager(sId, this.Session.Domain);
                             String userId = manager.GetUserID();
