@@ -49,15 +49,13 @@ namespace OBDATEC.EmailValidator
 
                 for (int i = 0; i < tblKeys.Rows.Count; i++)
                 {
-                    String keyx = tblKeys.Rows[i]["key"].ToString();         
-
-                    lstKeys.Add(keyx);
+                    lstKeys.Add(tblKeys.Rows[i]["key"].ToString());
                 }
 
-                bool rec = acnt.SwitchUser(newUser.UserID, cls, paied, false, true); //Paid credit must come first!!!!
-                bool rec2 = acnt.SwitchUser(newUser.UserID, cls, free, true, true);
-                bool rec3 = acnt.AddKey(newUser.UserID, lstKeys.ToArray());
-                if (!(rec && rec2 && rec3))
+                bool paidSwitched = acnt.SwitchUser(newUser.UserID, cls, paied, false, true); //Paid credit must come first!!!!
+                bool freeSwitched = acnt.SwitchUser(newUser.UserID, cls, free, true, true);
+                bool keysAdded = acnt.AddKey(newUser.UserID, lstKeys.ToArray());
+                if (!(paidSwitched && freeSwitched && keysAdded))
                     return false;
 
                 acnts.DeleteUserID(newUser.UserID);
