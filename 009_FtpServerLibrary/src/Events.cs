@@ -93,8 +93,7 @@ namespace FtpServer.Library
 		public string Path;
 		public string VDir;
 		/// <summary>
-		/// The shown code gives no meaning to its values; they pass through unchanged from the
-		/// constructor.
+		/// The folder's rights (EHomeFlag bits); they pass through unchanged from the constructor.
 		/// </summary>
 		public int Access;
 
