@@ -278,7 +278,7 @@ namespace FTPServer
 						
 						try
 						{
-							if (qManag.xstUserID(e.User))
+							if (qManag.ExistUserID(e.User))
 							{
 								// The stored value is scaled by 1024, e.g. 500 becomes 512000.
 								handler.Quota	= qManag.GetUserSize(e.User) * 1024;

@@ -20,7 +20,7 @@ namespace FTPServer.Quota
 		}
 
 		/// <summary>Whether the user has a quota of his own.</summary>
-		public bool xstUserID(string user)
+		public bool ExistUserID(string user)
 		{
 			if (!Open())
 				return false;
@@ -136,7 +136,7 @@ namespace FTPServer.Quota
 		}
 
 		/// <summary>Deletes the quota row of the id.</summary>
-		public bool xdtKeysQuota(int id)
+		public bool DeleteKeysQuota(int id)
 		{
 			if (!Open())
 				return false;

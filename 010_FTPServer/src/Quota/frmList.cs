@@ -315,7 +315,7 @@ namespace FTPServer.Quota
 			if (this.lvKey.SelectedItems.Count > 0)
 			{
 				// Removes the row from the store first, then from the list.
-				qm.xdtKeysQuota(int.Parse(this.lvKey.SelectedItems[0].Tag.ToString()));
+				qm.DeleteKeysQuota(int.Parse(this.lvKey.SelectedItems[0].Tag.ToString()));
 				this.lvKey.Items.Remove( lvKey.SelectedItems[0]);
 			}
 		}
