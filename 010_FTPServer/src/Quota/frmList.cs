@@ -69,7 +69,7 @@ namespace FTPServer.Quota
 			this.tvUsers.Name = "tvUsers";
 			this.tvUsers.Size = new System.Drawing.Size(200, 488);
 			this.tvUsers.TabIndex = 1;
-			this.tvUsers.BeforeSelect += new System.Windows.Forms.TreeViewCancelEventHandler(this.ondrUsers_Tree);
+			this.tvUsers.BeforeSelect += new System.Windows.Forms.TreeViewCancelEventHandler(this.tvUsers_BeforeSelect);
 			// 
 			// lvKey
 			// 
@@ -165,7 +165,7 @@ namespace FTPServer.Quota
 		}
 		#endregion
 		#region Tree
-		private void DrTree()
+		private void DrawTree()
 		{
 			tvUsers.BeginUpdate();
 
@@ -204,7 +204,7 @@ namespace FTPServer.Quota
 		/// Adds one list row: key text, description, and quota with a " M" suffix. The row id goes
 		/// in Tag, and Edit and Delete read it back from there.
 		/// </summary>
-		private void DrQ(System.Data.DataRow p_r)
+		private void DrawQuota(System.Data.DataRow p_r)
 		{
 			var _item		= new ListViewItem(p_r["key"].ToString(),(int)ImageList.AC_GROUP);
 
@@ -226,7 +226,7 @@ namespace FTPServer.Quota
 		/// Ignores the root node, and nodes whose parent is not first among its siblings; otherwise
 		/// reloads every default key quota.
 		/// </summary>
-		private void ondrUsers_Tree(object sender,TreeViewCancelEventArgs e)
+		private void tvUsers_BeforeSelect(object sender,TreeViewCancelEventArgs e)
 		{
 			// When not clicked the root node
 			if (e.Node.Parent == null)
@@ -243,13 +243,13 @@ namespace FTPServer.Quota
 			lvKey.Items.Clear();
             foreach (System.Data.DataRowView dr in qm.KeysQuotaDefault.DefaultView)
             {
-                DrQ(dr.Row);
+                DrawQuota(dr.Row);
             }
 		}
 		#endregion
 		private void frmList_Load(object sender,System.EventArgs e)
 		{
-			DrTree();
+			DrawTree();
 		}
 		private void onbAdd_Click(object sender,System.EventArgs e)
 		{
@@ -281,7 +281,7 @@ namespace FTPServer.Quota
 			frm.Dispose();
 
 			// Refreshes the list by replaying a selection of the Users node.
-			ondrUsers_Tree(null,new TreeViewCancelEventArgs(tvUsers.Nodes[0].Nodes[0],false, TreeViewAction.ByMouse));
+			tvUsers_BeforeSelect(null,new TreeViewCancelEventArgs(tvUsers.Nodes[0].Nodes[0],false, TreeViewAction.ByMouse));
 		}
 		private void onbEdit_Click(object sender,System.EventArgs e)
 		{
@@ -295,7 +295,7 @@ namespace FTPServer.Quota
 				list.Add("id",this.lvKey.Items[i].Tag);
 				list.Add("key",this.lvKey.Items[i].Text);
 				
-				// Strips the two-character " M" suffix DrQ appends, e.g. "250 M" gives 250.
+				// Strips the two-character " M" suffix DrawQuota appends, e.g. "250 M" gives 250.
 				_size				= int.Parse(this.lvKey.Items[i].SubItems[2].Text.Substring(0,this.lvKey.Items[i].SubItems[2].Text.Length - 2));
 
 				list.Add("quota",_size);
@@ -307,7 +307,7 @@ namespace FTPServer.Quota
 				mf.ShowDialog();
 				mf.Dispose();
 
-				ondrUsers_Tree(null,new TreeViewCancelEventArgs(tvUsers.Nodes[0].Nodes[0],false, TreeViewAction.ByMouse));
+				tvUsers_BeforeSelect(null,new TreeViewCancelEventArgs(tvUsers.Nodes[0].Nodes[0],false, TreeViewAction.ByMouse));
 			}
 		}
 		private void onbDel_Click(object sender,System.EventArgs e)
