@@ -247,31 +247,31 @@ namespace FTPServer
 			if (!sizes.ContainsKey(e.User))
 			{
 				//create a user session
-				var handler	= new CQuotaSession();
+				var userSession	= new CQuotaSession();
 
-                lock (handler)
+                lock (userSession)
 				{
-                    handler.First = true;
-                    handler.Connections = 1;
+                    userSession.First = true;
+                    userSession.Connections = 1;
 
 
 					//get the user key
 					if (HasMasterKey(e.User, e.Domain))
 					{
 						// Master-key holders are never limited and get no quota or size lookup.
-						handler.IsLimited = false;	
+						userSession.IsLimited = false;	
 					}
 					else
 					{
-						handler.IsLimited	= WB.Management.User.HasKey (e.User, e.Domain, this.LimKey, CheckUserKey.CHK_ANYKEY );
+						userSession.IsLimited	= WB.Management.User.HasKey (e.User, e.Domain, this.LimKey, CheckUserKey.CHK_ANYKEY );
 					}
 
 					if (!sizes.ContainsKey(e.User))
 					{
-						sizes.Add(e.User,handler);
+						sizes.Add(e.User,userSession);
 					}
 
-					if (handler.IsLimited)
+					if (userSession.IsLimited)
 					{
 						//Get the quota value
 						CQuotaManager			qManag	= new CQuotaManager(Session.Domain);
@@ -281,7 +281,7 @@ namespace FTPServer
 							if (qManag.ExistUserID(e.User))
 							{
 								// The stored value is scaled by 1024, e.g. 500 becomes 512000.
-								handler.Quota	= qManag.GetUserSize(e.User) * 1024;
+								userSession.Quota	= qManag.GetUserSize(e.User) * 1024;
 							}
 							else
 							{
@@ -316,16 +316,16 @@ namespace FTPServer
 								System.Data.DataTable _tblKeys		= qManag.KeysQuota;
 								System.Data.DataRow[] _arKeys		= _tblKeys.Select(_condition);
 
-								handler.Quota 		= 0;
+								userSession.Quota 		= 0;
 
 								for(int i = 0; i < _arKeys.Length; i++)
 								{
 									// Column 2 of each matching row is summed, so a user holding
 									// several keys gets the total of their quotas.
-									handler.Quota   += long.Parse(_arKeys[i][2].ToString());
+									userSession.Quota   += long.Parse(_arKeys[i][2].ToString());
 								}
 								
-								handler.Quota 		*= 1024;
+								userSession.Quota 		*= 1024;
 							}
 
 							//Get the server space
@@ -335,11 +335,11 @@ namespace FTPServer
 							{
 								// Used bytes start from the server's current total for the user; a
 								// failed read starts them at 0.
-								handler.Size		= _acManag.GetSize();
+								userSession.Size		= _acManag.GetSize();
 							}
 							catch
 							{
-								handler.Size		= 0;
+								userSession.Size		= 0;
 							}
 						}
 						finally
