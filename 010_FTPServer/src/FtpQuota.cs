@@ -192,20 +192,20 @@ namespace FTPServer
 
 		public override MethodState OnInstall(string domain)
 		{
-			string					pReg				= DomainUtility.GetDomainPath(domain);
+			string					domainPath			= DomainUtility.GetDomainPath(domain);
 
             // Copies the embedded database out of the assembly into the domain folder; OnUninstall
             // deletes the same file.
-            HelperUtility.GetResource(System.Reflection.Assembly.GetExecutingAssembly(), "FTPServer.Quota.ftp.quota.mdb", pReg + "\\ftp.quota.mdb");
+            HelperUtility.GetResource(System.Reflection.Assembly.GetExecutingAssembly(), "FTPServer.Quota.ftp.quota.mdb", domainPath + "\\ftp.quota.mdb");
 
 			return MethodState.Success;
 		}
 
 		public override MethodState OnUninstall(string domain)
 		{
-			string					pReg				= DomainUtility.GetDomainPath(domain);
+			string					domainPath			= DomainUtility.GetDomainPath(domain);
 
-			HelperUtility.FileDelete(pReg+@"\ftp.quota.mdb");
+			HelperUtility.FileDelete(domainPath+@"\ftp.quota.mdb");
 
 			return MethodState.Success;
 		}
