@@ -261,7 +261,7 @@ namespace FTPServer.Quota
 			{
 				// Pre-fills the new entry with the first listed key, or empty when the list is
 				// empty.
-				_oldKey			= (string)this.lvKey.Items[0].Text;
+				_oldKey			= this.lvKey.Items[0].Text;
 			}
 			else
 			{
