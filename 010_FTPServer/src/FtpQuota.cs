@@ -23,7 +23,7 @@ namespace FTPServer
 		/// One session per user name, created at the first sign-on and dropped when the user's last
 		/// connection signs off; the upload and delete handlers look it up by user name.
 		/// </summary>
-		private System.Collections.Generic.Dictionary < string, CQuotaSession > sizes = new System.Collections.Generic.Dictionary < string, CQuotaSession > ( );
+		private System.Collections.Generic.Dictionary < string, CQuotaSession > sessions = new System.Collections.Generic.Dictionary < string, CQuotaSession > ( );
 		private string		LimKey;	
 		private IFtpEvents	_ftpEvents;
 
@@ -128,25 +128,25 @@ namespace FTPServer
 		/// </summary>
 		private void obj_Uploading(object sender, UploadingEventArgs e)
 		{
-			if (!sizes.ContainsKey(e.User) || !sizes[e.User].IsLimited)
+			if (!sessions.ContainsKey(e.User) || !sessions[e.User].IsLimited)
 			{
 				return;
 			}
-            if (sizes[e.User].First)
+            if (sessions[e.User].First)
             {
-                if (sizes[e.User].Size > sizes[e.User].Quota)
+                if (sessions[e.User].Size > sessions[e.User].Quota)
                 {
                     e.Continue = false;
                 }
-                sizes[e.User].First = false;
+                sessions[e.User].First = false;
                 return;
             }
-			if (sizes[e.User].Size > sizes[e.User].Quota)
+			if (sessions[e.User].Size > sessions[e.User].Quota)
 			{
 				e.Continue = false;
 				return;
 			}
-			sizes[e.User].Size += e.PacketSize;
+			sessions[e.User].Size += e.PacketSize;
 		}
 
 		/// <summary>
@@ -155,13 +155,13 @@ namespace FTPServer
 		/// </summary>
 		private void obj_Uploaded(object sender, UploadedEventArgs e)
 		{
-			if (sizes.ContainsKey(e.User) && !sizes[e.User].IsLimited)
+			if (sessions.ContainsKey(e.User) && !sessions[e.User].IsLimited)
 			{
 				return;
 			}
-			if (sizes.ContainsKey(e.User))
+			if (sessions.ContainsKey(e.User))
 			{
-				sizes[e.User].First = true;
+				sessions[e.User].First = true;
 			}
 
 			if (e.SavedSize != 0)
@@ -244,7 +244,7 @@ namespace FTPServer
 		/// </summary>
 		private void obj_SignedOn(object sender, SignedOnEventArgs e)
 		{
-			if (!sizes.ContainsKey(e.User))
+			if (!sessions.ContainsKey(e.User))
 			{
 				//create a user session
 				var userSession	= new CQuotaSession();
@@ -266,9 +266,9 @@ namespace FTPServer
 						userSession.IsLimited	= WB.Management.User.HasKey (e.User, e.Domain, this.LimKey, CheckUserKey.CHK_ANYKEY );
 					}
 
-					if (!sizes.ContainsKey(e.User))
+					if (!sessions.ContainsKey(e.User))
 					{
-						sizes.Add(e.User,userSession);
+						sessions.Add(e.User,userSession);
 					}
 
 					if (userSession.IsLimited)
@@ -352,7 +352,7 @@ namespace FTPServer
 			}
 			else
 			{
-				sizes[e.User].Connections++;
+				sessions[e.User].Connections++;
 			}
 		}
 
@@ -362,24 +362,24 @@ namespace FTPServer
 		/// </summary>
 		private void obj_SignedOff(object sender, SignedOffEventArgs cmd)
 		{
-			if (sizes.ContainsKey(cmd.User) && --sizes[cmd.User].Connections == 0)
+			if (sessions.ContainsKey(cmd.User) && --sessions[cmd.User].Connections == 0)
 			{
-				sizes.Remove(cmd.User);
+				sessions.Remove(cmd.User);
 			}
 		}
 
 		private void obj_FileDeleted(object sender, DeletedEventArgs e)
 		{
-			if (sizes.ContainsKey(e.User) && !sizes[e.User].IsLimited)
+			if (sessions.ContainsKey(e.User) && !sessions[e.User].IsLimited)
 			{
 				return;
 			}
 			if (e.Size != 0)
 			{
 				// Convert.ToInt32 throws above 2147483647.
-				if (sizes.ContainsKey(e.User))
+				if (sessions.ContainsKey(e.User))
 				{
-					sizes[e.User].Size -= e.Size;
+					sessions[e.User].Size -= e.Size;
 				}
 				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,false);
 
