@@ -404,7 +404,7 @@ namespace SecureWeb{
 			this.txtUrl.Name = "txtUrl";
 			this.txtUrl.Size = new System.Drawing.Size(320, 20);
 			this.txtUrl.TabIndex = 0;
-			this.txtUrl.TextChanged += new System.EventHandler(this.Add_Enabaled);
+			this.txtUrl.TextChanged += new System.EventHandler(this.Add_Enabled);
 			// 
 			// label1
 			// 
@@ -437,7 +437,7 @@ namespace SecureWeb{
 			this.txtAccess.Name = "txtAccess";
 			this.txtAccess.Size = new System.Drawing.Size(240, 20);
 			this.txtAccess.TabIndex = 3;
-			this.txtAccess.TextChanged += new System.EventHandler(this.Add_Enabaled);
+			this.txtAccess.TextChanged += new System.EventHandler(this.Add_Enabled);
 			// 
 			// label3
 			// 
@@ -636,7 +636,7 @@ namespace SecureWeb{
 			return -1;
 		}
 
-		private void Add_Enabaled(object sender, System.EventArgs e)
+		private void Add_Enabled(object sender, System.EventArgs e)
 		{
 			btnAdd.Enabled = enableAdd();
 			if(!txtUrl.Text.StartsWith("/"))
@@ -676,7 +676,7 @@ namespace SecureWeb{
 				case 1: this.txtAccess.WBType = WB.Library.Control.WBTextBox.EWBType.NoHTTP; break;
 				case 2: this.txtAccess.WBType = WB.Library.Control.WBTextBox.EWBType.Alpha; break;
 			}
-			this.Add_Enabaled(null, null);
+			this.Add_Enabled(null, null);
 		}
 
 		private void btnRemove_Click(object sender, System.EventArgs e)
