@@ -90,13 +90,12 @@ namespace SecureWeb{
 				return false;
 			}
 			DataRow[] drs = null;
-			string p = path;
 			try
 			{
 
 				// Quotes are doubled so that a name with an apostrophe stays inside the filter
 				// literal.
-				drs = _accessTable.Select(string.Format("url ='{0}'", p.Replace("'", "''")));
+				drs = _accessTable.Select(string.Format("url ='{0}'", path.Replace("'", "''")));
 				if(drs == null || drs.Length == 0)
 				{
 						return false;
@@ -105,7 +104,7 @@ namespace SecureWeb{
 			catch{}
 
 			access = drs;
-			protectedPath = p;
+			protectedPath = path;
 			return true;
 		}
 		public bool isPathProtected(string path,ref DataRow[] access,ref string protectedPath)
@@ -967,8 +966,7 @@ namespace SecureWeb{
 				
 				// Plugin rules are matched on the virtual directory through folder rules only,
 				// split on backslashes.
-				filepath = web.Request.VDir;
-				string dir = filepath;
+				string dir = web.Request.VDir;
 				DataRow[] acs = null;
 				string pp = null;
 				this.chkAccess.SetNewAccessTable(this.pluginAccessTable);
