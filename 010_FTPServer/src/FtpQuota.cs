@@ -23,7 +23,7 @@ namespace FTPServer
 		/// One session per user name, created at the first sign-on and dropped when the user's last
 		/// connection signs off; the upload and delete handlers look it up by user name.
 		/// </summary>
-		private System.Collections.Generic.Dictionary < string, CQuotaSession > sizes = new System.Collections.Generic.Dictionary < string, CQuotaSession > ( );
+		private System.Collections.Generic.Dictionary < string, CQuotaSession > sessions = new System.Collections.Generic.Dictionary < string, CQuotaSession > ( );
 		private string		LimKey;	
 		private IFtpEvents	_ftpEvents;
 
@@ -128,25 +128,25 @@ namespace FTPServer
 		/// </summary>
 		private void obj_Uploading(object sender, UploadingEventArgs e)
 		{
-			if (!sizes.ContainsKey(e.User) || !sizes[e.User].IsLimited)
+			if (!sessions.ContainsKey(e.User) || !sessions[e.User].IsLimited)
 			{
 				return;
 			}
-            if (sizes[e.User].First)
+            if (sessions[e.User].First)
             {
-                if (sizes[e.User].Size > sizes[e.User].Quota)
+                if (sessions[e.User].Size > sessions[e.User].Quota)
                 {
                     e.Continue = false;
                 }
-                sizes[e.User].First = false;
+                sessions[e.User].First = false;
                 return;
             }
-			if (sizes[e.User].Size > sizes[e.User].Quota)
+			if (sessions[e.User].Size > sessions[e.User].Quota)
 			{
 				e.Continue = false;
 				return;
 			}
-			sizes[e.User].Size += e.PacketSize;
+			sessions[e.User].Size += e.PacketSize;
 		}
 
 		/// <summary>
@@ -155,13 +155,13 @@ namespace FTPServer
 		/// </summary>
 		private void obj_Uploaded(object sender, UploadedEventArgs e)
 		{
-			if (sizes.ContainsKey(e.User) && !sizes[e.User].IsLimited)
+			if (sessions.ContainsKey(e.User) && !sessions[e.User].IsLimited)
 			{
 				return;
 			}
-			if (sizes.ContainsKey(e.User))
+			if (sessions.ContainsKey(e.User))
 			{
-				sizes[e.User].First = true;
+				sessions[e.User].First = true;
 			}
 
 			if (e.SavedSize != 0)
@@ -192,20 +192,20 @@ namespace FTPServer
 
 		public override MethodState OnInstall(string domain)
 		{
-			string					pReg				= DomainUtility.GetDomainPath(domain);
+			string					domainPath			= DomainUtility.GetDomainPath(domain);
 
             // Copies the embedded database out of the assembly into the domain folder; OnUninstall
             // deletes the same file.
-            HelperUtility.GetResource(System.Reflection.Assembly.GetExecutingAssembly(), "FTPServer.Quota.ftp.quota.mdb", pReg + "\\ftp.quota.mdb");
+            HelperUtility.GetResource(System.Reflection.Assembly.GetExecutingAssembly(), "FTPServer.Quota.ftp.quota.mdb", domainPath + "\\ftp.quota.mdb");
 
 			return MethodState.Success;
 		}
 
 		public override MethodState OnUninstall(string domain)
 		{
-			string					pReg				= DomainUtility.GetDomainPath(domain);
+			string					domainPath			= DomainUtility.GetDomainPath(domain);
 
-			HelperUtility.FileDelete(pReg+@"\ftp.quota.mdb");
+			HelperUtility.FileDelete(domainPath+@"\ftp.quota.mdb");
 
 			return MethodState.Success;
 		}
@@ -244,44 +244,44 @@ namespace FTPServer
 		/// </summary>
 		private void obj_SignedOn(object sender, SignedOnEventArgs e)
 		{
-			if (!sizes.ContainsKey(e.User))
+			if (!sessions.ContainsKey(e.User))
 			{
 				//create a user session
-				var handler	= new CQuotaSession();
+				var userSession	= new CQuotaSession();
 
-                lock (handler)
+                lock (userSession)
 				{
-                    handler.First = true;
-                    handler.Connections = 1;
+                    userSession.First = true;
+                    userSession.Connections = 1;
 
 
 					//get the user key
 					if (HasMasterKey(e.User, e.Domain))
 					{
 						// Master-key holders are never limited and get no quota or size lookup.
-						handler.IsLimited = false;	
+						userSession.IsLimited = false;	
 					}
 					else
 					{
-						handler.IsLimited	= WB.Management.User.HasKey (e.User, e.Domain, this.LimKey, CheckUserKey.CHK_ANYKEY );
+						userSession.IsLimited	= WB.Management.User.HasKey (e.User, e.Domain, this.LimKey, CheckUserKey.CHK_ANYKEY );
 					}
 
-					if (!sizes.ContainsKey(e.User))
+					if (!sessions.ContainsKey(e.User))
 					{
-						sizes.Add(e.User,handler);
+						sessions.Add(e.User,userSession);
 					}
 
-					if (handler.IsLimited)
+					if (userSession.IsLimited)
 					{
 						//Get the quota value
 						CQuotaManager			qManag	= new CQuotaManager(Session.Domain);
 						
 						try
 						{
-							if (qManag.xstUserID(e.User))
+							if (qManag.ExistUserID(e.User))
 							{
 								// The stored value is scaled by 1024, e.g. 500 becomes 512000.
-								handler.Quota	= qManag.GetUserSize(e.User) * 1024;
+								userSession.Quota	= qManag.GetUserSize(e.User) * 1024;
 							}
 							else
 							{
@@ -316,16 +316,16 @@ namespace FTPServer
 								System.Data.DataTable _tblKeys		= qManag.KeysQuota;
 								System.Data.DataRow[] _arKeys		= _tblKeys.Select(_condition);
 
-								handler.Quota 		= 0;
+								userSession.Quota 		= 0;
 
 								for(int i = 0; i < _arKeys.Length; i++)
 								{
 									// Column 2 of each matching row is summed, so a user holding
 									// several keys gets the total of their quotas.
-									handler.Quota   += long.Parse(_arKeys[i][2].ToString());
+									userSession.Quota   += long.Parse(_arKeys[i][2].ToString());
 								}
 								
-								handler.Quota 		*= 1024;
+								userSession.Quota 		*= 1024;
 							}
 
 							//Get the server space
@@ -335,11 +335,11 @@ namespace FTPServer
 							{
 								// Used bytes start from the server's current total for the user; a
 								// failed read starts them at 0.
-								handler.Size		= _acManag.GetSize();
+								userSession.Size		= _acManag.GetSize();
 							}
 							catch
 							{
-								handler.Size		= 0;
+								userSession.Size		= 0;
 							}
 						}
 						finally
@@ -352,7 +352,7 @@ namespace FTPServer
 			}
 			else
 			{
-				sizes[e.User].Connections++;
+				sessions[e.User].Connections++;
 			}
 		}
 
@@ -362,24 +362,24 @@ namespace FTPServer
 		/// </summary>
 		private void obj_SignedOff(object sender, SignedOffEventArgs cmd)
 		{
-			if (sizes.ContainsKey(cmd.User) && --sizes[cmd.User].Connections == 0)
+			if (sessions.ContainsKey(cmd.User) && --sessions[cmd.User].Connections == 0)
 			{
-				sizes.Remove(cmd.User);
+				sessions.Remove(cmd.User);
 			}
 		}
 
 		private void obj_FileDeleted(object sender, DeletedEventArgs e)
 		{
-			if (sizes.ContainsKey(e.User) && !sizes[e.User].IsLimited)
+			if (sessions.ContainsKey(e.User) && !sessions[e.User].IsLimited)
 			{
 				return;
 			}
 			if (e.Size != 0)
 			{
 				// Convert.ToInt32 throws above 2147483647.
-				if (sizes.ContainsKey(e.User))
+				if (sessions.ContainsKey(e.User))
 				{
-					sizes[e.User].Size -= e.Size;
+					sessions[e.User].Size -= e.Size;
 				}
 				FtpServer.FtpAccessManager	_acManag	= new FtpServer.FtpAccessManager(e.Domain,e.User,false);
 

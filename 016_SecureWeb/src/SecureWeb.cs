@@ -90,13 +90,12 @@ namespace SecureWeb{
 				return false;
 			}
 			DataRow[] drs = null;
-			string p = path;
 			try
 			{
 
 				// Quotes are doubled so that a name with an apostrophe stays inside the filter
 				// literal.
-				drs = _accessTable.Select(string.Format("url ='{0}'", p.Replace("'", "''")));
+				drs = _accessTable.Select(string.Format("url ='{0}'", path.Replace("'", "''")));
 				if(drs == null || drs.Length == 0)
 				{
 						return false;
@@ -105,7 +104,7 @@ namespace SecureWeb{
 			catch{}
 
 			access = drs;
-			protectedPath = p;
+			protectedPath = path;
 			return true;
 		}
 		public bool isPathProtected(string path,ref DataRow[] access,ref string protectedPath)
@@ -404,7 +403,7 @@ namespace SecureWeb{
 			this.txtUrl.Name = "txtUrl";
 			this.txtUrl.Size = new System.Drawing.Size(320, 20);
 			this.txtUrl.TabIndex = 0;
-			this.txtUrl.TextChanged += new System.EventHandler(this.Add_Enabaled);
+			this.txtUrl.TextChanged += new System.EventHandler(this.Add_Enabled);
 			// 
 			// label1
 			// 
@@ -437,7 +436,7 @@ namespace SecureWeb{
 			this.txtAccess.Name = "txtAccess";
 			this.txtAccess.Size = new System.Drawing.Size(240, 20);
 			this.txtAccess.TabIndex = 3;
-			this.txtAccess.TextChanged += new System.EventHandler(this.Add_Enabaled);
+			this.txtAccess.TextChanged += new System.EventHandler(this.Add_Enabled);
 			// 
 			// label3
 			// 
@@ -636,7 +635,7 @@ namespace SecureWeb{
 			return -1;
 		}
 
-		private void Add_Enabaled(object sender, System.EventArgs e)
+		private void Add_Enabled(object sender, System.EventArgs e)
 		{
 			btnAdd.Enabled = enableAdd();
 			if(!txtUrl.Text.StartsWith("/"))
@@ -676,7 +675,7 @@ namespace SecureWeb{
 				case 1: this.txtAccess.WBType = WB.Library.Control.WBTextBox.EWBType.NoHTTP; break;
 				case 2: this.txtAccess.WBType = WB.Library.Control.WBTextBox.EWBType.Alpha; break;
 			}
-			this.Add_Enabaled(null, null);
+			this.Add_Enabled(null, null);
 		}
 
 		private void btnRemove_Click(object sender, System.EventArgs e)
@@ -967,8 +966,7 @@ namespace SecureWeb{
 				
 				// Plugin rules are matched on the virtual directory through folder rules only,
 				// split on backslashes.
-				filepath = web.Request.VDir;
-				string dir = filepath;
+				string dir = web.Request.VDir;
 				DataRow[] acs = null;
 				string pp = null;
 				this.chkAccess.SetNewAccessTable(this.pluginAccessTable);
