@@ -52,7 +52,7 @@ namespace OBDATEC.Console.Library
 				str.StartsWith("#DEFPORT") == false)
 			{
 				string[] cmd = str.Split(' ');
-				switch(cmpCommand(cmd[0]))
+				switch(GetCommand(cmd[0]))
 				{
 					case WBCommands.WB_AccountKey:
 						ms.SettingsManager.AddKey(cmd[2]);
@@ -123,7 +123,7 @@ namespace OBDATEC.Console.Library
 			}
 		}
 		
-		private WBCommands cmpCommand(string cmd)
+		private WBCommands GetCommand(string cmd)
 		{
 			// A key missing from the table gives null and throws here.
 			return (WBCommands)Enum.Parse(typeof(WBCommands), commands[cmd].ToString(), true);
