@@ -68,13 +68,13 @@ namespace OBDATEC.Console.Library
 						ms.SettingsManager.AddIP(cmd[2] + ":" + commands["#DEFPORT"]);
 						break;
 					case WBCommands.WB_LicenseModel:
-						ms.AuditMode = (AuditMode)Convert.ToInt32(cmd[2].ToString());
+						ms.AuditMode = (AuditMode)Convert.ToInt32(cmd[2]);
 						break;
 					case WBCommands.WB_LoadCommand:
 						ms.LoadCommand = this.AddNewLine(ms.LoadCommand, cmd[2]);
 						break;
 					case WBCommands.WB_MaxConnection:
-						int i = Convert.ToInt32(cmd[2].ToString());
+						int i = Convert.ToInt32(cmd[2]);
 						// -1 or any value above the channel count is clamped to the channel count.
 						if((i > wb.ChannelNumber) || (i==-1))i = wb.ChannelNumber;
 						ms.Connections = i;
