@@ -32,7 +32,7 @@ namespace OBDATEC.Console.Library
 		{
 			this.domain = domain;
 			this.wb     = wb;
-			commands = new Hashtable();;
+			commands = new Hashtable();
 			commands["#NAME"]    = "";
 			commands["#DEFPORT"] = "-1";
 			string[] str = Enum.GetNames(typeof(WBCommands));
