@@ -206,8 +206,7 @@ namespace OBDATEC
 		
 		private void ConfigWeb()
 		{ 
-			string dom = Session.Domain;
-			webConfig = new WebConfig (dom);
+			webConfig = new WebConfig (Session.Domain);
 		}
 		
 		private void Wait(int number)
