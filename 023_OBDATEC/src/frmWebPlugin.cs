@@ -438,8 +438,7 @@ namespace OBDATEC
       if (type == null)
         return null;
 
-      WebApplication wp = (WebApplication)Activator.CreateInstance(type);
-      return wp;
+      return (WebApplication)Activator.CreateInstance(type);
 	  }	
 
     private void menuInstall_Click(object sender, System.EventArgs e)
