@@ -284,14 +284,12 @@ namespace OBDATEC
                 }
                 string[] webApps = Directory.GetFiles(webAppPath + "\\WebApp", "*.dll");
                 FileInfo fi;
-                bool b;
                 foreach (string webApp in webApps)
                 {
                     fi = new FileInfo(webApp);
                     // The installed check runs first so that, through short-circuiting, already
                     // installed DLLs are never loaded or instantiated by isValidWebPlugin.
-                    b = isDllInstalledBefore(fi.Name);
-                    if (!b && isValidWebPlugin(webApp))
+                    if (!isDllInstalledBefore(fi.Name) && isValidWebPlugin(webApp))
                     {
                         this.listWebPlugin.Items.Add(fi.Name.ToLower());
                     }
