@@ -336,8 +336,8 @@ namespace OBDATEC
 
         private bool isDllInstalledBefore(string dll)
         {
-            MessageFile Dic = new MessageFile(domain, "webserver.webplugin.wbmsg");
-            Dictionary URLList = Dic.GetDictionary(OptionType.Triple, "Installed VDirs");
+            MessageFile msg = new MessageFile(domain, "webserver.webplugin.wbmsg");
+            Dictionary URLList = msg.GetDictionary(OptionType.Triple, "Installed VDirs");
             // A missing "Installed VDirs" dictionary counts as nothing installed.
             if (URLList == null)
             {
