@@ -440,7 +440,7 @@ namespace OBDATEC
 			string domain = _domain;
 			int max = getMax();
 
-			ArrayList LlocalUserPlugins = new ArrayList();
+			ArrayList checkedPlugins = new ArrayList();
 
 			if (listCustomPlugins.CheckedIndices.Count>0)
 				setDesc("Installing custom plugin files...");
@@ -450,7 +450,7 @@ namespace OBDATEC
 				CustomPluginInstallerInfo info = cpinstaller.ReadFile(cpFiles[j]);
 				if (this.isCPPluginChecked(info.PluginName))
 				{
-					LlocalUserPlugins.Add(info);
+					checkedPlugins.Add(info);
 					setDesc(String.Format("Custom plugin - Name: {0}   Mother: {1}",info.PluginName,info.Mother));
 					for(int i=0;i<info.SourceTarget.Length;i++)
 					{
@@ -461,7 +461,7 @@ namespace OBDATEC
 					}
 				}
 			}
-			registerWebPlugins(domain, (CustomPluginInstallerInfo[])LlocalUserPlugins.ToArray(typeof(CustomPluginInstallerInfo)));
+			registerWebPlugins(domain, (CustomPluginInstallerInfo[])checkedPlugins.ToArray(typeof(CustomPluginInstallerInfo)));
 			setDesc("Finished.");
 		}
 		/// <summary>
