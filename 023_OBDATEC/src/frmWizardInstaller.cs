@@ -338,7 +338,7 @@ namespace OBDATEC
 			this.Name = "frmWizardInstaller";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Web server wizard...";
-			this.Load += new System.EventHandler(this.frmMain_Load);
+			this.Load += new System.EventHandler(this.frmWizardInstaller_Load);
 			this.panelFinish.ResumeLayout(false);
 			this.panelSetup.ResumeLayout(false);
 			this.panelSetup.PerformLayout();
@@ -355,7 +355,7 @@ namespace OBDATEC
 			MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Error);
 		}
 
-		private void frmMain_Load(object sender, System.EventArgs e)
+		private void frmWizardInstaller_Load(object sender, System.EventArgs e)
 		{
 		}
 
