@@ -622,7 +622,7 @@ namespace OBDATEC
 				"This error closes the wizard application.\r\n" +
 				"For further information contact: support@vendor.example\r\n\r\n" +
 				"Error Message: " + e.Exception.Message + "\r\nStack:" + e.Exception.StackTrace,
-				"Error: " + e.Exception.Message.ToString(),
+				"Error: " + e.Exception.Message,
 				MessageBoxButtons.OK,
 				MessageBoxIcon.Error);
 			Application.Exit();
