@@ -170,7 +170,7 @@ namespace OBDATEC
 			else
 			webConfig = new WebConfig (Session.Domain);
 			
-			// Returns Failed when the refreshed or newly built config could not be loaded.
+			// Returns Failure when the refreshed or newly built config could not be loaded.
 			if(!webConfig.Loaded)
 				return MethodState.Failure ;
 			return MethodState.Success;
