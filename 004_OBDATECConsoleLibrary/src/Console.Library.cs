@@ -32,7 +32,7 @@ namespace OBDATEC.Console.Library
 		{
 			this.domain = domain;
 			this.wb     = wb;
-			commands = new Hashtable();;
+			commands = new Hashtable();
 			commands["#NAME"]    = "";
 			commands["#DEFPORT"] = "-1";
 			string[] str = Enum.GetNames(typeof(WBCommands));
@@ -52,7 +52,7 @@ namespace OBDATEC.Console.Library
 				str.StartsWith("#DEFPORT") == false)
 			{
 				string[] cmd = str.Split(' ');
-				switch(cmpCommand(cmd[0]))
+				switch(GetCommand(cmd[0]))
 				{
 					case WBCommands.WB_AccountKey:
 						ms.SettingsManager.AddKey(cmd[2]);
@@ -68,13 +68,13 @@ namespace OBDATEC.Console.Library
 						ms.SettingsManager.AddIP(cmd[2] + ":" + commands["#DEFPORT"]);
 						break;
 					case WBCommands.WB_LicenseModel:
-						ms.AuditMode = (AuditMode)Convert.ToInt32(cmd[2].ToString());
+						ms.AuditMode = (AuditMode)Convert.ToInt32(cmd[2]);
 						break;
 					case WBCommands.WB_LoadCommand:
 						ms.LoadCommand = this.AddNewLine(ms.LoadCommand, cmd[2]);
 						break;
 					case WBCommands.WB_MaxConnection:
-						int i = Convert.ToInt32(cmd[2].ToString());
+						int i = Convert.ToInt32(cmd[2]);
 						// -1 or any value above the channel count is clamped to the channel count.
 						if((i > wb.ChannelNumber) || (i==-1))i = wb.ChannelNumber;
 						ms.Connections = i;
@@ -123,7 +123,7 @@ namespace OBDATEC.Console.Library
 			}
 		}
 		
-		private WBCommands cmpCommand(string cmd)
+		private WBCommands GetCommand(string cmd)
 		{
 			// A key missing from the table gives null and throws here.
 			return (WBCommands)Enum.Parse(typeof(WBCommands), commands[cmd].ToString(), true);

@@ -284,14 +284,12 @@ namespace OBDATEC
                 }
                 string[] webApps = Directory.GetFiles(webAppPath + "\\WebApp", "*.dll");
                 FileInfo fi;
-                bool b;
                 foreach (string webApp in webApps)
                 {
                     fi = new FileInfo(webApp);
                     // The installed check runs first so that, through short-circuiting, already
                     // installed DLLs are never loaded or instantiated by isValidWebPlugin.
-                    b = isDllInstalledBefore(fi.Name);
-                    if (!b && isValidWebPlugin(webApp))
+                    if (!isDllInstalledBefore(fi.Name) && isValidWebPlugin(webApp))
                     {
                         this.listWebPlugin.Items.Add(fi.Name.ToLower());
                     }
@@ -338,8 +336,8 @@ namespace OBDATEC
 
         private bool isDllInstalledBefore(string dll)
         {
-            MessageFile Dic = new MessageFile(domain, "webserver.webplugin.wbmsg");
-            Dictionary URLList = Dic.GetDictionary(OptionType.Triple, "Installed VDirs");
+            MessageFile msg = new MessageFile(domain, "webserver.webplugin.wbmsg");
+            Dictionary URLList = msg.GetDictionary(OptionType.Triple, "Installed VDirs");
             // A missing "Installed VDirs" dictionary counts as nothing installed.
             if (URLList == null)
             {

@@ -338,7 +338,7 @@ namespace OBDATEC
 			this.Name = "frmWizardInstaller";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Web server wizard...";
-			this.Load += new System.EventHandler(this.frmMain_Load);
+			this.Load += new System.EventHandler(this.frmWizardInstaller_Load);
 			this.panelFinish.ResumeLayout(false);
 			this.panelSetup.ResumeLayout(false);
 			this.panelSetup.PerformLayout();
@@ -355,7 +355,7 @@ namespace OBDATEC
 			MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Error);
 		}
 
-		private void frmMain_Load(object sender, System.EventArgs e)
+		private void frmWizardInstaller_Load(object sender, System.EventArgs e)
 		{
 		}
 
@@ -440,7 +440,7 @@ namespace OBDATEC
 			string domain = _domain;
 			int max = getMax();
 
-			ArrayList LlocalUserPlugins = new ArrayList();
+			ArrayList checkedPlugins = new ArrayList();
 
 			if (listCustomPlugins.CheckedIndices.Count>0)
 				setDesc("Installing custom plugin files...");
@@ -450,7 +450,7 @@ namespace OBDATEC
 				CustomPluginInstallerInfo info = cpinstaller.ReadFile(cpFiles[j]);
 				if (this.isCPPluginChecked(info.PluginName))
 				{
-					LlocalUserPlugins.Add(info);
+					checkedPlugins.Add(info);
 					setDesc(String.Format("Custom plugin - Name: {0}   Mother: {1}",info.PluginName,info.Mother));
 					for(int i=0;i<info.SourceTarget.Length;i++)
 					{
@@ -461,7 +461,7 @@ namespace OBDATEC
 					}
 				}
 			}
-			registerWebPlugins(domain, (CustomPluginInstallerInfo[])LlocalUserPlugins.ToArray(typeof(CustomPluginInstallerInfo)));
+			registerWebPlugins(domain, (CustomPluginInstallerInfo[])checkedPlugins.ToArray(typeof(CustomPluginInstallerInfo)));
 			setDesc("Finished.");
 		}
 		/// <summary>
@@ -622,7 +622,7 @@ namespace OBDATEC
 				"This error closes the wizard application.\r\n" +
 				"For further information contact: support@vendor.example\r\n\r\n" +
 				"Error Message: " + e.Exception.Message + "\r\nStack:" + e.Exception.StackTrace,
-				"Error: " + e.Exception.Message.ToString(),
+				"Error: " + e.Exception.Message,
 				MessageBoxButtons.OK,
 				MessageBoxIcon.Error);
 			Application.Exit();
